@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace UnityTTSHelper
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Extension helpers for ui texts and quiz statistics
+/// </summary>
+public static class CustomExtensions
+{
+    /// <summary>
+    /// Sets the text component on the second child of the named child
+    /// </summary>
+    internal static void SetText(this GameObject go, string text, string value)
+    {
+        // Assumes the named child exists and its second child carries a Text; a missing child or
+        // component throws instead of being skipped.
+        go.transform.Find(text).GetChild(1).GetComponent<Text>().text = value;
+    }
+
+    /// <summary>
+    /// Merges quiz results into the collectors, quizzes with an unknown name get a new collector
+    /// </summary>
+    internal static void AddQuizList(this List<UserStatManager.Collector> collectors, List<UserManager.Quiz> value)
+    {
+        // An empty or null input list leaves the collectors untouched.
+        if (value == null || collectors == null || value.Count == 0)
+            return;
+
+        foreach (var collector in collectors)
+        {
+            foreach (var quiz in value)
+            {
+                if (collector.Name == quiz.Name)
+                {
+                    collector.AddTime(quiz.Time);
+                    collector.AddSuccess(quiz.Success);
+                }
+            }
+        }
+
+        foreach (var quiz in value)
+        {
+            // Runs after the merge loop, so a name already merged above is not added twice. Two
+            // quizzes with the same new name in one call each get their own collector, since the
+            // check only sees collectors present before that Add.
+            if (collectors.All(x => x.Name != quiz.Name))
+            {
+                collectors.Add(new UserStatManager.Collector
+                {
+                    Name = quiz.Name,
+                    successes = new List<bool> { quiz.Success },
+                    times = new List<float> { quiz.Time }
+                });
+            }
+        }
+    }
+}

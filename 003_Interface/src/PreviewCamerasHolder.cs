@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// The first instance becomes the singleton; any later one destroys its GameObject at the end of
+/// the frame.
+/// </summary>
+public class PreviewCamerasHolder : MonoBehaviour
+{
+    public static PreviewCamerasHolder instance;
+
+    public GameObject holder;
+    public Transform holderTransform;
+    private void Awake()
+    {
+        if(!instance)
+            instance = this;
+        else
+        {
+            Destroy(gameObject);
+        }
+
+        // Creates a new empty root GameObject each time Awake runs.
+        holder = new GameObject("PreviewCameraHolder");
+        holderTransform = holder.transform;
+    }
+}

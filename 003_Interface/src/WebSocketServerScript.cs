@@ -1,0 +1,51 @@
+using UnityEngine;
+using WebSocketSharp;
+using WebSocketSharp.Server;
+
+/// <summary>
+/// Small websocket server with a "/sync" service for the multiplayer demo.
+/// 
+/// note: WebGL  build does not allow listening ports or open sockets for obvious reasons (but editor and windows does by default) [this script is just to demo syncing only]
+/// </summary>
+public class WebSocketServerScript : MonoBehaviour
+{
+    public ushort Port = 5656;
+    private void Start()
+    {
+        // WebSocketServer runs on its own threads, so Start only launches it. The server is kept
+        // in a local and is never stopped here.
+        var ws = new WebSocketServer((int)Port);
+        ws.AddWebSocketService<SyncObjects>("/sync");
+        ws.Start();
+        UnityEngine.Debug.Log("wss started: "+ ws.IsListening.ToString());
+    }
+
+    /// <summary>
+    /// websocket-sharp creates a behavior per session, so this count lives per connection and does
+    /// not count all players.
+    /// </summary>
+    public class SyncObjects : WebSocketBehavior
+    {
+        int currentPlayerCount = 0;
+        protected override void OnMessage(MessageEventArgs e)
+        {
+            if(e.Data == "requestPlayerNum")
+            {
+                // Returns the current value, then increments it.
+                Send("responsePlayerNum=" + currentPlayerCount++);
+            }
+            else
+            {
+                string back = (e.Data == "dummy thicc") ? "nice!" : "Msg recieved!";
+
+                Send(back);
+            }
+
+        }
+        protected override void OnClose(CloseEventArgs e)
+        {
+            base.OnClose(e);
+            currentPlayerCount--;
+        }
+    }
+}
