@@ -26,7 +26,7 @@ public class CountdownAction : ActionObject, ISerializable
         action = GetType().Name;
     }
 
-    private void Start()
+    public override void Start()
     {
         base.Start();
         // A countdown of zero counts as unset and leaves the input field text as it is.

@@ -79,7 +79,7 @@ public class FinishAction : ActionObject, ISerializable
         IsCounting = true;
     }
     
-    private void Start()
+    public override void Start()
     {
         base.Start();
         // set Toggle to the same as the Value from before the Editor starts, so the level doesn't change.

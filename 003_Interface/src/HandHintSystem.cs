@@ -78,7 +78,7 @@ public class HandHintSystem : MonoBehaviour
     {
         if (!autoPilot) return;
 
-        var hand = (SavedUser.instance.handTracking == SavedUser.HandTracking.Left ? leftHand : rightHand).GetComponent<HackedHand>();
+        var hand = (SavedUser.instance.handTracking == 2 /* left, as TutorialManager writes */ ? leftHand : rightHand).GetComponent<HackedHand>();
 
         // t grows by 0.01 per frame and is never capped. Vector3.Slerp clamps it to 1, so after
         // 100 frames the hand sits on the target.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using NAudio;
 using NAudio.Wave;
-using NAudio.Mixer;
 using NAudio.CoreAudioApi;
 using System.IO;
 using NaughtyAttributes;

@@ -1,4 +1,4 @@
-using DragAndDropCell;
+using static DragAndDropCell;
 using GILES;
 using GILES.Interface;
 using UnityEngine;

@@ -371,7 +371,7 @@ public class ToolAction : ActionObject, ISerializable
     }
 
     /// <summary>
-    /// Shows a ghost copy of the tool at the target pose as a hint, only in SHOW_TOOL mode.
+    /// Shows a ghost copy of the tool at the target pose as a hint, only in Training mode.
     /// </summary>
     private IEnumerator ShowHighLight()
     {
@@ -380,7 +380,7 @@ public class ToolAction : ActionObject, ISerializable
             Destroy(highlightObject);
         }
 
-        if (MiscLogicManager.instance.mode != LogicMode.SHOW_TOOL)
+        if (MiscLogicManager.instance.mode != MiscLogicManager.CurrentMode.Training)
         {
             yield break;
         }

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Uses the UnityTTSHelper executable from the streaming assets

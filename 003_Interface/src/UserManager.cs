@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Cryptography;
+using System.Text;
+using GILES;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Keeps the local users and their training records in Application.persistentDataPath/Database.bin
+/// (a BinaryFormatter List of User, the file ConsoleApp1 prints), checks the licence at start and
+/// logs users in. The record structs must keep their names and field layout for ConsoleApp1.
+/// </summary>
+public class UserManager : pb_MonoBehaviourSingleton<UserManager>
+{
+    [Serializable]
+    public struct VRAction
+    {
+        public float timeSpent;
+        public string actionType;
+    }
+    [Serializable]
+    public struct Quiz
+    {
+        public string Name;
+        public float Time;
+        public bool Success;
+    }
+    [Serializable]
+    public struct Training
+    {
+        public int Type;
+        public string Name;
+        public float Time;
+        public bool Success;
+        public float HandTrackingPercent;
+
+        public List<VRAction> Actions;
+        public List<Quiz> Quizzes;
+    }
+
+    [Serializable]
+    public enum UserType
+    {
+        Admin = 1, Maintainer, User
+    }
+    [Serializable]
+    public struct User
+    {
+        public string Username;
+        public string PasswordHash;
+        public UserType Access;
+        public List<Training> trainings;
+    }
+
+    /// <summary>
+    /// CMS replies, read with JsonUtility.
+    /// </summary>
+    [Serializable]
+    public struct WSLogin
+    {
+        public string accessToken;
+        public WSUser user;
+    }
+    [Serializable]
+    public struct WSUser
+    {
+        public int id;
+        public string name;
+        public string email;
+        public WSGroup group;
+    }
+    [Serializable]
+    public struct WSGroup
+    {
+        public string name;
+    }
+    [Serializable]
+    public struct WSUsers
+    {
+        public WSUser[] users;
+    }
+
+    public GameObject licenseWindow;
+    public GameObject loginWindow;
+    public InputField usernameInput;
+    public InputField passwordInput;
+
+    private List<User> users = new List<User>();
+
+    private static string DatabasePath
+    {
+        get { return Path.Combine(Application.persistentDataPath, "Database.bin"); }
+    }
+
+    protected override void Awake()
+    {
+        base.Awake();
+        if (File.Exists(DatabasePath))
+        {
+            using (FileStream fs = File.OpenRead(DatabasePath))
+            {
+                users = (List<User>) new BinaryFormatter { Binder = new DatabaseBinder() }.Deserialize(fs);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A licence saved by LoadLicenseButton is checked again at every start; without a valid one
+    /// the licence window stays up and no login is offered.
+    /// </summary>
+    void Start()
+    {
+        string licensePath = Path.Combine(Application.persistentDataPath, "License.bin");
+        if (File.Exists(licensePath) && CheckLicense(File.ReadAllBytes(licensePath)))
+        {
+            AfterSuccessfulLicenseCheck();
+        }
+        else if (licenseWindow)
+        {
+            licenseWindow.SetActive(true);
+        }
+    }
+
+    /// <summary>
+    /// No licence format or issuing key is part of the project, so no file is accepted.
+    /// </summary>
+    public bool CheckLicense(byte[] license)
+    {
+        return false;
+    }
+
+    public void AfterSuccessfulLicenseCheck()
+    {
+        if (licenseWindow)
+        {
+            licenseWindow.SetActive(false);
+        }
+        if (loginWindow)
+        {
+            loginWindow.SetActive(true);
+        }
+    }
+
+    /// <summary>
+    /// Called by the login window's button. A known user with the right password becomes
+    /// SavedUser.currentUser; anything else is refused with a popup.
+    /// </summary>
+    public void Login()
+    {
+        string hash = HashPassword(passwordInput.text);
+        int index = users.FindIndex(u => u.Username == usernameInput.text && u.PasswordHash == hash);
+        passwordInput.text = "";
+        if (index < 0)
+        {
+            pb_MonoBehaviourSingleton<PopupManager>.instance.ShowPopup("LOGIN_FAILED", "LOGIN_FAILED_TEXT");
+            return;
+        }
+        pb_MonoBehaviourSingleton<SavedUser>.instance.currentUser = users[index];
+        if (loginWindow)
+        {
+            loginWindow.SetActive(false);
+        }
+    }
+
+    /// <summary>
+    /// Adds a user with an empty training list. Only the first user, or a logged-in admin, may add
+    /// users, and a name is taken once.
+    /// </summary>
+    public bool AddUser(string username, string password, UserType access)
+    {
+        User? current = pb_MonoBehaviourSingleton<SavedUser>.instance.currentUser;
+        bool allowed = users.Count == 0 || (current.HasValue && current.Value.Access == UserType.Admin);
+        if (!allowed || string.IsNullOrEmpty(username) || users.Any(u => u.Username == username))
+        {
+            return false;
+        }
+        users.Add(new User
+        {
+            Username = username,
+            PasswordHash = HashPassword(password),
+            Access = access,
+            trainings = new List<Training>()
+        });
+        Save();
+        return true;
+    }
+
+    /// <summary>
+    /// Returns the user with this name, or an empty User when there is none.
+    /// </summary>
+    public User GetUserByName(string username)
+    {
+        return users.Find(u => u.Username == username);
+    }
+
+    /// <summary>
+    /// Replaces the stored user of the same name and writes the database.
+    /// </summary>
+    public void UpdateUser(User user)
+    {
+        int index = users.FindIndex(u => u.Username == user.Username);
+        if (index < 0)
+        {
+            return;
+        }
+        users[index] = user;
+        Save();
+    }
+
+    private void Save()
+    {
+        Directory.CreateDirectory(Application.persistentDataPath);
+        using (FileStream fs = File.Create(DatabasePath))
+        {
+            new BinaryFormatter().Serialize(fs, users);
+        }
+    }
+
+    /// <summary>
+    /// SHA-256 of the UTF-8 password, as lower-case hex.
+    /// </summary>
+    private static string HashPassword(string password)
+    {
+        using (SHA256 sha = SHA256.Create())
+        {
+            return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(password)).Select(b => b.ToString("x2")));
+        }
+    }
+
+    /// <summary>
+    /// Lets the database hold only the record types above, their lists and arrays, and plain
+    /// values, so reading the file never builds any other type.
+    /// </summary>
+    private class DatabaseBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !IsAllowed(type))
+            {
+                throw new SerializationException("Unexpected type in database: " + typeName);
+            }
+            return type;
+        }
+
+        private static bool IsAllowed(Type type)
+        {
+            if (type.IsArray)
+            {
+                return IsAllowed(type.GetElementType());
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return IsAllowed(type.GetGenericArguments()[0]);
+            }
+            return type.DeclaringType == typeof(UserManager) || type.IsPrimitive || type == typeof(string);
+        }
+    }
+}

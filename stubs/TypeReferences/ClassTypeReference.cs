@@ -1,0 +1,48 @@
+// Stand-in for TypeReferences: a serializable reference to a class, stored as its assembly-qualified name.
+using System;
+using System.Linq;
+using UnityEngine;
+
+namespace TypeReferences
+{
+    [Serializable]
+    public class ClassTypeReference
+    {
+        [SerializeField] private string _classRef = "";
+        [NonSerialized] private Type type;
+
+        public ClassTypeReference() { }
+
+        public ClassTypeReference(Type type) { Type = type; }
+
+        public Type Type
+        {
+            get
+            {
+                if (type == null && !string.IsNullOrEmpty(_classRef))
+                    type = FindType(_classRef);
+                return type;
+            }
+            set
+            {
+                type = value;
+                _classRef = value == null ? "" : value.AssemblyQualifiedName;
+            }
+        }
+
+        public static implicit operator Type(ClassTypeReference reference) { return reference?.Type; }
+
+        public static implicit operator ClassTypeReference(Type type) { return new ClassTypeReference(type); }
+
+        public override string ToString() { return Type == null ? "(None)" : Type.FullName; }
+
+        // Resolves an assembly-qualified name against the loaded assemblies, ignoring versions.
+        internal static Type FindType(string name)
+        {
+            return Type.GetType(name,
+                an => AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == an.Name),
+                (a, n, ignoreCase) => a != null ? a.GetType(n, false, ignoreCase) : Type.GetType(n, false, ignoreCase),
+                false);
+        }
+    }
+}
