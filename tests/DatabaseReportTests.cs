@@ -1,8 +1,10 @@
 using System.Diagnostics;
 using System.Runtime.Serialization.Formatters.Binary;
+using UnityEngine;
+using ViveHandTracking;
 using Xunit;
 
-public class DatabaseReportTests
+public class DatabaseReportTests : EngineTest
 {
     static string RunReport(params string[] args)
     {
@@ -23,5 +25,46 @@ public class DatabaseReportTests
         string output = RunReport();
         Assert.Contains("database file not found", output);
         Assert.Contains("Database.bin", output);
+    }
+
+    [Fact]
+    public void PrintsTheUsersAndTrainingsThatTheGameWrote()
+    {
+        var users = UsersTests.Scene(DataPath, "anna", "bella");
+        var hands = Make("Hands", null, typeof(GestureProvider), typeof(HandStatistics)).GetComponent<GestureProvider>();
+        UsersTests.Login(users, "anna", "annapw");
+        UsersTests.Play("Engine", () =>
+        {
+            hands.engine.State.LeftHand = new GestureResult();
+            EngineHost.Step(60);
+            hands.engine.State.LeftHand = null;
+            EngineHost.Step(60);
+            SavedUser.instance.ActionCompleted("CountdownAction", 2f);
+            SavedUser.instance.ActionCompleted("QuizAction", 5f);
+            SavedUser.instance.QuizAnswered(true, "q1", 4f);
+            SavedUser.instance.ActionCompleted("MoveAction", 1.5f);
+        }, true, 12.5f);
+        // Ends before the first hand sample: no hand line.
+        UsersTests.Play("Brakes", null, false, 3f);
+
+        string report = RunReport(Path.Combine(DataPath, "Database.bin")).Replace("\r", "");
+
+        Assert.Contains("""
+            ┌═══ USER: [anna] ══─
+            │
+            ├─┬Engine
+            │ ├VRActions┐
+            │ │         ├Avg time spent on actions     : 00:02.833
+            │ │         ├Longest time spent on action  : 00:05.000
+            │ │         └Longest time on type of action: QuizAction
+            │ ├Hand tracked of all time: 50.00 %
+            │ └Time: 12.5
+            │
+            ├─┬Brakes
+            │ └Time: 3
+            │
+            └════════ END OF USER ═══════─
+            """, report);
+        Assert.Contains("┌═══ USER: [bella] ══─\n│\n└════════ END OF USER", report);
     }
 }

@@ -41,16 +41,15 @@ public static class CustomExtensions
 
         foreach (var quiz in value)
         {
-            // Runs after the merge loop, so a name already merged above is not added twice. Two
-            // quizzes with the same new name in one call each get their own collector, since the
-            // check only sees collectors present before that Add.
+            // Runs after the merge loop, so a name already merged above is not added twice; a new
+            // name's collector takes every quiz of that name.
             if (collectors.All(x => x.Name != quiz.Name))
             {
                 collectors.Add(new UserStatManager.Collector
                 {
                     Name = quiz.Name,
-                    successes = new List<bool> { quiz.Success },
-                    times = new List<float> { quiz.Time }
+                    successes = value.Where(q => q.Name == quiz.Name).Select(q => q.Success).ToList(),
+                    times = value.Where(q => q.Name == quiz.Name).Select(q => q.Time).ToList()
                 });
             }
         }

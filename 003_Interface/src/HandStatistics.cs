@@ -22,11 +22,11 @@ public class HandStatistics : GILES.pb_MonoBehaviourSingleton<HandStatistics>
     }
 
     /// <summary>
-    /// Ratio in 0..1, e.g. 3 tracked of 4 samples gives 0.75; with no samples it is NaN.
+    /// Ratio in 0..1, e.g. 3 tracked of 4 samples gives 0.75; with no samples it is 0.
     /// </summary>
     public float GetPercent()
     {
-        return data.Where(x => x == true).Count() / (float)data.Count;
+        return data.Where(x => x == true).Count() / (float)Mathf.Max(1, data.Count);
     }
     public void StopCollecting(bool purge = true)
     {

@@ -45,9 +45,7 @@ public class SavedUser : pb_MonoBehaviourSingleton<SavedUser>
         if (currentUser.HasValue)
         {
             UserManager.User u = UserManager.instance.GetUserByName(currentUser.Value.Username);
-            // The null check reads currentUser but the list is created on u, the copy fetched from
-            // UserManager.
-            if (currentUser.Value.trainings == null)
+            if (u.trainings == null)
             {
                 u.trainings = new System.Collections.Generic.List<UserManager.Training>();
             }

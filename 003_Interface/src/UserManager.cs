@@ -168,29 +168,6 @@ public class UserManager : pb_MonoBehaviourSingleton<UserManager>
     }
 
     /// <summary>
-    /// Adds a user with an empty training list. Only the first user, or a logged-in admin, may add
-    /// users, and a name is taken once.
-    /// </summary>
-    public bool AddUser(string username, string password, UserType access)
-    {
-        User? current = pb_MonoBehaviourSingleton<SavedUser>.instance.currentUser;
-        bool allowed = users.Count == 0 || (current.HasValue && current.Value.Access == UserType.Admin);
-        if (!allowed || string.IsNullOrEmpty(username) || users.Any(u => u.Username == username))
-        {
-            return false;
-        }
-        users.Add(new User
-        {
-            Username = username,
-            PasswordHash = HashPassword(password),
-            Access = access,
-            trainings = new List<Training>()
-        });
-        Save();
-        return true;
-    }
-
-    /// <summary>
     /// Returns the user with this name, or an empty User when there is none.
     /// </summary>
     public User GetUserByName(string username)
