@@ -341,10 +341,10 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
     {
         WWWForm form = new WWWForm();
         form.AddField("courseId", courseId);
-        // Builds a bracketed list with a comma after every id. For example, {1, 2} becomes
-        // "[1,2,]" and an empty array becomes "[]".
+        // Builds a bracketed JSON list. For example, {1, 2} becomes "[1,2]" and an empty array
+        // becomes "[]".
         string idSTR = userIds.Aggregate("[", (current, userId) => current + (userId + ","));
-        idSTR += "]";
+        idSTR = idSTR.TrimEnd(',') + "]";
         form.AddField("userIds", idSTR);
         using (UnityWebRequest www = UnityWebRequest.Post(url + "course/add-users-to-course", form))
         {
@@ -591,7 +591,7 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
             // fileTree wins.
             if (fileName.ToLower() == file.Substring(file.LastIndexOf('\\')+1).ToLower())
             {
-                path = file;
+                path = file.Replace('\\', Path.DirectorySeparatorChar);
                 return true;
             }
         }
@@ -619,13 +619,13 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
 
     public IEnumerator GetUserById(int id, Action<UserManager.WSUser> success, Action<string> failed)
     {
-        // Reloads the token from the cookie when it differs from the one in memory. When there is
-        // no cookie or reading it throws, the exception is swallowed and the current token is
-        // kept.
+        // Reloads the token from the cookie when none is held or it differs from the one in memory.
+        // When there is no cookie or reading it throws, the exception is swallowed and the current
+        // token is kept.
         try
         {
             string c = HttpCookie.GetCookie("token");
-            if (!c.Contains(currentToken))
+            if (currentToken == "" || !c.Contains(currentToken))
             {
                 Debug.Log("MiARák: tokens does not match");
                 SaveToken(c);

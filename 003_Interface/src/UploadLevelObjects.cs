@@ -47,7 +47,7 @@ public class UploadLevelObjects : MonoBehaviour
                 if (file.fileName.EndsWith(".qiz") || file.fileName.EndsWith(".hlp"))
                 {
                     //delete previous quiz or hologram file
-                    yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.DeleteFileByName(file.fileName, () => { Debug.Log("File delete OK!"); });
+                    yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.DeleteFileByName(StripPath(file.fileName), () => { Debug.Log("File delete OK!"); });
 
                     yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.UploadFileToCurrent(file.modelData, file.fileName, () =>
                     {
@@ -76,6 +76,7 @@ public class UploadLevelObjects : MonoBehaviour
         // logged.
         pb_MonoBehaviourSingleton<LoadingManager>.instance.HideWindow();
         pb_MonoBehaviourSingleton<PopupManager>.instance.ShowPopup("Save Successful", "Course saved successfuly!");
+        onUploaded.Invoke();
     }
 
     private bool HasThisFileUploaded(NetworkManager.WSFile[] files, UploadedFile value)

@@ -43,11 +43,14 @@ namespace StandIns
         }
 
         public void Stop() => app.StopAsync().Wait();
+        public Task WaitForShutdown() => app.WaitForShutdownAsync();
 
         public User AddUser(string email, string name, string password, int groupId)
         {
             lock (store)
             {
+                if (store.users.FirstOrDefault(u => u.email == email) is User known)
+                    return known;
                 var user = new User { id = store.nextId++, email = email, name = name, passwordHash = Hash(password ?? ""), qrcode = Convert.ToHexString(RandomNumberGenerator.GetBytes(8)), groupId = groupId };
                 store.users.Add(user);
                 Save();
@@ -185,7 +188,7 @@ namespace StandIns
                 string saved = Convert.ToHexString(RandomNumberGenerator.GetBytes(8)) + Path.GetExtension(upload.FileName);
                 using (var fs = File.Create(Path.Combine(dataFolder, "uploads", saved)))
                     upload.CopyTo(fs);
-                var file = new StoredFile { id = store.nextId++, courseId = course.id, fileName = upload.FileName, fileSavedName = saved, fileSavedURL = "/uploads/" + saved, created = Now(), modified = Now() };
+                var file = new StoredFile { id = store.nextId++, courseId = course.id, fileName = upload.FileName.Split('\\', '/').Last(), fileSavedName = saved, fileSavedURL = "/uploads/" + saved, created = Now(), modified = Now() };
                 store.files.Add(file);
                 return Ok(FileJson(file));
             });

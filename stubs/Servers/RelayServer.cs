@@ -56,5 +56,6 @@ namespace StandIns
         }
 
         public void Stop() => app.StopAsync().Wait();
+        public Task WaitForShutdown() => app.WaitForShutdownAsync();
     }
 }
