@@ -10,23 +10,27 @@ using WebSocketSharp.Server;
 public class WebSocketServerScript : MonoBehaviour
 {
     public ushort Port = 5656;
+    WebSocketServer ws;
     private void Start()
     {
-        // WebSocketServer runs on its own threads, so Start only launches it. The server is kept
-        // in a local and is never stopped here.
-        var ws = new WebSocketServer((int)Port);
+        // WebSocketServer runs on its own threads, so Start only launches it; OnDestroy stops it.
+        ws = new WebSocketServer((int)Port);
         ws.AddWebSocketService<SyncObjects>("/sync");
         ws.Start();
         UnityEngine.Debug.Log("wss started: "+ ws.IsListening.ToString());
     }
 
+    private void OnDestroy()
+    {
+        ws?.Stop();
+    }
+
     /// <summary>
-    /// websocket-sharp creates a behavior per session, so this count lives per connection and does
-    /// not count all players.
+    /// websocket-sharp creates a behavior per session, so the count is shared by all sessions.
     /// </summary>
     public class SyncObjects : WebSocketBehavior
     {
-        int currentPlayerCount = 0;
+        static int currentPlayerCount = 0;
         protected override void OnMessage(MessageEventArgs e)
         {
             if(e.Data == "requestPlayerNum")
