@@ -7,6 +7,7 @@ using UnityEngine;
 
 public class LoadRemoteData : MonoBehaviour
 {
+    public string sceneJson = "";
     void Start()
     {
         StartCoroutine( LoadPos());
@@ -15,7 +16,7 @@ IEnumerator LoadPos()
 {
     yield return new WaitForSeconds(0.5f);
 
-    SceneNode node = JsonConvert.DeserializeObject<SceneNode>("");
+    SceneNode node = JsonConvert.DeserializeObject<SceneNode>(sceneJson);
     
     foreach (JSONPositioner p in FindObjectsOfType<JSONPositioner>())
     {

@@ -7,8 +7,8 @@ public class StartStageOnLoad : MonoBehaviour
     public string stageJson;
     public string lastLevelName;
 
-    // Start is called before the first frame update
-    void Start()
+    // Awake runs at once, before the scene load that its creator requests in the same frame
+    void Awake()
     {
         // Survives scene loads, so its level and stage strings stay readable in later scenes.
         DontDestroyOnLoad(this);

@@ -101,7 +101,7 @@ public class TablePositionSetter : MonoBehaviour
                 }
                 visualToggle.isOn = showTable;
             }
-            if(lines.Length > 7) {
+            if(lines.Length > 12) {
 
                 //Macro for numbers 
                 lines[7] = Macro.NormalizeFraction(lines[7]);
