@@ -137,6 +137,7 @@ public class LevelsTests : EngineTest
     public void EditorToolsDriveTheGilesSelectionAndScene()
     {
         var popup = Add<PopupManager>("Popup", p => (p.titleUi, p.textUi, p.popupWindow) = (Make("T").AddComponent<Text>(), Make("X").AddComponent<Text>(), Make("W")));
+        Make("Texts").AddComponent<Localization_SOURCE>();
         var poi = Make("POI");
         Make("Anchor", poi.transform);
         poi.SetActive(false);
@@ -146,7 +147,7 @@ public class LevelsTests : EngineTest
         spawner.Spawn();
         EngineHost.Step();
         Assert.True(spawner.NextSpawnIsPOI);
-        Assert.Equal("SETUP_POI_TEXT", popup.textUi.text);
+        Assert.StartsWith("Place the new point of interest", popup.textUi.text);
         Assert.Same(pb_Selection.activeGameObject.transform.GetChild(0), spawner.SpawnParent);
 
         var wrench = Make("Wrench");

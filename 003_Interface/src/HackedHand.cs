@@ -216,7 +216,7 @@ public class HackedHand : Hand {
         var comp = objectToAttach.GetComponent<ThrowableCanDisable>();
         leftSpawn = false;
         if (objectStart == default) {
-            if (objectRot == default) {
+            if (objectRot.Equals(default(Quaternion))) {
                 objectStart = objectToAttach.transform.position;
                 objectRot = objectToAttach.transform.rotation;
             }

@@ -26,8 +26,8 @@ public class TrackerSetup : MonoBehaviour
                 try
                 {
                     trackers[foundTrackers].index = (SteamVR_TrackedObject.EIndex)i;
-                    foundTrackers += 1;
                     trackers[foundTrackers].gameObject.SetActive(true);
+                    foundTrackers += 1;
                 }
                 catch (Exception)
                 {
