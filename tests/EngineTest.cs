@@ -28,6 +28,17 @@ public abstract class EngineTest : IDisposable
         return go;
     }
 
+    /// <summary>A component on a new object, its inspector fields wired before Awake, as a scene does.</summary>
+    protected static T Add<T>(string name, Action<T> wire = null) where T : Component
+    {
+        var go = Make(name);
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        wire?.Invoke(c);
+        go.SetActive(true);
+        return c;
+    }
+
     public virtual void Dispose()
     {
         EngineHost.Reset();

@@ -9,17 +9,6 @@ using UT = UserManager.UserType;
 // Levels and the editor scene (J13), behind the licence window.
 public class LevelsTests : EngineTest
 {
-    // Wires the inspector fields before Awake, as a scene does.
-    static T Add<T>(string name, Action<T> wire = null) where T : Component
-    {
-        var go = Make(name);
-        go.SetActive(false);
-        var c = go.AddComponent<T>();
-        wire?.Invoke(c);
-        go.SetActive(true);
-        return c;
-    }
-
     // The start node prefab (inactive).
     static GameObject StartNode()
     {

@@ -8,17 +8,6 @@ using Xunit;
 
 public class SmallBehaviourTests : EngineTest
 {
-    // Wires the inspector fields before Awake, as a scene does.
-    static T Add<T>(string name, Action<T> wire = null) where T : Component
-    {
-        var go = Make(name);
-        go.SetActive(false);
-        var c = go.AddComponent<T>();
-        wire?.Invoke(c);
-        go.SetActive(true);
-        return c;
-    }
-
     static UnityEvent Counted(List<string> seen, string name)
     {
         var e = new UnityEvent();
