@@ -54,7 +54,9 @@ public class BoxColliderExtended : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        OnTriggered.Invoke(other, this);
+        // Every script on the object hears each of its boxes: only this box, once, counts.
+        if (enabled && coll.bounds.Intersects(other.bounds))
+            OnTriggered.Invoke(other, this);
     }
 
 }

@@ -46,7 +46,6 @@ public class StartAction : ActionObject
         
         
         Debug.Log("Play");
-        TriggerOutput(outPuts[0].name);
         // The start time is set on every FinishAction in the scene before the level is marked
         // started.
         foreach (var item in FindObjectsOfType<FinishAction>())
@@ -56,6 +55,7 @@ public class StartAction : ActionObject
         ConveyorBeltManager.instance.started = true;
         SavedUser.instance.LevelStarted();
         HandStatistics.instance.StartCollecting(true);
+        TriggerOutput(outPuts[0].name);
     }
     
 

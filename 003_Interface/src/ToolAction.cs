@@ -65,8 +65,8 @@ public class ToolAction : ActionObject, ISerializable
     }
 
     /// <summary>
-    /// Lets the author record a target pose. The tool's current local pose is stored first so it
-    /// can be put back once the author releases the tool.
+    /// Lets the author record a target pose. The tool's current pose is stored first so it can be
+    /// put back once the author releases the tool.
     /// </summary>
     public void SetToolPosition()
     {
@@ -102,8 +102,8 @@ public class ToolAction : ActionObject, ISerializable
         }
 
         pb_Selection.SetSelection(tool);
-        currpos = tool.transform.localPosition;
-        currrot = tool.transform.localEulerAngles;
+        currpos = tool.transform.position;
+        currrot = tool.transform.eulerAngles;
         GameObject.Find("Btn_StageMgr").GetComponent<Button>().onClick.Invoke();
         // The target is captured only when the tool leaves the editor selection.
         pb_Selection.AddOnRemovedFromSelectionListener(OnRemovedFromSelection);
@@ -115,6 +115,7 @@ public class ToolAction : ActionObject, ISerializable
         // handler twice.
         canvasSelector.GetComponentInChildren<Button>().onClick.RemoveAllListeners();
         selectedGO = pb_Selection.activeGameObject;
+        StartCoroutine(TriggerCollGen());
 
         GetComponentInParent<Canvas>().enabled = true;
         canvasSelector.GetComponent<Canvas>().enabled = false;

@@ -33,6 +33,7 @@ public class TriggerAction : ActionObject, ISerializable
         if (!triggerGo)
         {
             triggerGo = Instantiate(triggerPrefab, GameObject.Find("SpawnPoint").transform);
+            triggerGo.GetComponent<TriggerActionHelper>().SetTAParent(this);
             pb_Selection.AddOnRemovedFromSelectionListener(OnRemovedFromSelection);
         }
     }

@@ -300,8 +300,18 @@ namespace UnityEngine
             }
         }
 
+        // Unity's main-thread context: work posted to it from other threads runs in a later frame.
+        sealed class MainThread : System.Threading.SynchronizationContext
+        {
+            internal readonly System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)> m_Posted = new System.Collections.Concurrent.ConcurrentQueue<(System.Threading.SendOrPostCallback, object)>();
+            public override void Post(System.Threading.SendOrPostCallback d, object state) { m_Posted.Enqueue((d, state)); }
+        }
+        static readonly MainThread s_MainThread = new MainThread();
+
         internal static void Frame()
         {
+            System.Threading.SynchronizationContext outer = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(s_MainThread);
             Time.frameCount++;
             Time.s_Time += Time.s_Step * Time.timeScale;
             Time.s_Unscaled += Time.s_Step;
@@ -321,6 +331,7 @@ namespace UnityEngine
             MouseEvents();
             Each(m => m.update, true);
             Invokes();
+            while (s_MainThread.m_Posted.TryDequeue(out var work)) try { work.Item1(work.Item2); } catch (Exception e) { Debug.LogException(e); }
             Resume(0);
             s_Operations.RemoveAll(o => o.Poll());
             Each(m => m.lateUpdate, true);
@@ -328,10 +339,12 @@ namespace UnityEngine
             EngineHost.DestroyDue();
             s_Loop.RemoveAll(c => c.m_Destroyed);
             Input.EndFrame();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(outer);
         }
 
         internal static void Reset()
         {
+            s_MainThread.m_Posted.Clear();
             s_Loop.Clear();
             s_Routines.Clear();
             s_Invokes.Clear();
