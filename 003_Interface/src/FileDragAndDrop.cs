@@ -37,6 +37,7 @@ public class FileDragAndDrop : MonoBehaviour
         {
             trlib.PassPrefabBrowser(prefabBrowser);
         }
+        Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "helps"));
         Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "models"));
         Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "pictures"));
         Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "quizes"));
@@ -57,6 +58,7 @@ public class FileDragAndDrop : MonoBehaviour
     private void OnDisable()
     {
         UnityDragAndDropHook.UninstallHook();
+        UnityDragAndDropHook.OnDroppedFiles -= OnFiles;
     }
 
     public IEnumerator ThreadedLoad(List<string> aFiles, bool recursive = false)
@@ -142,7 +144,7 @@ public class FileDragAndDrop : MonoBehaviour
                     tex.LoadImage(picData);
                     ri2.texture = tex;
                     TagCloud tagsp = go.AddComponent<TagCloud>();
-                    tagsp.filePath = aFile;
+                    tagsp.filePath = Path.Combine(Application.streamingAssetsPath, "pictures", aFile.Substring(aFile.LastIndexOf(@"\") + 1));
                     tagsp.TryLoad();
                     UploadedFile uf = go.AddComponent<UploadedFile>();
                     uf.modelData = picData;
@@ -167,7 +169,7 @@ public class FileDragAndDrop : MonoBehaviour
                     video.renderMode = VideoRenderMode.RenderTexture;
                     video.targetTexture = renderTexture;
                     TagCloud tags = go2.AddComponent<TagCloud>();
-                    tags.filePath = aFile;
+                    tags.filePath = video.url;
                     tags.TryLoad();
                     UploadedFile uf2 = go2.AddComponent<UploadedFile>();
                     uf2.modelData = File.ReadAllBytes(aFile.Replace('\\', '/'));
@@ -190,7 +192,7 @@ public class FileDragAndDrop : MonoBehaviour
                     NAudioPlayer audio = go3.AddComponent<NAudioPlayer>();
                     audio.SetFilePath(soundPath);
                     TagCloud tags2 = go3.AddComponent<TagCloud>();
-                    tags2.filePath = aFile;
+                    tags2.filePath = soundPath;
                     tags2.TryLoad();
                     go3.AddComponent<RenameObject>();
                     prefabBrowser.AddGameObject(go3, pb_PrefabBrowser.LoadPanel.Sounds, soundPath);
@@ -391,7 +393,7 @@ public class FileDragAndDrop : MonoBehaviour
                 UploadedFile uf = go.AddComponent<UploadedFile>();
                 uf.modelData = fileData;
                 uf.fileName = fileName;
-                prefabBrowser.AddGameObject(go, pb_PrefabBrowser.LoadPanel.Pictures, Path.Combine(Application.streamingAssetsPath, "pictures"));
+                prefabBrowser.AddGameObject(go, pb_PrefabBrowser.LoadPanel.Pictures, Path.Combine(Application.streamingAssetsPath, "pictures", storedName));
                 go.transform.SetParent(paretnObject.transform, true);
                 break;
             case "mp4":
@@ -622,7 +624,7 @@ public class FileDragAndDrop : MonoBehaviour
     void ModLoader(string fileName, string modData)
     {
         Transform model = Instantiate<Transform>(paretnObject.transform.Find(fileName.Replace(".mod", "")), paretnObject.transform);
-        MeshFilter mf = model.GetComponentInChildren<MeshFilter>();
+        MeshFilter mf = model.GetComponentInChildren<MeshFilter>(true);
         Mesh m = mf.mesh;
         Vector3[] verts = m.vertices;
         List<string> lines = modData.Split('\n').ToList();

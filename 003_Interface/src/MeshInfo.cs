@@ -8,11 +8,6 @@ using UnityEngine;
 /// </summary>
 public class MeshInfo : MonoBehaviour
 {
-    /// <summary>
-    /// Handle prefab: a small collider object carrying a VertexEditor.
-    /// </summary>
-    public GameObject handlePrefab;
-
     private Mesh mesh;
 
     void Start()
@@ -27,7 +22,10 @@ public class MeshInfo : MonoBehaviour
             if (!handles.TryGetValue(vertices[i], out handle))
             {
                 // Handles live in the mesh's space, so their local position is the vertex position.
-                handle = Instantiate(handlePrefab, meshFilter.transform).GetComponent<VertexEditor>();
+                // A handle is a small box collider carrying a VertexEditor.
+                handle = new GameObject("Vertex", typeof(BoxCollider), typeof(VertexEditor)).GetComponent<VertexEditor>();
+                handle.transform.SetParent(meshFilter.transform, false);
+                handle.transform.localScale = Vector3.one * 0.05f;
                 handle.transform.localPosition = vertices[i];
                 handles.Add(vertices[i], handle);
             }

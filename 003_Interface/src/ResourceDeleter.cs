@@ -22,8 +22,9 @@ public class ResourceDeleter : MonoBehaviour
         {
             File.Delete(browserDragInstantiator.fullFilePath);
             Destroy(transform.parent.gameObject);
-            // The browser is reloaded after deletion so the removed file no longer appears in the
-            // list.
+            // The asset goes at once, and the browser is reloaded after deletion so the removed
+            // file no longer appears in the list.
+            DestroyImmediate(browserDragInstantiator.asset);
             pb_PrefabBrowser.instance.Reload();
         }
     }

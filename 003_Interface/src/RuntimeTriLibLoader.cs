@@ -16,6 +16,14 @@ public class RuntimeTriLibLoader : MonoBehaviour
 
     public void ModelFromURL(string url, bool modelEditor = false)
     {
+        StartCoroutine(NetworkManager.instance.GetFile(url, data =>
+        {
+            // The model editor edits the model under a wrapper of the same name that holds its vertex handles.
+            GameObject wrapper = modelEditor ? new GameObject(url) : null;
+            LoadFromMemory(data, url, wrapper);
+            if (modelEditor)
+                ModelEditorLogicManager.instance.currentModel = wrapper.AddComponent<MeshInfo>().gameObject;
+        }));
     }
 
     /// <summary>
@@ -64,6 +72,9 @@ public class RuntimeTriLibLoader : MonoBehaviour
             tc.TryLoad();
             ComponentAdder(gameObject);
             gameObject.AddComponent<RenameObject>();
+            UploadedFile uf = gameObject.AddComponent<UploadedFile>();
+            uf.modelData = data;
+            uf.fileName = filename;
             pb?.AddGameObject(gameObject, pb_PrefabBrowser.LoadPanel.Models, filename);
         }
     }

@@ -134,6 +134,8 @@ namespace GILES.Interface
 
 			foreach (var prefab in prefabs)
 			{
+				if(prefab.Key == null)
+					continue;
 				GameObject ob = null;
 				switch (prefab.Value)
 				{
@@ -159,6 +161,7 @@ namespace GILES.Interface
 
 				var button = ob.AddComponent<pb_PrefabBrowserItemButton>();
 				button.asset = prefab.Key;
+				button.fullFilePath = uploadedModels.ContainsKey(prefab.Key) ? filePaths[uploadedModels.Keys.ToList().IndexOf(prefab.Key)] : "";
 				button.Initialize(false);
 				button.onClick.AddListener(pb_Hierarchy.instance.RebuildInspector);
 				Instantiate(PrefabBrowserDeleteButton, button.transform);
@@ -174,10 +177,7 @@ namespace GILES.Interface
 			foreach (var asset in ab.GetAllAssetNames())
 				Debug.Log(asset);
 
-			// Clears the browser's own children, unlike ClearPanel, which clears the six category
-			// panels.
-			foreach (Transform child in transform)
-				Destroy(child.gameObject);
+			ClearPanel();
 			foreach (var prefab in prefabs)
 			{
 				GameObject ob = null;
@@ -205,6 +205,7 @@ namespace GILES.Interface
 
 				var button = ob.AddComponent<pb_PrefabBrowserItemButton>();
 				button.asset = prefab.Key;
+				button.fullFilePath = uploadedModels.ContainsKey(prefab.Key) ? filePaths[uploadedModels.Keys.ToList().IndexOf(prefab.Key)] : "";
 				button.Initialize(false);
 				button.onClick.AddListener(pb_Hierarchy.instance.RebuildInspector);
 				Instantiate(PrefabBrowserDeleteButton, button.transform);
@@ -219,12 +220,10 @@ namespace GILES.Interface
 			uploadedModels.Add(gobject, panel);
 			filePaths.Add(filePath);
 			ClearPanel();
-			var i = 0;
             foreach (var prefab in prefabs)
             {
 	            // Entries whose asset has been destroyed compare equal to null under Unity's
-	            // overloaded equality and get no button; i is still only advanced for drawn
-	            // entries.
+	            // overloaded equality and get no button.
 	            if(prefab.Key == null)
 		            continue;
             	
@@ -253,14 +252,11 @@ namespace GILES.Interface
 
 				var button = ob.AddComponent<pb_PrefabBrowserItemButton>();
 				button.asset = prefab.Key;
-				// filePaths only grows in AddGameObject, so indexing it by position assumes every
-				// entry in prefabs before this one also came through here; a Start, Reload or
-				// AddBundle entry earlier in the dictionary shifts the index onto the wrong path.
-				button.fullFilePath = filePaths[i];
+				// filePaths grows with uploadedModels, so an upload's path sits at its index there.
+				button.fullFilePath = uploadedModels.ContainsKey(prefab.Key) ? filePaths[uploadedModels.Keys.ToList().IndexOf(prefab.Key)] : "";
 				button.Initialize(false);
 				button.onClick.AddListener(pb_Hierarchy.instance.RebuildInspector);
 				Instantiate(PrefabBrowserDeleteButton, button.transform);
-				i++;
             }
 		}
 		
@@ -350,8 +346,7 @@ namespace GILES.Interface
 			foreach (Transform child in Models.transform)
 			{
 				// The name test runs first, so TagCloud is only read when the name does not match
-				// and the filter is not empty; an asset without a TagCloud then makes GetComponent
-				// return null.
+				// and the filter is not empty; only built-in and bundle assets (Unknown) have none.
 				child.gameObject.SetActive((child.GetComponent<pb_PrefabBrowserItemButton>().asset.name.ToLower().Contains(value) || emptyValue || child.GetComponent<pb_PrefabBrowserItemButton>().asset.GetComponent<TagCloud>().SearchHelp(value)));
 			}
 
@@ -382,7 +377,7 @@ namespace GILES.Interface
 
 			foreach (Transform child in Unknown.transform)
 			{
-				child.gameObject.SetActive((child.GetComponent<pb_PrefabBrowserItemButton>().asset.name.ToLower().Contains(value) || emptyValue || child.GetComponent<pb_PrefabBrowserItemButton>().asset.GetComponent<TagCloud>().SearchHelp(value)));
+				child.gameObject.SetActive((child.GetComponent<pb_PrefabBrowserItemButton>().asset.name.ToLower().Contains(value) || emptyValue || child.GetComponent<pb_PrefabBrowserItemButton>().asset.TryGetComponent(out TagCloud tags) && tags.SearchHelp(value)));
 			}
 
 			StartCoroutine(RefreshPanel());
