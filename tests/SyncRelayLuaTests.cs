@@ -47,7 +47,7 @@ public class SyncRelayLuaTests : EngineTest
         EngineHost.Step();
         Assert.True(Logged("wss started: True"));
 
-        Assert.True(EngineHost.RunUntil(() => { Thread.Sleep(5); return Logged("WS client received message: Msg recieved!"); }, 2000));
+        Assert.True(EngineHost.RunUntil(() => { Thread.Sleep(5); return Logged("WS client received message: Msg recieved!"); }, 2000), string.Join("\n", EngineHost.Log));
         Assert.True(hidden);
         var sent = (byte[])typeof(WebSocketDemo).GetField("sendByteArray", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
         Assert.Equal("\u0004Cube", Encoding.Latin1.GetString(sent, 0, 5));
