@@ -46,6 +46,10 @@ public class SyncRelayLuaTests : EngineTest
         client.FillSyncList();
         EngineHost.Step();
         Assert.True(Logged("wss started: True"));
+        // websocket-sharp on .NET drops a session whose first message arrives while the server is still
+        // opening it (Action.BeginInvoke is not supported here), so the first send waits for that.
+        Assert.True(SpinWait.SpinUntil(() => Logged("WS connected!"), 5000));
+        Thread.Sleep(200);
 
         Assert.True(EngineHost.RunUntil(() => { Thread.Sleep(5); return Logged("WS client received message: Msg recieved!"); }, 2000), string.Join("\n", EngineHost.Log));
         Assert.True(hidden);
