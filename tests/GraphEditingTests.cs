@@ -98,7 +98,6 @@ public class GraphEditingTests : EngineTest
                 Node<QuizAction>(1, 1, n => n.selector = C<Dropdown>(n)),
                 Node<LedAction>(1, 1, n => n.drop = Drop(n, 4, "OnSelectionChanged")) };
         });
-        menu.onValueChanged.AddListener(i => ctl.AddAction(ctl.actionPrefabs[i - 1]));
         var stage = C<Button>(canvas, 500, 840);
         var toggle = stage.gameObject.AddComponent<pb_StageManagerButton>();
         toggle.window = group;
@@ -186,6 +185,8 @@ public class GraphEditingTests : EngineTest
         EngineHost.Step();
         Assert.Equal(0.9f, content.localScale.x, 3);
         Assert.Equal(new[] { count.inPuts[0].name, wait.inPuts[1].name }, Reached(start));
+        AddNode(2);
+        Assert.Equal(2, Nodes<CountdownAction>().Length);
     }
 
     [Fact]

@@ -105,6 +105,7 @@ public class ScenarioRunTests : EngineTest
         Chain(start, early, finish); Chain(start, Add<DeactivateAction>(1, 1), early);
         int reached = 0;
         ctl.OnTrigger += id => reached += id == finish.inPuts[0].name ? 1 : 0;
+        Pick(obj.TriggerSelection, part); Step(60);
         start.Play(); Step(60);
         Assert.True(ConveyorBeltManager.instance.started);
         Assert.Equal(Color.gray, early.statusImg.color);
@@ -115,6 +116,7 @@ public class ScenarioRunTests : EngineTest
         var t = LastTraining();
         Assert.True(t.Success); Assert.Equal(0f, t.HandTrackingPercent);
         Assert.Equal(new[] { "MoveAction", "CountdownAction", "PositionAction", "WaiterAction", "FinishAction" }, t.Actions.Select(a => a.actionType));
+        Assert.Equal(1.33f, t.Actions[2].timeSpent, 2);
         ctl.Trigger(pos.outPuts[0].name); Assert.Equal(1, reached);
         ctl.Trigger(count.outPuts[0].name); Assert.Equal(2, reached);
     }
@@ -236,7 +238,7 @@ public class ScenarioRunTests : EngineTest
         var sound = Add<SoundAction>(1, 1);
         var voice = Add<VoiceAction>(1, 1);
         led.OnSelectionChanged(1); sound.OnToggleChanged(true); voice.OnTextEditFinished("Hello there");
-        Chain(start, led, Add<QuizAction>(1, 2), Countdown("0"), sound, Finish()); Chain(start, voice);
+        Chain(start, led, Add<QuizAction>(1, 2), voice, Countdown("0"), sound, Finish());
         start.Play(); Step();
         Assert.Same(leds.Green, leds.leds[1].GetComponent<MeshRenderer>().sharedMaterial);
         yes.isOn = true; submit.onClick.Invoke(); Step(2);

@@ -10,7 +10,8 @@ using UnityEngine.UI;
 /// <summary>
 /// Base of every node of the scenario graph. Its ports are GameObjects whose names are their ids;
 /// the node reacts to Controller.OnTrigger for its own inputs and fires its outputs through the
-/// Controller. A node counts as running from its first trigger until it fires an output.
+/// Controller. A node counts as running from its first trigger while a level runs until it fires
+/// an output.
 /// </summary>
 public class ActionObject : MonoBehaviour, ISerializable
 {
@@ -89,7 +90,7 @@ public class ActionObject : MonoBehaviour, ISerializable
 
     public virtual void Triggered(string id)
     {
-        if (!running)
+        if (!running && LevelRuns())
         {
             running = true;
             startTime = Time.time;
@@ -113,12 +114,17 @@ public class ActionObject : MonoBehaviour, ISerializable
         if (running)
         {
             StopRunning();
-            if (FindObjectsOfType<FinishAction>().Any(f => f.IsCounting))
+            if (LevelRuns())
             {
                 pb_MonoBehaviourSingleton<SavedUser>.instance.ActionCompleted(action, Time.time - startTime);
             }
         }
         Controller.Instance.Trigger(outputId);
+    }
+
+    private static bool LevelRuns()
+    {
+        return FindObjectsOfType<FinishAction>().Any(f => f.IsCounting);
     }
 
     private void StopRunning()

@@ -309,6 +309,15 @@ public class Controller : MonoBehaviour, ISerializable {
         actions = new Dictionary<string, ActionObject>();
     }
 
+    void Start() {
+        // The add-node menu's first entry is its "+" label: entry i adds actionPrefabs[i - 1], and the
+        // menu goes back to the label so the same node type can be chosen again.
+        AddNodeDropdown.onValueChanged.AddListener(i => {
+            AddAction(actionPrefabs[i - 1]);
+            AddNodeDropdown.SetValueWithoutNotify(0);
+        });
+    }
+
     public void OnStageManagerToggle() {
         AddAction(actionPrefabs[0]);
     }

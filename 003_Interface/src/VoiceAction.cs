@@ -101,6 +101,11 @@ public class VoiceAction : ActionObject, ISerializable
         once = true;
         base.Triggered(id);
         VoiceTTS.Speak(textToSpeak, selectedLanguage);
+        if (once)
+        {
+            once = false;
+            TriggerNow();
+        }
     }
 
     public void TriggerNow()
