@@ -138,6 +138,11 @@ public class LevelsTests : EngineTest
         Assert.True(spawner.NextSpawnIsPOI);
         Assert.StartsWith("Place the new point of interest", popup.textUi.text);
         Assert.Same(pb_Selection.activeGameObject.transform.GetChild(0), spawner.SpawnParent);
+        var entry = Make("Entry", null, typeof(pb_PrefabBrowserItemButton)).GetComponent<pb_PrefabBrowserItemButton>();
+        entry.asset = Make("Pump");
+        entry.Instantiate();
+        Assert.Same(spawner.SpawnParent, pb_Selection.activeGameObject.transform.parent);
+        Assert.False(spawner.NextSpawnIsPOI);
 
         var wrench = Make("Wrench");
         var tools = Add<ToolPositioner>("Tools", t => t.tools = new[] { wrench });

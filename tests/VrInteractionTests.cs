@@ -100,9 +100,11 @@ public class VrInteractionTests : EngineTest
 		P(false, V(0, 1, 1.02f), 30);
 		Holds(r, null);
 		Step(40);
+		t.attachmentFlags &= ~AF.SnapOnAttach;
 		P(true, held, 1);
 		P(false, V(3, 0, 0), 1);
 		Holds(l, part);
+		Is(held, part.transform.position);
 		Assert.Equal(1, dropped);
 		P(true, V(-0.5f, 1, 1), 2, G.Five);
 		Is(held, part.transform.position);

@@ -143,7 +143,7 @@ public class HackedHand : Hand {
     }
     /// <summary>
     /// On release: starts a one-second grab cooldown, plays a per-part sound, and, when returnItem
-    /// is set, puts the object back at its pickup pose.
+    /// is set and the other hand is not taking it over, puts the object back at its pickup pose.
     /// </summary>
     public override void DetachObject(GameObject objectToDetach, bool restoreOriginalParent = true) {
         flyIn = 0;
@@ -186,7 +186,7 @@ public class HackedHand : Hand {
             }
             onDetachObject.Invoke();
         }
-        if (returnItem) {
+        if (returnItem && !(otherHand && (otherHand as HackedHand).HandExchange)) {
             if (objectStart != default) {
                 // The pickup pose is used only when both position and rotation were recorded, i.e.
                 // not left at default.

@@ -28,6 +28,13 @@ public class SpawningPOI : pb_MonoBehaviourSingleton<SpawningPOI>
     {
         // Points the browser button at the POI prefab, so Instantiate spawns it.
         GetComponent<pb_PrefabBrowserItemButton>().asset = POIPrefab;
+        // The next object spawned after a POI goes under the POI's first child, once.
+        pb_Scene.instance.OnObjectInstantiated += go =>
+        {
+            if (NextSpawnIsPOI)
+                go.transform.SetParent(SpawnParent);
+            NextSpawnIsPOI = false;
+        };
     }
 
 }

@@ -12,6 +12,8 @@ namespace GILES
         public string currentLevelName = "";
         public bool editingTools { get; private set; }
         public bool editingEnvironment { get; private set; }
+        // Told of each object the prefab browser spawns into the level.
+        public System.Action<GameObject> OnObjectInstantiated;
 
         private GameObject[] tools = new GameObject[0];
         // Tool poses relative to this level root, by tool name.

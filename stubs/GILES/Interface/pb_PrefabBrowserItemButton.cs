@@ -44,6 +44,7 @@ namespace GILES.Interface
             GameObject go = UnityEngine.Object.Instantiate(asset, pb_Scene.instance.transform);
             go.SetActive(true);
             pb_Selection.SetSelection(go);
+            pb_Scene.instance.OnObjectInstantiated?.Invoke(go);
         }
     }
 }
