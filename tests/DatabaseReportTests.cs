@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using System.Runtime.Serialization.Formatters.Binary;
+using StandIns;
 using UnityEngine;
 using ViveHandTracking;
 using Xunit;
@@ -30,7 +30,8 @@ public class DatabaseReportTests : EngineTest
     [Fact]
     public void PrintsTheUsersAndTrainingsThatTheGameWrote()
     {
-        var users = UsersTests.Scene(DataPath, "anna", "bella");
+        var cms = CmsServer.Start(0, Directory.CreateTempSubdirectory("cms").FullName);
+        var users = UsersTests.Scene(cms, "anna", "bella");
         var hands = Make("Hands", null, typeof(GestureProvider), typeof(HandStatistics)).GetComponent<GestureProvider>();
         UsersTests.Login(users, "anna", "annapw");
         UsersTests.Play("Engine", () =>
@@ -46,6 +47,8 @@ public class DatabaseReportTests : EngineTest
         }, true, 12.5f);
         // Ends before the first hand sample: no hand line.
         UsersTests.Play("Brakes", null, false, 3f);
+        UsersTests.Login(users, "bella", "bellapw");
+        cms.Stop();
 
         string report = RunReport(Path.Combine(DataPath, "Database.bin")).Replace("\r", "");
 

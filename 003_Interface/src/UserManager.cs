@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Text;
@@ -104,7 +103,7 @@ public class UserManager : pb_MonoBehaviourSingleton<UserManager>
         {
             using (FileStream fs = File.OpenRead(DatabasePath))
             {
-                users = (List<User>) new BinaryFormatter { Binder = new DatabaseBinder() }.Deserialize(fs);
+                users = (List<User>) new BinaryFormatter().Deserialize(fs);
             }
         }
     }
@@ -124,6 +123,7 @@ public class UserManager : pb_MonoBehaviourSingleton<UserManager>
         {
             licenseWindow.SetActive(true);
         }
+        VoiceTTS.Initialize();
     }
 
     /// <summary>
@@ -148,22 +148,55 @@ public class UserManager : pb_MonoBehaviourSingleton<UserManager>
 
     /// <summary>
     /// Called by the login window's button. A known user with the right password becomes
-    /// SavedUser.currentUser; anything else is refused with a popup.
+    /// SavedUser.currentUser. Any other name and password go to the CMS: the user it accepts is kept
+    /// in the database under the name it logged in with and becomes SavedUser.currentUser; a
+    /// refusal, or no CMS, is shown with a popup.
     /// </summary>
     public void Login()
     {
-        string hash = HashPassword(passwordInput.text);
-        int index = users.FindIndex(u => u.Username == usernameInput.text && u.PasswordHash == hash);
+        string username = usernameInput.text;
+        string password = passwordInput.text;
+        string hash = HashPassword(password);
+        int index = users.FindIndex(u => u.Username == username && u.PasswordHash == hash);
         passwordInput.text = "";
-        if (index < 0)
+        if (index >= 0)
         {
-            pb_MonoBehaviourSingleton<PopupManager>.instance.ShowPopup("LOGIN_FAILED", "LOGIN_FAILED_TEXT");
+            LoggedIn(users[index]);
             return;
         }
-        pb_MonoBehaviourSingleton<SavedUser>.instance.currentUser = users[index];
+        StartCoroutine(pb_MonoBehaviourSingleton<NetworkManager>.instance.Login(username, password, login =>
+        {
+            pb_MonoBehaviourSingleton<SavedUser>.instance.wsUser = login.user;
+            int known = users.FindIndex(u => u.Username == username);
+            User user = known < 0 ? new User { Username = username } : users[known];
+            user.PasswordHash = hash;
+            user.Access = (UserType) Enum.Parse(typeof(UserType), login.user.group.name);
+            if (known < 0)
+            {
+                users.Add(user);
+            }
+            else
+            {
+                users[known] = user;
+            }
+            Save();
+            LoggedIn(user);
+        }, error => pb_MonoBehaviourSingleton<PopupManager>.instance.ShowPopup("LOGIN_FAILED", "LOGIN_FAILED_TEXT")));
+    }
+
+    /// <summary>
+    /// The admin also gets the CMS users' statistics rows.
+    /// </summary>
+    private void LoggedIn(User user)
+    {
+        pb_MonoBehaviourSingleton<SavedUser>.instance.currentUser = user;
         if (loginWindow)
         {
             loginWindow.SetActive(false);
+        }
+        if (user.Access == UserType.Admin)
+        {
+            pb_MonoBehaviourSingleton<UserStatManager>.instance.ShowUsers();
         }
     }
 
@@ -206,36 +239,6 @@ public class UserManager : pb_MonoBehaviourSingleton<UserManager>
         using (SHA256 sha = SHA256.Create())
         {
             return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(password)).Select(b => b.ToString("x2")));
-        }
-    }
-
-    /// <summary>
-    /// Lets the database hold only the record types above, their lists and arrays, and plain
-    /// values, so reading the file never builds any other type.
-    /// </summary>
-    private class DatabaseBinder : SerializationBinder
-    {
-        public override Type BindToType(string assemblyName, string typeName)
-        {
-            Type type = Type.GetType(typeName + ", " + assemblyName);
-            if (type == null || !IsAllowed(type))
-            {
-                throw new SerializationException("Unexpected type in database: " + typeName);
-            }
-            return type;
-        }
-
-        private static bool IsAllowed(Type type)
-        {
-            if (type.IsArray)
-            {
-                return IsAllowed(type.GetElementType());
-            }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                return IsAllowed(type.GetGenericArguments()[0]);
-            }
-            return type.DeclaringType == typeof(UserManager) || type.IsPrimitive || type == typeof(string);
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GILES;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Shows one user's records in the statistics window: per training name and per quiz name how
@@ -32,6 +33,26 @@ public class UserStatManager : pb_MonoBehaviourSingleton<UserStatManager>
     }
 
     public GameObject statWindow;
+    /// <summary>
+    /// A row: a Text with OpenUserStatWindow, clicked through its Button.
+    /// </summary>
+    public GameObject userRowPrefab;
+    public Transform userRows;
+
+    /// <summary>
+    /// One row per CMS user, holding the name the user logs in with, under which UserManager keeps
+    /// that user.
+    /// </summary>
+    public void ShowUsers()
+    {
+        StartCoroutine(pb_MonoBehaviourSingleton<NetworkManager>.instance.GetAllUserWOAdmin(list =>
+        {
+            foreach (var user in list.users)
+            {
+                Instantiate(userRowPrefab, userRows).GetComponent<Text>().text = user.email;
+            }
+        }));
+    }
 
     public void ShowStats(UserManager.User user)
     {
