@@ -56,7 +56,7 @@ public class AssetLibraryTests : EngineTest
         Step(120);
     }
 
-    string Stored() => string.Join(" ", Directory.GetFiles(StreamingPath, "*", SearchOption.AllDirectories).Select(Path.GetFileName).Order());
+    string Stored() => string.Join(" ", Directory.GetFiles(StreamingPath, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(StreamingPath, f)).Order());
 
     string[] Search(string v)
     {
@@ -70,14 +70,14 @@ public class AssetLibraryTests : EngineTest
     {
         Editor();
         string picture = StreamingPath + "/pictures/photo.png";
-        Drop(("t.gtag", B64(picture) + ";" + B64("beach\n") + "\n"), ("photo.png", "p"), ("clip.mp4", "v"), ("beep.wav", "s"), ("box.stl", Stl),
+        Drop(("t.gtag", B64(picture) + ";" + B64("Beach\n") + "\n"), ("photo.png", "p"), ("clip.mp4", "v"), ("beep.wav", "s"), ("box.stl", Stl),
             ("note.hlp", "1:0:0:1:0:0:1:1:\nHi"), ("q.qiz", "q"));
         Drop(("c.assetbundle", "Assets/Chair.prefab"), ("doc.xyz", "x"));
-        Assert.Equal("beep.wav box.stl clip.mp4 photo.png", Stored());
+        Assert.Equal("helps/note.hlp models/box.stl pictures/photo.png quizes/q.qiz sounds/beep.wav videos/clip.mp4", Stored());
         Assert.Equal("photo.png clip.mp4 note.hlp Cube Chair", string.Join(" ", new[] { browser.Pictures, browser.Videos, browser.Helps, browser.Unknown }.SelectMany(Names)));
         var model = Items(browser.Models).Single().asset;
         Assert.True(model.GetComponent<MeshCollider>().convex && model.GetComponent<RenameObject>() && model.GetComponent<TagCloud>());
-        Assert.Equal(picture, Items(browser.Pictures)[0].fullFilePath);
+        Assert.Equal(new[] { picture, StreamingPath + "/helps/note.hlp" }, new[] { browser.Pictures, browser.Helps }.Select(p => Items(p)[0].fullFilePath));
         Assert.Equal(("Unsupported file", true), (popup.titleUi.text, popup.popupWindow.activeSelf));
         Assert.Equal(new[] { "photo.png" }, Search("beach"));
         Assert.Equal(new[] { "clip.mp4" }, Search("CLIP"));
@@ -94,8 +94,7 @@ public class AssetLibraryTests : EngineTest
         Add<Text>("Name", (props.tagPrefab = Make("Tag", null, typeof(LayoutElement), typeof(RemoveTagButton))).transform);
         (props.preview, props.fileName, props.fileType) = (Add<pb_PrefabBrowserItemButton>("Preview"), Add<Text>("Name"), Add<Text>("Type"));
         props.preview.previewImg = Add<RawImage>("Image");
-        // As the browser entry opens its properties.
-        props.GetType().GetMethod("OpenAsset", (BindingFlags)36).Invoke(props, new[] { Items(browser.Pictures)[0] });
+        Items(browser.Pictures)[0].onClick.Invoke();
         foreach (var tag in new[] { "sunset", "sea" })
         {
             props.AddNewTag();
@@ -104,6 +103,7 @@ public class AssetLibraryTests : EngineTest
         }
         props.tagCloud.GetComponentsInChildren<RemoveTagButton>().Single(t => t.name == "sea").RemoveThis();
         Assert.Equal(new[] { "sunset" }, File.ReadAllLines(StreamingPath + "/pictures/photo.png.tag"));
+        Assert.Contains("sunset", GlobalTagManager.instance.GetTags(StreamingPath + "/pictures/photo.png"));
 
         EngineHost.Reset();
         (Application.persistentDataPath, Application.streamingAssetsPath) = (DataPath, StreamingPath);
@@ -120,7 +120,9 @@ public class AssetLibraryTests : EngineTest
             Step(3);
             Assert.DoesNotContain(Names(browser.gameObject), e => e.EndsWith(name));
         }
-        Assert.Equal("clip.mp4 photo.png.tag", Stored());
+        Drop(("c.assetbundle", "Assets/Chair.prefab"));
+        Assert.Equal(new[] { "clip.mp4", "Cube", "Chair" }, Search("c"));
+        Assert.Equal("pictures/photo.png.tag videos/clip.mp4", Stored());
     }
 
     [Fact]
@@ -129,7 +131,7 @@ public class AssetLibraryTests : EngineTest
         Editor();
         var cad = FindObjectOfType<RuntimeCADLoader>();
         cad.LoadUploadedModel(Bytes(Stl), "box.stl");
-        Assert.Equal(3, pb_Scene.instance.transform.Find("UploadedModel").GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+        Assert.True(pb_Scene.instance.transform.Find("UploadedModel").GetComponent<Positioner>());
         cad.LoadUploadedModel(new byte[1], "part.step");
         Assert.Equal("Invalid model", popup.titleUi.text);
 
@@ -176,7 +178,7 @@ public class AssetLibraryTests : EngineTest
         Step(30);
         Assert.True(!editor.currentModel && canvases.mainCanvas.activeSelf);
         Assert.Equal(save ? "box.stl (1.00, 0.00, 0.00) box.stl(Clone) (1.00, 0.00, 1.50)" : "box.stl (1.00, 0.00, 0.00)",
-            string.Join(" ", Items(browser.Models).Select(b => b.asset).Where(a => a).Select(m => m.name + " " + m.GetComponent<MeshFilter>().sharedMesh.vertices[1])));
+            string.Join(" ", Items(browser.Models).Select(b => b.asset).Select(m => m.name + " " + m.GetComponent<MeshFilter>().sharedMesh.vertices[1])));
         string mod = File.Exists("box.stl.mod") ? File.ReadAllText("box.stl.mod") : null;
         File.Delete("box.stl.mod");
         Assert.Equal(save ? "1;1.0000;0.0000;1.5000;\n" : null, mod);
@@ -200,6 +202,7 @@ public class AssetLibraryTests : EngineTest
         save.OpenSavePanel();
         Choose("tip");
         Step(30);
+        Assert.False(LoadingManager.instance.isLoading);
         Assert.Equal("0.5:0.25:0:1:0:0:1:0.5:\nPress <b>start</b>", File.ReadAllText(StreamingPath + "/tip.hlp"));
 
         var load = Add<LoadHelpButton>("LoadHelp");

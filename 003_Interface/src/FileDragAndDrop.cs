@@ -289,6 +289,9 @@ public class FileDragAndDrop : MonoBehaviour
                     ModLoader(aFile.Substring(aFile.LastIndexOf(@"\") + 1), File.ReadAllText(aFile));
                     break;
                 case "hlp":
+                    string helpPath = Path.Combine(Application.streamingAssetsPath, "helps", aFile.Substring(aFile.LastIndexOf(@"\") + 1));
+                    if (!File.Exists(helpPath))
+                        File.Copy(aFile, helpPath);
                     GameObject go4 = new GameObject(aFile.Substring(aFile.LastIndexOf(@"\") + 1));
                     TextMeshPro tmp = go4.AddComponent<TextMeshPro>();
                     string helpdata = File.ReadAllText(aFile);
@@ -303,12 +306,12 @@ public class FileDragAndDrop : MonoBehaviour
                     MeshRenderer mr = go4.GetComponent<MeshRenderer>();
                     GameObject background = new GameObject("BG");
                     background.transform.SetParent(go4.transform);
-                    StartCoroutine(ResizeHelpBG(mr, background, aFile));
+                    StartCoroutine(ResizeHelpBG(mr, background, helpPath));
                     Graphic graphic = background.AddComponent<Image>();
                     graphic.material = GameObject.Find("ReferenceHelpUI").GetComponent<ReferenceSaver>().ReferenceV2 as Material;
                     graphic.color = textColor;
                     TagCloud tags3 = go4.AddComponent<TagCloud>();
-                    tags3.filePath = aFile;
+                    tags3.filePath = helpPath;
                     tags3.TryLoad();
                     UploadedFile uf3 = go4.AddComponent<UploadedFile>();
                     uf3.modelData = System.Text.Encoding.UTF8.GetBytes(helpdata);
@@ -321,6 +324,8 @@ public class FileDragAndDrop : MonoBehaviour
                     break;
                 case "qiz":
                     GameObject quiz = new GameObject(aFile.Substring(aFile.LastIndexOf(@"\") + 1));
+                    if (!File.Exists(Path.Combine(Application.streamingAssetsPath, "quizes", quiz.name)))
+                        File.Copy(aFile, Path.Combine(Application.streamingAssetsPath, "quizes", quiz.name));
                     string quizdata = File.ReadAllText(aFile);
                     quiz.transform.SetParent(paretnObject.transform);
                     UploadedFile uf4 = quiz.AddComponent<UploadedFile>();

@@ -18,9 +18,9 @@ public class RuntimeTriLibLoader : MonoBehaviour
     {
         StartCoroutine(NetworkManager.instance.GetFile(url, data =>
         {
-            // The model editor edits the model under a wrapper of the same name that holds its vertex handles.
+            // The model editor edits the model, kept out of the browser, under a wrapper of the same name that holds its vertex handles.
             GameObject wrapper = modelEditor ? new GameObject(url) : null;
-            LoadFromMemory(data, url, wrapper);
+            LoadFromMemory(data, url, wrapper, false, !modelEditor);
             if (modelEditor)
                 ModelEditorLogicManager.instance.currentModel = wrapper.AddComponent<MeshInfo>().gameObject;
         }));
@@ -28,9 +28,9 @@ public class RuntimeTriLibLoader : MonoBehaviour
 
     /// <summary>
     /// Loads a model through TriLib under the scene root, or under wrapper if one is given; load
-    /// errors are shown in a popup.
+    /// errors are shown in a popup. The model goes into the prefab browser unless toBrowser is false.
     /// </summary>
-    public void LoadFromMemory(byte[] data, string filename, GameObject wrapper = null, bool singleModel = false)
+    public void LoadFromMemory(byte[] data, string filename, GameObject wrapper = null, bool singleModel = false, bool toBrowser = true)
     {
         GameObject parent = pb_Scene.instance.gameObject;
         
@@ -75,7 +75,8 @@ public class RuntimeTriLibLoader : MonoBehaviour
             UploadedFile uf = gameObject.AddComponent<UploadedFile>();
             uf.modelData = data;
             uf.fileName = filename;
-            pb?.AddGameObject(gameObject, pb_PrefabBrowser.LoadPanel.Models, filename);
+            if (toBrowser)
+                pb?.AddGameObject(gameObject, pb_PrefabBrowser.LoadPanel.Models, filename);
         }
     }
 

@@ -36,8 +36,8 @@ public class SaveHelpButton : pb_ToolbarButton
         File.WriteAllText(path + (path.EndsWith(".hlp") ? "" : ".hlp"), fgc.r + ":" + fgc.g + ":" + fgc.b + ":" + fgc.a + ":" + bgc.r + ":" + bgc.g + ":" + bgc.b + ":" + bgc.a + ":\n" + inField.text);
         
         // The saved file is fed through the drag-and-drop handler so it loads just like a dropped
-        // file; (-1,-1) is passed as the drop point.
-        UnityEngine.Object.FindObjectOfType<FileDragAndDrop>().OnFiles(new System.Collections.Generic.List<string>() { path + (path.EndsWith(".hlp") ? "" : ".hlp") }, new B83.Win32.POINT(-1, -1));
+        // file; it passes a drop point, as (-1,-1) marks the start-up load, whose loading ThreadedLoad ends.
+        UnityEngine.Object.FindObjectOfType<FileDragAndDrop>().OnFiles(new System.Collections.Generic.List<string>() { path + (path.EndsWith(".hlp") ? "" : ".hlp") }, new B83.Win32.POINT(1, 1));
     }
 
     string TimeStamp()

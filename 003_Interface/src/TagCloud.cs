@@ -12,8 +12,10 @@ public class TagCloud : MonoBehaviour
 
     public void Save()
     {
-        // Writes one tag per line to filePath plus ".tag".
+        // Writes one tag per line to filePath plus ".tag", and hands the tags to GlobalTagManager
+        // under the key TryLoad reads back.
         File.WriteAllLines(filePath + ".tag", tags);
+        pb_MonoBehaviourSingleton<GlobalTagManager>.instance.Save(filePath, tags);
     }
     public bool SearchHelp(string value)
     {
@@ -22,8 +24,8 @@ public class TagCloud : MonoBehaviour
             TryLoad();
         foreach (var tag in tags)
         {
-            // Substring match, case-sensitive.
-            if (tag.Contains(value))
+            // Substring match ignoring case: the browser's search hands in a lower-cased value.
+            if (tag.ToLower().Contains(value))
                 return true;
         }
         return false;

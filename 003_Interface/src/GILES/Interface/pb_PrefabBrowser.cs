@@ -87,8 +87,9 @@ namespace GILES.Interface
 				var button = ob.AddComponent<pb_PrefabBrowserItemButton>();
 				button.asset = prefab.Key;
 				button.Initialize(false);
-				// Every entry refreshes the inspector when clicked.
+				// Every entry refreshes the inspector and opens its properties when clicked.
 				button.onClick.AddListener(pb_Hierarchy.instance.RebuildInspector);
+				button.onClick.AddListener(() => { PropertiesHelper.instance.OpenAsset(button); button.forceRender = true; });
 				Instantiate(PrefabBrowserDeleteButton, button.transform);
 			}
 
@@ -164,6 +165,7 @@ namespace GILES.Interface
 				button.fullFilePath = uploadedModels.ContainsKey(prefab.Key) ? filePaths[uploadedModels.Keys.ToList().IndexOf(prefab.Key)] : "";
 				button.Initialize(false);
 				button.onClick.AddListener(pb_Hierarchy.instance.RebuildInspector);
+				button.onClick.AddListener(() => { PropertiesHelper.instance.OpenAsset(button); button.forceRender = true; });
 				Instantiate(PrefabBrowserDeleteButton, button.transform);
 			}
 		}
@@ -180,6 +182,8 @@ namespace GILES.Interface
 			ClearPanel();
 			foreach (var prefab in prefabs)
 			{
+				if(prefab.Key == null)
+					continue;
 				GameObject ob = null;
 				switch (prefab.Value)
 				{
@@ -208,6 +212,7 @@ namespace GILES.Interface
 				button.fullFilePath = uploadedModels.ContainsKey(prefab.Key) ? filePaths[uploadedModels.Keys.ToList().IndexOf(prefab.Key)] : "";
 				button.Initialize(false);
 				button.onClick.AddListener(pb_Hierarchy.instance.RebuildInspector);
+				button.onClick.AddListener(() => { PropertiesHelper.instance.OpenAsset(button); button.forceRender = true; });
 				Instantiate(PrefabBrowserDeleteButton, button.transform);
 			}
 		}
@@ -256,6 +261,7 @@ namespace GILES.Interface
 				button.fullFilePath = uploadedModels.ContainsKey(prefab.Key) ? filePaths[uploadedModels.Keys.ToList().IndexOf(prefab.Key)] : "";
 				button.Initialize(false);
 				button.onClick.AddListener(pb_Hierarchy.instance.RebuildInspector);
+				button.onClick.AddListener(() => { PropertiesHelper.instance.OpenAsset(button); button.forceRender = true; });
 				Instantiate(PrefabBrowserDeleteButton, button.transform);
             }
 		}
