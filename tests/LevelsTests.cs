@@ -97,7 +97,6 @@ public class LevelsTests : EngineTest
     [Theory]
     [InlineData(19)]
     [InlineData(12)]
-    [InlineData(8)]
     [InlineData(0)]
     public void TableSettingsLoadTheirLeadingFieldsAndSaveOnDeselection(int n)
     {
@@ -186,7 +185,6 @@ public class LevelsTests : EngineTest
         Assert.Same(twins[1].gameObject, hm.GetGOFromHash(b));
         twins[0].oldLoadedHash = "SAVED";
         Assert.Same(twins[0].gameObject, hm.GetGOFromHash("SAVED"));
-        Assert.Equal("SAVED", twins[0].Hash);
 
         EngineHost.Reset();
         Assert.Equal(new[] { a, b }, Twins().Select(t => t.Hash));

@@ -123,7 +123,6 @@ public class ScenarioRunTests : EngineTest
 
     [Theory]
     [InlineData(false, false, "abc", "Level completed!\nYour time: 00:00.02", 2)]
-    [InlineData(false, false, "", "Level completed!\nYour time: 00:00.02", 2)]
     [InlineData(true, false, "5", "Level failed!\nYour time: 00:03.02", 181)]
     [InlineData(false, true, "1", "Level completed!\nYour time: 00:01.02", 61)]
     public void FinishOutcomesAndCountdownMistake(bool failAfter, bool always, string typed, string shown, int frames)

@@ -61,6 +61,7 @@ public class SyncRelayLuaTests : EngineTest
         using var b = new ClientWebSocket();
         await a.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/sync"), default);
         await b.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/sync"), default);
+        Thread.Sleep(200);
         Assert.Equal("responsePlayerNum=0", await Ask(a, "requestPlayerNum"));
         Assert.Equal("responsePlayerNum=1", await Ask(b, "requestPlayerNum"));
         Assert.Equal("nice!", await Ask(b, "dummy thicc"));
