@@ -15,7 +15,7 @@ namespace AForge.Math
 
     public struct Matrix3x3
     {
-        public float V00, V01, V02, V10, V11, V12, V20, V21, V22;
+        public float V02, V10, V11, V12, V22;
 
         // The matrix is taken as Ry(yaw) * Rx(pitch) * Rz(roll); angles are in radians.
         public void ExtractYawPitchRoll(out float yaw, out float pitch, out float roll)

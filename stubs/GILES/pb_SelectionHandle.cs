@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace GILES
 {
-    public enum Tool { None, Position, Rotate, Scale }
+    public enum Tool { None, Position }
 
     public class pb_SelectionHandle : pb_MonoBehaviourSingleton<pb_SelectionHandle>
     {

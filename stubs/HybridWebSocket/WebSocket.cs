@@ -9,7 +9,7 @@ namespace HybridWebSocket
 {
     public enum WebSocketState { Connecting, Open, Closing, Closed }
 
-    public enum WebSocketCloseCode { Normal = 1000, Away = 1001, Abnormal = 1006 }
+    public enum WebSocketCloseCode { Normal = 1000, Abnormal = 1006 }
 
     public delegate void WebSocketOpenEventHandler();
     public delegate void WebSocketMessageEventHandler(byte[] data);

@@ -15,8 +15,6 @@ namespace NAudio.Wave
 
         public PlaybackState PlaybackState { get; private set; }
 
-        public float Volume { get; set; } = 1f;
-
         public void Init(IWaveProvider waveProvider)
         {
             provider = waveProvider;

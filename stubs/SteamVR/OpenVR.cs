@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Valve.VR
 {
-    public enum ETrackedDeviceClass { Invalid, HMD, Controller, GenericTracker, TrackingReference }
+    public enum ETrackedDeviceClass { Invalid, HMD, GenericTracker = 3 }
 
     public enum ETrackedDeviceProperty { Prop_ModelNumber_String = 1001, Prop_RenderModelName_String = 1003 }
 
@@ -14,10 +14,8 @@ namespace Valve.VR
     public enum EDeviceActivityLevel
     {
         k_EDeviceActivityLevel_Unknown = -1,
-        k_EDeviceActivityLevel_Idle,
-        k_EDeviceActivityLevel_UserInteraction,
-        k_EDeviceActivityLevel_UserInteraction_Timeout,
-        k_EDeviceActivityLevel_Standby
+        k_EDeviceActivityLevel_UserInteraction = 1,
+        k_EDeviceActivityLevel_Standby = 3
     }
 
     // Stand-in's own: one entry of the device table (class, string properties, activity, pose).

@@ -4,11 +4,11 @@ using UnityEngine;
 
 namespace Valve.VR
 {
-    public enum EVRSkeletalMotionRange { WithController, WithoutController }
+    public enum EVRSkeletalMotionRange { WithController }
 
     public class SteamVR
     {
-        public enum InitializedStates { None, Initializing, InitializeSuccess, InitializeFailure }
+        public enum InitializedStates { None, InitializeSuccess = 2 }
 
         public static InitializedStates initializedState = InitializedStates.None;
 
@@ -46,7 +46,7 @@ namespace Valve.VR
 
     public class SteamVR_TrackedObject : MonoBehaviour
     {
-        public enum EIndex { None = -1, Hmd }
+        public enum EIndex { None = -1 }
 
         public EIndex index = EIndex.None;
 

@@ -12,15 +12,6 @@ namespace Valve.VR
     {
         readonly Dictionary<SteamVR_Input_Sources, int> pressed = new Dictionary<SteamVR_Input_Sources, int>();
 
-        // Stand-in's own: presses or releases the button on a source; the press reads as "down" for the first frame that asks.
-        public void SetState(SteamVR_Input_Sources source, bool down)
-        {
-            if (!down)
-                pressed.Remove(source);
-            else if (!pressed.ContainsKey(source))
-                pressed[source] = -1;
-        }
-
         public bool GetState(SteamVR_Input_Sources inputSource)
         {
             return inputSource == SteamVR_Input_Sources.Any ? pressed.Count > 0 : pressed.ContainsKey(inputSource);

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace TriLib
 {
-    public enum MaterialTransparencyMode { None, Cutout }
+    public enum MaterialTransparencyMode { Cutout = 1 }
 
     public static class AssetAdvancedPropertyClassNames
     {

@@ -11,10 +11,6 @@ namespace TypeReferences
         [SerializeField] private string _classRef = "";
         [NonSerialized] private Type type;
 
-        public ClassTypeReference() { }
-
-        public ClassTypeReference(Type type) { Type = type; }
-
         public Type Type
         {
             get
@@ -29,10 +25,6 @@ namespace TypeReferences
                 _classRef = value == null ? "" : value.AssemblyQualifiedName;
             }
         }
-
-        public static implicit operator Type(ClassTypeReference reference) { return reference?.Type; }
-
-        public static implicit operator ClassTypeReference(Type type) { return new ClassTypeReference(type); }
 
         public override string ToString() { return Type == null ? "(None)" : Type.FullName; }
 

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace ViveHandTracking
 {
-    public enum GestureType { Unknown, Point, Fist, OK, Like, Five, Victory }
+    public enum GestureType { Fist = 2, Like = 4, Five }
 
     public class GestureResult
     {

@@ -37,7 +37,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return m_Transform; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_ActiveSelf; } }
         public bool activeInHierarchy
         {
@@ -50,7 +49,6 @@ namespace UnityEngine
         }
         public string tag { get { return m_Tag; } set { m_Tag = value; } }
         public int layer { get; set; }
-        public Scene scene { get { return m_Transform.root.m_GameObject.m_Scene; } }
         public bool CompareTag(string t) { return m_Tag == t; }
 
         public void SetActive(bool value)
@@ -110,11 +108,6 @@ namespace UnityEngine
             foreach (Component c in m_Components) if (type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_Components) if (c.GetType().Name == type || c.GetType().FullName == type) return c;
-            return null;
-        }
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() { List<T> r = new List<T>(); GetComponents(r); return r.ToArray(); }
         public void GetComponents<T>(List<T> results)
@@ -126,7 +119,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             if (includeInactive || activeInHierarchy)
@@ -148,12 +140,6 @@ namespace UnityEngine
             result.Clear();
             Collect(this, includeInactive, result);
         }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> r = new List<Component>();
-            Collect(this, includeInactive, r);
-            return r.FindAll(type.IsInstanceOfType).ToArray();
-        }
         static void Collect<T>(GameObject go, bool includeInactive, List<T> result)
         {
             if (includeInactive || go.activeInHierarchy)
@@ -163,7 +149,6 @@ namespace UnityEngine
 
         public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
         public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-        public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
         public Component GetComponentInParent(Type type, bool includeInactive)
         {
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
@@ -174,7 +159,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
         public T[] GetComponentsInParent<T>(bool includeInactive)
         {
             List<T> r = new List<T>();
@@ -184,17 +168,12 @@ namespace UnityEngine
             return r.ToArray();
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             if (!Deliver(methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
         {
             bool any = false;
@@ -234,16 +213,6 @@ namespace UnityEngine
                 if (t != null) return t.m_GameObject;
             }
             return null;
-        }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in s_All) if (!go.m_Destroyed && go.m_Tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return s_All.FindAll(go => !go.m_Destroyed && go.m_Tag == tag && go.activeInHierarchy).ToArray();
         }
 
         internal void DestroyTree()

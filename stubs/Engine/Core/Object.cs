@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-
     public class Object
     {
         static int s_NextId;
@@ -48,7 +47,6 @@ namespace UnityEngine
             EngineHost.s_PendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t));
         }
         public static void DestroyImmediate(Object obj) { DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyNow(obj); }
 
         internal static void DestroyNow(Object obj)
         {
@@ -65,19 +63,11 @@ namespace UnityEngine
             go.transform.root.gameObject.m_Scene = SceneManagement.SceneManager.s_DontDestroy;
         }
 
-        public static Object Instantiate(Object original) { return Clone(original, null, false, null, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, false, null, null); }
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Clone(original, parent, instantiateInWorldSpace, null, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, true, position, rotation); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Clone(original, parent, true, position, rotation); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, null, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, null, null); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, parent, worldPositionStays, null, null); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, true, position, rotation); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, true, position, rotation); }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T), false); }
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object { return (T)FindObjectOfType(typeof(T), includeInactive); }
         public static Object FindObjectOfType(Type type) { return FindObjectOfType(type, false); }
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
@@ -243,34 +233,16 @@ namespace UnityEngine
         public bool CompareTag(string t) { return m_GameObject.CompareTag(t); }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-        public Component GetComponent(string type) { return m_GameObject.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return m_GameObject.TryGetComponent(out component); }
-        public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return m_GameObject.GetComponents(type); }
-        public void GetComponents<T>(List<T> results) { m_GameObject.GetComponents(results); }
         public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type t) { return m_GameObject.GetComponentInChildren(t, false); }
-        public Component GetComponentInChildren(Type t, bool includeInactive) { return m_GameObject.GetComponentInChildren(t, includeInactive); }
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { m_GameObject.GetComponentsInChildren(includeInactive, result); }
-        public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) { return m_GameObject.GetComponentsInChildren(t, includeInactive); }
         public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return m_GameObject.GetComponentInParent<T>(includeInactive); }
-        public Component GetComponentInParent(Type t) { return m_GameObject.GetComponentInParent(t, false); }
         public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
 
         public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { m_GameObject.SendMessage(methodName, null, options); }
         public void SendMessage(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { m_GameObject.BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { m_GameObject.BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_GameObject.BroadcastMessage(methodName, parameter, options); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { m_GameObject.BroadcastMessage(methodName, null, options); }
 
         internal virtual bool IsEnabledFlag { get { return true; } }
 
@@ -337,52 +309,20 @@ namespace UnityEngine
             }
             return PlayerLoop.Start(this, routine, null);
         }
-        public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo m = PlayerLoop.FindMethod(GetType(), methodName, value);
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            IEnumerator e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            Coroutine c = StartCoroutine(e);
-            if (c != null) c.m_MethodName = methodName;
-            return c;
-        }
-        public void StopCoroutine(Coroutine routine) { if (routine != null && routine.m_Owner == this) routine.m_Done = true; }
         public void StopCoroutine(IEnumerator routine)
         {
             foreach (Coroutine c in PlayerLoop.s_Routines) if (c.m_Owner == this && c.m_Root == routine) c.m_Done = true;
-        }
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine c in PlayerLoop.s_Routines) if (c.m_Owner == this && c.m_MethodName == methodName) c.m_Done = true;
         }
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in PlayerLoop.s_Routines) if (c.m_Owner == this) c.m_Done = true;
         }
 
-        public void Invoke(string methodName, float time) { PlayerLoop.s_Invokes.Add(new PlayerLoop.Invocation { owner = this, method = methodName, due = Time.time + time, rate = -1f }); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { PlayerLoop.s_Invokes.Add(new PlayerLoop.Invocation { owner = this, method = methodName, due = Time.time + time, rate = repeatRate }); }
         public void CancelInvoke() { PlayerLoop.s_Invokes.RemoveAll(i => i.owner == this); }
-        public void CancelInvoke(string methodName) { PlayerLoop.s_Invokes.RemoveAll(i => i.owner == this && i.method == methodName); }
-        public bool IsInvoking() { return PlayerLoop.s_Invokes.Exists(i => i.owner == this); }
-        public bool IsInvoking(string methodName) { return PlayerLoop.s_Invokes.Exists(i => i.owner == this && i.method == methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object
     {
         internal static readonly List<ScriptableObject> s_All = new List<ScriptableObject>();
-
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
-            s_All.Add(so);
-            PlayerLoop.Send(so, "Awake");
-            PlayerLoop.Send(so, "OnEnable");
-            return so;
-        }
     }
 }

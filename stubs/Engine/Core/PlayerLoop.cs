@@ -12,13 +12,9 @@ namespace UnityEngine
         internal static float s_Time, s_FixedTime, s_Unscaled, s_Step = 1f / 60f, s_LevelStart;
         internal static bool s_InFixed;
         public static float time { get { return s_InFixed ? s_FixedTime : s_Time; } }
-        public static float fixedTime { get { return s_FixedTime; } }
         public static float deltaTime { get { return s_InFixed ? fixedDeltaTime : s_Step * timeScale; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float unscaledTime { get { return s_Unscaled; } }
-        public static float unscaledDeltaTime { get { return s_Step; } }
         public static float realtimeSinceStartup { get { return s_Unscaled; } }
-        public static float timeSinceLevelLoad { get { return s_Time - s_LevelStart; } }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
 
@@ -72,14 +68,12 @@ namespace UnityEngine
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting { get { return !m_Predicate(); } }
     }
 
     public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting { get { return m_Predicate(); } }
     }
 
@@ -104,19 +98,7 @@ namespace UnityEngine
         bool m_Fired;
 
         public virtual bool isDone { get { return m_Done; } }
-        public float progress { get { return isDone ? 1f : m_Progress; } }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_Fired) { value(this); return; }
-                m_Completed += value;
-                if (!PlayerLoop.s_Operations.Contains(this)) PlayerLoop.s_Operations.Add(this);
-            }
-            remove { m_Completed -= value; }
-        }
 
         internal bool Poll()
         {
@@ -404,9 +386,6 @@ namespace UnityEngine
         public static void SetMouse(Vector2 position) { Input.s_MousePosition = position; }
         public static void PressMouse(int button) { Input.Press("mouse " + button); }
         public static void ReleaseMouse(int button) { Input.Release("mouse " + button); }
-        public static void PressKey(KeyCode key) { Input.Press(Input.KeyName(key)); }
-        public static void ReleaseKey(KeyCode key) { Input.Release(Input.KeyName(key)); }
-        public static void SetAxis(string axis, float value) { Input.s_Axes[axis] = value; }
         public static void SetScroll(Vector2 delta) { Input.s_PendingScroll = delta; }
 
         internal static void DestroyDue()

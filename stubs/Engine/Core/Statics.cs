@@ -18,27 +18,11 @@ namespace UnityEngine
             Console.WriteLine(line);
         }
         public static void Log(object message) { Write(message?.ToString() ?? "Null"); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write("[Warning] " + (message?.ToString() ?? "Null")); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Write("[Error] " + (message?.ToString() ?? "Null")); }
-        public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("[Exception] " + exception); }
-        public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }
-
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
 
     public static class Application
     {
@@ -59,19 +43,6 @@ namespace UnityEngine
             set { s_Persistent = value; }
         }
         public static string streamingAssetsPath { get { return s_Streaming ?? Env("UNITY_STREAMING_ASSETS_PATH") ?? Path.GetFullPath("StreamingAssets"); } set { s_Streaming = value; } }
-        public static string dataPath { get { return s_Data ?? Directory.GetCurrentDirectory(); } set { s_Data = value; } }
-        public static RuntimePlatform platform
-        {
-            get { return RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer : RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer; }
-        }
-        public static bool isEditor { get { return false; } }
-
-        public static void Quit()
-        {
-            EngineHost.QuitRequested = true;
-            foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>(true)) PlayerLoop.Send(mb, "OnApplicationQuit");
-        }
-        public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 
         internal static void Reset()
         {
@@ -94,17 +65,6 @@ namespace UnityEngine
         internal static void Reset() { SetResolution(1920, 1080, false); }
     }
 
-    public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
-    }
-
     public static class Input
     {
         internal static Vector3 s_MousePosition;
@@ -114,32 +74,10 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get { return s_MousePosition; } }
         public static Vector2 mouseScrollDelta { get { return s_Scroll; } }
-        public static bool anyKey { get { return s_Held.Count > 0; } }
-        public static bool anyKeyDown { get { return s_Down.Count > 0; } }
         public static bool GetMouseButton(int button) { return s_Held.Contains("mouse " + button); }
         public static bool GetMouseButtonDown(int button) { return s_Down.Contains("mouse " + button); }
         public static bool GetMouseButtonUp(int button) { return s_Up.Contains("mouse " + button); }
-        public static bool GetKey(KeyCode key) { return s_Held.Contains(KeyName(key)); }
-        public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(KeyName(key)); }
-        public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(KeyName(key)); }
-        public static bool GetKey(string name) { return s_Held.Contains(name); }
-        public static bool GetKeyDown(string name) { return s_Down.Contains(name); }
-        public static bool GetKeyUp(string name) { return s_Up.Contains(name); }
-        public static float GetAxis(string axisName)
-        {
-            if (axisName == "Mouse ScrollWheel") return s_Scroll.y;
-            return s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
-        }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
-        internal static string KeyName(KeyCode key)
-        {
-            if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return ((int)(key - KeyCode.Alpha0)).ToString();
-            if (key >= KeyCode.Mouse0 && key <= KeyCode.Mouse6) return "mouse " + (int)(key - KeyCode.Mouse0);
-            string s = key.ToString(), r = "";
-            for (int i = 0; i < s.Length; i++) r += (i > 0 && char.IsUpper(s[i]) ? " " : "") + char.ToLowerInvariant(s[i]);
-            return r.EndsWith(" arrow") ? r.Substring(0, r.Length - 6) : r;
-        }
         internal static void Press(string name) { s_Held.Add(name); s_PendingDown.Add(name); }
         internal static void Release(string name) { s_Held.Remove(name); s_PendingUp.Add(name); }
         internal static void BeginFrame()
@@ -172,23 +110,13 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
-        public static int GetInt(string key, int defaultValue = 0) { return s_Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0f) { return s_Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
-        public static string GetString(string key, string defaultValue = "") { return s_Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-        public static void SetInt(string key, int value) { s_Values[key] = value; }
-        public static void SetFloat(string key, float value) { s_Values[key] = value; }
-        public static void SetString(string key, string value) { s_Values[key] = value; }
-        public static bool HasKey(string key) { return s_Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { s_Values.Remove(key); }
         public static void DeleteAll() { s_Values.Clear(); }
-        public static void Save() { }
     }
 
     public static class Resources
     {
         internal static readonly Dictionary<string, Object> s_Registered = new Dictionary<string, Object>();
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path, Type type)
         {
@@ -200,7 +128,6 @@ namespace UnityEngine
             foreach (Object o in LoadAll(path, typeof(T))) r.Add((T)o);
             return r.ToArray();
         }
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
         public static Object[] LoadAll(string path, Type type)
         {
             List<Object> r = new List<Object>();
@@ -226,24 +153,12 @@ namespace UnityEngine
     {
         static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings { ContractResolver = new FieldResolver(), ReferenceLoopHandling = ReferenceLoopHandling.Ignore, ObjectCreationHandling = ObjectCreationHandling.Replace };
 
-        public static string ToJson(object obj) { return ToJson(obj, false); }
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null) return "";
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_Settings);
-        }
         public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
         public static object FromJson(string json, Type type)
         {
             if (string.IsNullOrEmpty(json)) return type.IsValueType ? Activator.CreateInstance(type) : null;
             if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
             try { return JsonConvert.DeserializeObject(json, type, s_Settings); }
-            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
-        }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            try { JsonConvert.PopulateObject(json, objectToOverwrite, s_Settings); }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
 
@@ -326,13 +241,12 @@ namespace UnityEngine
         internal readonly Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -340,18 +254,13 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) { m_Handle = handle; }
 
         SceneManager.Data Data { get { int h = m_Handle; return SceneManager.s_Scenes.Find(d => d.handle == h); } }
-        public int handle { get { return m_Handle; } }
         public string name { get { return Data?.name; } }
         public int buildIndex { get { return Data?.buildIndex ?? -1; } }
-        public bool isLoaded { get { return Data != null; } }
-        public bool IsValid() { return Data != null; }
         public GameObject[] GetRootGameObjects()
         {
             int h = m_Handle;
             return GameObject.s_All.FindAll(g => !g.m_Destroyed && g.transform.parent == null && g.m_Scene.m_Handle == h).ToArray();
         }
-        public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
         public bool Equals(Scene o) { return m_Handle == o.m_Handle; }
         public override bool Equals(object o) { return o is Scene s && Equals(s); }
         public override int GetHashCode() { return m_Handle; }
@@ -407,8 +316,6 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Queue(Find(sceneName), "'" + sceneName + "'", mode, null); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Queue(s_Builders.Find(b => b.buildIndex == sceneBuildIndex), "index " + sceneBuildIndex, mode, new AsyncOperation()); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Queue(Find(sceneName), "'" + sceneName + "'", mode, new AsyncOperation()); }
 
         static Builder Find(string name)
         {
@@ -470,9 +377,6 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Assertions
 {
-    public static class Assert
-    {
-        public static void IsTrue(bool condition) { IsTrue(condition, null); }
-        public static void IsTrue(bool condition, string message) { if (!condition) Debug.LogError("Assertion failure. Value was False" + (message == null ? "" : "\n" + message)); }
-    }
+    // 003 only names this namespace in a using.
+    public static class Assert { }
 }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World = 0, Self = 1 }
+    public enum Space { Self = 1 }
 
     public class Transform : Component, IEnumerable
     {
@@ -41,41 +41,21 @@ namespace UnityEngine
         public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
         public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
 
-        public Matrix4x4 localToWorldMatrix
-        {
-            get
-            {
-                Matrix4x4 m = Matrix4x4.TRS(LocalPos, m_LocalRotation, m_LocalScale);
-                return m_Parent == null ? m : m_Parent.localToWorldMatrix * m;
-            }
-        }
-        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 v = m_LocalRotation * Vector3.Scale(m_LocalScale, p) + LocalPos;
             return m_Parent == null ? v : m_Parent.TransformPoint(v);
         }
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 v = m_Parent == null ? p : m_Parent.InverseTransformPoint(p);
             return Unscale(Quaternion.Inverse(m_LocalRotation) * (v - LocalPos));
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
         public Vector3 TransformVector(Vector3 v)
         {
             Vector3 r = m_LocalRotation * Vector3.Scale(m_LocalScale, v);
             return m_Parent == null ? r : m_Parent.TransformVector(r);
-        }
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            Vector3 r = m_Parent == null ? v : m_Parent.InverseTransformVector(v);
-            return Unscale(Quaternion.Inverse(m_LocalRotation) * r);
         }
         Vector3 Unscale(Vector3 v)
         {
@@ -83,11 +63,6 @@ namespace UnityEngine
         }
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void Translate(Vector3 t) { Translate(t, Space.Self); }
-        public void Translate(Vector3 t, Space relativeTo) { position += relativeTo == Space.World ? t : TransformDirection(t); }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-        public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-        public void Translate(Vector3 t, Transform relativeTo) { position += relativeTo != null ? relativeTo.TransformDirection(t) : t; }
         public void Rotate(Vector3 euler) { Rotate(euler, Space.Self); }
         public void Rotate(Vector3 euler, Space relativeTo)
         {
@@ -95,21 +70,12 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
             else rotation = q * rotation;
         }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-        public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
         public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
             if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
         public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
@@ -146,7 +112,6 @@ namespace UnityEngine
             hasChanged = true;
             if (was != go.activeInHierarchy) go.Propagate(!was);
         }
-        public void DetachChildren() { foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true); }
         public bool IsChildOf(Transform p)
         {
             for (Transform t = this; t != null; t = t.m_Parent) if (t == p) return true;
@@ -176,7 +141,6 @@ namespace UnityEngine
             l.Remove(this);
             l.Insert(Mathf.Clamp(index, 0, l.Count), this);
         }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
         public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
 
@@ -208,29 +172,12 @@ namespace UnityEngine
 
     public sealed class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_AnchoredPosition, m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f);
 
         internal RectTransform() { }
 
-        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
-        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
         public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; hasChanged = true; } }
-        public Vector3 anchoredPosition3D { get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z); } set { m_AnchoredPosition = value; m_LocalPosition.z = value.z; } }
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
-        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
-        public Vector2 offsetMin
-        {
-            get { return m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
-            set { Vector2 d = value - offsetMin; m_SizeDelta -= d; m_AnchoredPosition += Vector2.Scale(d, Vector2.one - m_Pivot); }
-        }
-        public Vector2 offsetMax
-        {
-            get { return m_AnchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot); }
-            set { Vector2 d = value - offsetMax; m_SizeDelta += d; m_AnchoredPosition += Vector2.Scale(d, m_Pivot); }
-        }
 
         Rect ParentRect { get { return m_Parent is RectTransform p ? p.rect : new Rect(0, 0, 0, 0); } }
 
@@ -279,25 +226,6 @@ namespace UnityEngine
         {
             GetLocalCorners(corners);
             for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
-        }
-
-        // The rectangle on screen in pixels (screen-space overlay: world units are pixels).
-        internal Rect ScreenRect()
-        {
-            Vector3[] c = new Vector3[4];
-            GetWorldCorners(c);
-            Vector2 min = c[0], max = c[0];
-            foreach (Vector3 p in c) { min = Vector2.Min(min, p); max = Vector2.Max(max, p); }
-            return new Rect(min, max - min);
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Rect pr = ParentRect;
-            Vector2 sd = m_SizeDelta;
-            sd[i] = size - (i == 0 ? pr.width : pr.height) * (m_AnchorMax[i] - m_AnchorMin[i]);
-            m_SizeDelta = sd;
         }
 
         internal override void CopyLocal(Transform src)

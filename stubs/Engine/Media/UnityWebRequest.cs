@@ -13,8 +13,7 @@ namespace UnityEngine.Networking
     {
         public enum Result
         {
-            InProgress,
-            Success,
+            Success = 1,
             ConnectionError,
             ProtocolError
         }

@@ -65,12 +65,6 @@ namespace UnityEngine
             floats[name] = value;
         }
 
-        public float GetFloat(string name)
-        {
-            float value;
-            return floats.TryGetValue(name, out value) ? value : 0f;
-        }
-
         public void SetInt(string name, int value)
         {
             floats[name] = value;
@@ -106,11 +100,6 @@ namespace UnityEngine
         public void DisableKeyword(string keyword)
         {
             keywords.Remove(keyword);
-        }
-
-        public bool IsKeywordEnabled(string keyword)
-        {
-            return keywords.Contains(keyword);
         }
     }
 

@@ -33,11 +33,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector3[] normals
-        {
-            get { return (Vector3[])m_Normals.Clone(); }
-        }
-
         public int[] triangles
         {
             get { return (int[])m_Triangles.Clone(); }
@@ -203,11 +198,6 @@ namespace UnityEngine
         public void SetPosition(int index, Vector3 position)
         {
             positions[index] = position;
-        }
-
-        public Vector3 GetPosition(int index)
-        {
-            return positions[index];
         }
     }
 }

@@ -15,8 +15,7 @@ namespace UnityEngine
     {
         Force = 0,
         Acceleration = 5,
-        Impulse = 1,
-        VelocityChange = 2
+        Impulse = 1
     }
 
     public struct LayerMask

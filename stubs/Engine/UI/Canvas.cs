@@ -7,9 +7,9 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { ScreenSpaceOverlay = 0, WorldSpace = 2 }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleRight = 5, LowerLeft, LowerCenter, LowerRight }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour

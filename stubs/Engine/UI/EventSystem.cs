@@ -35,7 +35,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
+        public enum InputButton { Left = 0 }
 
         public InputButton button;
         public Vector2 position, delta, pressPosition, scrollDelta;
@@ -142,12 +142,9 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject currentSelectedGameObject { get { return m_Selected; } }
-
         protected override void OnEnable() { s_Systems.Add(this); }
         protected override void OnDisable() { s_Systems.Remove(this); }
 
-        public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
             if (selected == m_Selected) return;
