@@ -162,7 +162,7 @@ namespace GILES.Interface
 
 				var button = ob.AddComponent<pb_PrefabBrowserItemButton>();
 				button.asset = prefab.Key;
-				button.fullFilePath = uploadedModels.ContainsKey(prefab.Key) ? filePaths[uploadedModels.Keys.ToList().IndexOf(prefab.Key)] : "";
+				button.fullFilePath = FilePathOf(prefab.Key);
 				button.Initialize(false);
 				button.onClick.AddListener(pb_Hierarchy.instance.RebuildInspector);
 				button.onClick.AddListener(() => { PropertiesHelper.instance.OpenAsset(button); button.forceRender = true; });
@@ -209,7 +209,7 @@ namespace GILES.Interface
 
 				var button = ob.AddComponent<pb_PrefabBrowserItemButton>();
 				button.asset = prefab.Key;
-				button.fullFilePath = uploadedModels.ContainsKey(prefab.Key) ? filePaths[uploadedModels.Keys.ToList().IndexOf(prefab.Key)] : "";
+				button.fullFilePath = FilePathOf(prefab.Key);
 				button.Initialize(false);
 				button.onClick.AddListener(pb_Hierarchy.instance.RebuildInspector);
 				button.onClick.AddListener(() => { PropertiesHelper.instance.OpenAsset(button); button.forceRender = true; });
@@ -217,6 +217,13 @@ namespace GILES.Interface
 			}
 		}
 		
+		// filePaths grows with uploadedModels, so an upload's path sits at its index there; other
+		// entries have none.
+		string FilePathOf(GameObject asset)
+		{
+			return uploadedModels.ContainsKey(asset) ? filePaths[uploadedModels.Keys.ToList().IndexOf(asset)] : "";
+		}
+
 		public void AddGameObject(GameObject gobject, LoadPanel panel = LoadPanel.None, string filePath = "")
 		{
 			// Dictionary.Add throws on a duplicate key, so adding the same GameObject twice throws
@@ -257,8 +264,7 @@ namespace GILES.Interface
 
 				var button = ob.AddComponent<pb_PrefabBrowserItemButton>();
 				button.asset = prefab.Key;
-				// filePaths grows with uploadedModels, so an upload's path sits at its index there.
-				button.fullFilePath = uploadedModels.ContainsKey(prefab.Key) ? filePaths[uploadedModels.Keys.ToList().IndexOf(prefab.Key)] : "";
+				button.fullFilePath = FilePathOf(prefab.Key);
 				button.Initialize(false);
 				button.onClick.AddListener(pb_Hierarchy.instance.RebuildInspector);
 				button.onClick.AddListener(() => { PropertiesHelper.instance.OpenAsset(button); button.forceRender = true; });
