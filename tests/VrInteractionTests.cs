@@ -189,8 +189,11 @@ public class VrInteractionTests : EngineTest
 		tw.screwedIn.AddListener(() => screwed++);
 		w.GetComponent<ThrowableCanDisable>().DelayedOnPickUp = On(tw.StartMoving);
 		Step(30);
-		for (int k = 0; k < 150 && screwed == 0; k++)
-			P(false, k < 70 ? V(0, 2, k == 0 ? 0.02f : 0.3f) : V(Mathf.Sin((70 - k) * 0.1047f) * 0.3f, 2, Mathf.Cos((70 - k) * 0.1047f) * 0.3f), 1);
+		for (int k = 0; k < 80; k++)
+			P(false, k < 70 ? V(0, 2, k == 0 ? 0.02f : 0.3f) : V(k % 2 * 0.04f - 0.02f, 2, 0.3f), 1);
+		Assert.Equal(0, screwed);
+		for (int k = 70; k < 150 && screwed == 0; k++)
+			P(false, V(Mathf.Sin((70 - k) * 0.1047f) * 0.3f, 2, Mathf.Cos((70 - k) * 0.1047f) * 0.3f), 1);
 		Assert.Equal(1, screwed);
 		Holds(r, w);
 	}
@@ -253,7 +256,76 @@ public class VrInteractionTests : EngineTest
 		Step(90);
 		Assert.False(hud.activeSelf || selected > 0);
 		Step(20);
-		Assert.True(hud.activeSelf && selected > 0);
+		Assert.True(hud.activeSelf && selected == 1);
+	}
+
+	[Fact]
+	public void FingerCopyAveragesAcrossZero()
+	{
+		GameObject f = Make("finger"), to = Make("to"), t = Make("thumb");
+		Obj<HandCopy>(c => (c.from, c.to, c.thumb1, c.thumb2) = (new[] { f }, new[] { to }, new[] { t }, new[] { t }));
+		for (int k = 0; k < 6; k++)
+		{
+			f.transform.localEulerAngles = k % 2 == 0 ? V(1, 0, 1) : V(-1, 0, -1);
+			Step();
+		}
+		Assert.InRange(Quaternion.Angle(Quaternion.identity, to.transform.localRotation), 0, 2);
+	}
+
+	[Fact]
+	public void VivePointerLineAndOwnGrip()
+	{
+		var grip = (Dictionary<SteamVR_Input_Sources, int>)typeof(SteamVR_Action_Boolean).GetField("pressed", BF.NonPublic | BF.Instance).GetValue(SteamVR_Actions._default.GrabGrip);
+		grip.Clear();
+		var vp = Obj<VivePointer>(x => (x.GetComponent<Valve.VR.InteractionSystem.Hand>().handType, x.line, x.maxDistance, x.mask) = (SteamVR_Input_Sources.LeftHand, x.gameObject.AddComponent<LineRenderer>(), 10, ~0));
+		int clicks = 0;
+		var target = Make("target", null, typeof(BoxCollider), typeof(VivePointerTarget));
+		target.GetComponent<VivePointerTarget>().onPointerClick = On(() => clicks++);
+		target.transform.position = V(0, 0, 2);
+		Step();
+		Assert.True(vp.line.enabled);
+		grip[SteamVR_Input_Sources.RightHand] = -1;
+		Step();
+		grip.Clear();
+		Assert.Equal(0, clicks);
+		grip[SteamVR_Input_Sources.LeftHand] = -1;
+		Step();
+		grip.Clear();
+		Assert.Equal(1, clicks);
+		target.transform.position = V(0, 5, 2);
+		Make("wall", null, typeof(BoxCollider)).transform.position = V(0, 0, 2);
+		Step();
+		Assert.False(vp.line.enabled);
+	}
+
+	[Fact]
+	public void IkTrackingOffWinsOverPendingOn()
+	{
+		var rig = Make("rig");
+		var fik = Make("bone", rig.transform, typeof(DitzelGames.FastIK.FastIKFabric)).GetComponent<DitzelGames.FastIK.FastIKFabric>();
+		var tracer = Obj<FastIKTargetTracer>(x => x.target = Make("ikTarget", x.transform), rig.transform);
+		tracer.SetTrackingState(true);
+		Step(10);
+		tracer.SetTrackingState(false);
+		Step(60);
+		Assert.False(fik.ResolveNow);
+		tracer.SetTrackingState(true);
+		Step(60);
+		Assert.True(fik.ResolveNow);
+	}
+
+	[Fact]
+	public void GazeTargetClearsWhenTheRayHitsNothing()
+	{
+		Hands();
+		var gaze = Obj<GazePickupHelper>(g => g.Crosshair = Make("cross").transform);
+		var box = Make("box", null, typeof(BoxCollider));
+		box.transform.position = V(0, -0.2f, 2);
+		Step(3);
+		Assert.Equal(box, gaze.target);
+		box.transform.position = V(0, 5, 2);
+		Step(3);
+		Assert.Null(gaze.target);
 	}
 
 	[Fact]

@@ -15,6 +15,7 @@ public class FastIKTargetTracer : MonoBehaviour {
     public bool useCurve = false;
     float fingerDiameter = 0.01f;
     RaycastHit hit;
+    bool trackingState;
 
     void Start() {
         
@@ -68,12 +69,13 @@ public class FastIKTargetTracer : MonoBehaviour {
     }
 
     public void SetTrackingState(bool enabled) {
+        trackingState = enabled;
         // Affects every FastIKFabric under the parent, including those on sibling objects.
         DitzelGames.FastIK.FastIKFabric[] fikfComps = transform.parent.GetComponentsInChildren<DitzelGames.FastIK.FastIKFabric>();
         foreach (DitzelGames.FastIK.FastIKFabric fikf in fikfComps) {
             if (enabled) {
                 // Enabling waits half a second for each solver, while disabling takes effect at
-                // once.
+                // once; a pending enable applies the latest requested state.
                 StartCoroutine(DelayedEnable(fikf));
             }else
                 fikf.ResolveNow = false;
@@ -82,6 +84,6 @@ public class FastIKTargetTracer : MonoBehaviour {
 
     IEnumerator DelayedEnable(DitzelGames.FastIK.FastIKFabric fikf) {
         yield return new WaitForSeconds(0.5f);
-        fikf.ResolveNow = enabled;
+        fikf.ResolveNow = trackingState;
     }
 }

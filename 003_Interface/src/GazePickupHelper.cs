@@ -121,6 +121,7 @@ public class GazePickupHelper : MonoBehaviour
         }
         else
         {
+            target = null;
             UpdateTargets(null);
 	        Debug.DrawRay(transform.position, transform.forward * 1000, Color.red);
 	        if (lastThrowable != null && lastThrowable.hoveringRN)

@@ -273,6 +273,8 @@ public class HackedHand : Hand {
         var offSetter = objectToAttach.GetComponent<OffsetHolder>();
         if (offSetter) {
             if (offSetter.Offset != default || offSetter.Rotation != default) {
+                if (preGenerated)
+                    Destroy(preGenerated.gameObject);
                 preGenerated = new GameObject("offset").transform;
                 preGenerated.SetParent(objectToAttach.transform);
                 if (offSetter.Offset != default)
@@ -305,13 +307,15 @@ public class HackedHand : Hand {
         // previous grip's rotation.
         if (comp) {
             if (comp.handRotate != default && comp.handRotate != Vector3.zero) {
-                var anima = GetComponentInChildren<HandAnimHelper>().gameObject.transform;
+                var anima = GetComponentInChildren<HandAnimHelper>();
                 if (objectAttachmentPoint) {
                     objectAttachmentPoint.localEulerAngles = attachOriginalRotation;
                     objectAttachmentPoint.localEulerAngles += comp.handRotate;
                 }
-                anima.localEulerAngles = originalRotation;
-                anima.localEulerAngles = anima.localEulerAngles + comp.handRotate;
+                if (anima) {
+                    anima.transform.localEulerAngles = originalRotation;
+                    anima.transform.localEulerAngles = anima.transform.localEulerAngles + comp.handRotate;
+                }
             }
         }
         // The offset only matters during base.AttachObject, so the helper object is removed

@@ -34,9 +34,9 @@ public class HandCopy : MonoBehaviour
     {
         for (int i = 0;i < from.Length; i++)
         {
-            // Axes are remapped (y, z, -x) between the rigs; with clampFingers, bend is capped at
-            // 20 degrees and spread at ±10.
-            fromQueue[i].Enqueue(new Vector3(Macro.ClampAngle(from[i].transform.localEulerAngles.y), clampFingers ? Mathf.Min(Macro.ClampAngle(from[i].transform.localEulerAngles.z), 20) : from[i].transform.localEulerAngles.z, clampFingers ? Mathf.Min(10, Mathf.Max(-10, Macro.ClampAngle(-from[i].transform.localEulerAngles.x))) : -from[i].transform.localEulerAngles.x));
+            // Axes are remapped (y, z, -x) between the rigs and kept within ±180; with clampFingers,
+            // bend is capped at 20 degrees and spread at ±10.
+            fromQueue[i].Enqueue(new Vector3(Macro.ClampAngle(from[i].transform.localEulerAngles.y), clampFingers ? Mathf.Min(Macro.ClampAngle(from[i].transform.localEulerAngles.z), 20) : Macro.ClampAngle(from[i].transform.localEulerAngles.z), clampFingers ? Mathf.Min(10, Mathf.Max(-10, Macro.ClampAngle(-from[i].transform.localEulerAngles.x))) : Macro.ClampAngle(-from[i].transform.localEulerAngles.x)));
             while (fromQueue[i].Count > AvgClamp)
                 fromQueue[i].Dequeue();
         }
@@ -47,8 +47,7 @@ public class HandCopy : MonoBehaviour
             {
                 sum += item;
             }
-            // Averages raw Euler values, so angles that wrap past 0/360 in the window give a wrong
-            // mean.
+            // Averages the ±180 Euler values, so angles jittering around 0 keep a mean near 0.
             sum /= fromQueue[i].Count;
             to[i].transform.localEulerAngles = sum;
         }

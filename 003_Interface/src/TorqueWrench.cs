@@ -110,6 +110,8 @@ public class TorqueWrench : MonoBehaviour
         Vector3 newRot = ConvertQuant2Euler(helper.transform.localRotation);
 
         Vector3 moveDelta = oldRot - newRot;
+        // Crossing 0/360 is taken as the short turn; for example, 359 to 1 gives -2.
+        moveDelta.z = Macro.ClampAngle(moveDelta.z);
 
         // A negative delta only plays the sound. A positive delta adds to the turned angle.
         if (moveDelta.z < -0.01f)
@@ -119,8 +121,7 @@ public class TorqueWrench : MonoBehaviour
         }
         if (moveDelta.z > 0.01f)
         {
-            // Crossing 0/360 shows up as a large jump; for example, 359 to 1 gives 358. It is
-            // logged and still added.
+            // After the wrap above a jump past 180 is not expected; it is logged and still added.
             if (moveDelta.z>180)
             {
                 Debug.Log("!!!!! moveDelta.z > 180  : " + moveDelta.z);

@@ -24,12 +24,13 @@ public class TrackerHandPicker : MonoBehaviour
         if (selecting)
         {
             Color c = HandLoader.color;
+            bool wasFull = c.a >= 1f;
             // At 0.01 per frame, going from empty to full takes 100 frames, about 1.1 s at 90 fps.
             c.a += 0.01f;
             c.a = Mathf.Min(1,c.a);
             HandLoader.color = c;
-            // Once alpha reaches 1, this runs again on every frame the selector stays inside.
-            if (c.a >= 1f)
+            // Fires on the frame alpha reaches 1, not again while the selector stays inside.
+            if (c.a >= 1f && !wasFull)
             {
                 onSelected?.Invoke();
                 hudCanvas.SetActive(true);

@@ -30,8 +30,8 @@ public class VivePointer : MonoBehaviour
     public void Update()
     {
         RaycastHit hit;
-        // The line hides when nothing on the mask is hit within maxDistance. When a hit lacks a
-        // VivePointerTarget, the line keeps its last state.
+        // The line hides when nothing on the mask is hit within maxDistance or the hit lacks a
+        // VivePointerTarget.
         if (!Physics.Raycast(transform.position, transform.forward, out hit, maxDistance, mask))
         {
             line.enabled = false;
@@ -43,11 +43,15 @@ public class VivePointer : MonoBehaviour
             line.enabled = true;
             line.SetPosition(0, transform.position);
             line.SetPosition(1, hit.point);
-            // Clicks on the frame grip goes down on any controller, not only this hand.
-            if (SteamVR_Actions._default.GrabGrip.GetStateDown(SteamVR_Input_Sources.Any))
+            // Clicks on the frame grip goes down on this hand's controller.
+            if (SteamVR_Actions._default.GrabGrip.GetStateDown(GetComponent<Valve.VR.InteractionSystem.Hand>().handType))
             {
                 hit.collider.gameObject.GetComponent<VivePointerTarget>().OnPointerClick();
             }
+        }
+        else
+        {
+            line.enabled = false;
         }
     }
 }
