@@ -249,4 +249,98 @@ public class ScenarioRunTests : EngineTest
         string said = $"[-l][{voice.selector.options[0].text}][Hello there]";
         Assert.EndsWith(said + said, File.ReadAllText(helper + ".log"));
     }
+
+    // Unreadable fail-time text is refused: the field shows the time it keeps.
+    [Fact]
+    public void FailTimeRefusesUnreadableText()
+    {
+        var finish = Finish();
+        finish.InputEnded("1:30");
+        foreach (var typed in new[] { "abc", "2:", "x:10" })
+        {
+            finish.InputEnded(typed);
+            Assert.Equal("01:30.00", finish.inputTime.text);
+        }
+    }
+
+    PositionAction Position(Component part, ActionObject trigger)
+    {
+        var pos = Add<PositionAction>(2, 1, m => { m.posInputs = Fields(m, 1, 1, 0); m.toleranceField.text = "0.05"; });
+        pos.onPosChanged(""); pos.onToleranceChanged("");
+        Link(Object(part), 0, pos, 0); Link(trigger, 0, pos, 1); Chain(pos, Finish());
+        return pos;
+    }
+
+    // Under a level root that stands off the origin, a part with no grab component is put back near its
+    // start and ends the step on its target.
+    [Fact]
+    public void PositionStepUnderMovedLevelRoot()
+    {
+        var root = pb_Scene.instance.transform;
+        root.position = new(0, 0, 5);
+        var part = Make("Part", root).transform;
+        var start = Start();
+        Position(part, start);
+        start.Play(); Step();
+        part.localPosition = new(0.5f, 0, 0); Step();
+        part.localPosition = new(0.02f, 0, 0); Step();
+        Assert.Equal(Vector3.zero, part.localPosition);
+        Assert.Empty(popup.text);
+        part.localPosition = new(1.02f, 1, 0); Step(2);
+        Ended();
+    }
+
+    // A part already held on its target when the step starts is placed, and no ghost of it stays.
+    [Fact]
+    public void PartHeldOnTargetLeavesNoGhost()
+    {
+        var part = Make("Part", pb_Scene.instance.transform, typeof(ThrowableCanDisable));
+        var hand = Make("Hand", null, typeof(HackedHand)).GetComponent<HackedHand>();
+        hand.onDetachObject = hand.onAttachObject = new();
+        var start = Start();
+        Position(part.transform, start);
+        At(hand, 1, 1, 0); hand.AttachObject(part, GrabTypes.Grip, Hand.AttachmentFlags.ParentToHand);
+        start.Play(); Step(30);
+        Ended();
+        Assert.Null(GameObject.Find("Part(Clone)"));
+    }
+
+    // A loose part snaps in as a held one does; a held one a few degrees across 0° counts as close.
+    [Theory]
+    [InlineData(false, 0f)]
+    [InlineData(true, -3f)]
+    public void PartSnapsIntoPlace(bool held, float yaw)
+    {
+        var stages = Obj<StageManager>();
+        var part = Obj<Positioner>(p => { p.FinalPosition = new(0, 1, 1); p.FinalRotation = new(0, 2, 0); p.InGoodPosition = new(); });
+        part.InGoodPosition.AddListener(stages.FinishCurrentStage);
+        part.transform.SetPositionAndRotation(new(0, 1, 1.05f), Quaternion.Euler(0, yaw, 0));
+        if (held)
+        {
+            var hand = Make("Hand", null, typeof(HackedHand)).GetComponent<HackedHand>();
+            hand.onDetachObject = hand.onAttachObject = new();
+            At(hand, 0, 1, 1.05f); hand.AttachObject(part.gameObject, GrabTypes.Grip, Hand.AttachmentFlags.ParentToHand);
+        }
+        Step(40);
+        Assert.Equal(2, stages.CurrentStage);
+    }
+
+    // A sound step triggered again while it plays starts over: the first playback's end neither stops the
+    // second nor passes the step on early.
+    [Fact]
+    public void SoundTriggeredAgainPlaysToItsEnd()
+    {
+        using (var w = new WaveFileWriter(Path.Combine(StreamingPath, "beep.wav"), new WaveFormat(8000, 8, 1)))
+            w.Write(new byte[4000], 0, 4000);
+        Obj<GILES.Interface.pb_PrefabBrowser>(b => { (b.Sounds = Make("Sounds")).AddComponent<Text>().text = "beep.wav"; b.enabled = false; });
+        var start = Start();
+        var sound = Add<SoundAction>(1, 1);
+        sound.OnToggleChanged(true);
+        var first = Countdown("0");
+        Chain(start, first, sound, Finish()); Chain(first, Countdown("0.1"), sound);
+        start.Play(); Step(8);
+        var began = DateTime.Now;
+        Assert.True(EngineHost.RunUntil(() => { Thread.Sleep(5); return popup.text != ""; }, 500));
+        Assert.InRange((DateTime.Now - began).TotalSeconds, 0.4, 2);
+    }
 }

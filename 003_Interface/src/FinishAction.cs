@@ -179,26 +179,28 @@ public class FinishAction : ActionObject, ISerializable
             return;
         }
         NumberFormatInfo formatInfo = CultureInfo.CurrentCulture.NumberFormat;
-        // Both ',' and '.' become the current culture's currency decimal separator so float.Parse
+        // Both ',' and '.' become the current culture's number decimal separator so float.Parse
         // accepts either form. For example, "1.5" and "1,5" both give 1.5.
-        input = input.Replace(',', formatInfo.CurrencyDecimalSeparator[0]);
-        input = input.Replace('.', formatInfo.CurrencyDecimalSeparator[0]);
+        input = input.Replace(',', formatInfo.NumberDecimalSeparator[0]);
+        input = input.Replace('.', formatInfo.NumberDecimalSeparator[0]);
         
         inputTime.text = input;
         if (input.Contains(":"))
         {
             // Minutes:seconds form, e.g. "2:30" gives 150. The minutes part must be an integer.
             string[] split = input.Split(':');
-            failTime = int.Parse(split[0]) * 60;
-            failTime += float.Parse(split[1]);
+            if (int.TryParse(split[0], out int minutes) && float.TryParse(split[1], out float seconds))
+            {
+                failTime = minutes * 60 + seconds;
+            }
         }
-        else
+        else if (float.TryParse(input, out float seconds))
         {
-            failTime = float.Parse(input);
+            failTime = seconds;
         }
 
-        // Reformats as mm:ss.ss, e.g. 95.5 gives "01:35.50". Update shows currTime in the same
-        // format.
+        // Reformats as mm:ss.ss, e.g. 95.5 gives "01:35.50"; text that does not parse keeps the
+        // previous failTime and shows it. Update shows currTime in the same format.
         inputTime.text = Mathf.FloorToInt(failTime / 60).ToString("D2") + ":" + (failTime % 60).ToString("00.00").Replace(',', '.');
     }
 

@@ -117,14 +117,16 @@ public class GameObjectAction : ActionObject, ISerializable
 
         bool hadPrevious = gop.asset != null;
 
-        gop.asset = pb_MonoBehaviourSingleton<HashingManager>.instance.GetGOFromHash(hash);
+        GameObject found = pb_MonoBehaviourSingleton<HashingManager>.instance.GetGOFromHash(hash);
 
-        // By this point gop.asset has already been overwritten with the lookup result. selectedGO
-        // and the name text keep their old values.
-        if (gop.asset == null)
+        // A hash that resolves to nothing leaves the preview, selectedGO and the name text as they
+        // were.
+        if (found == null)
         {
             return;
         }
+
+        gop.asset = found;
         
         if (!gop.enabled)
         {

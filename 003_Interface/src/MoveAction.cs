@@ -50,7 +50,7 @@ public class MoveAction : ActionObject, ISerializable
 			// Lerp clamps t to 0..1, so if the float sum of 0.02 steps passes 1 the object still
 			// ends on the target. Steps count frames, not time: 50 frames, about 0.55 s at 90 fps.
 			cachedGO.transform.localPosition = Vector3.Lerp(originalPosition, targetPosition, lh);
-			cachedGO.transform.localEulerAngles = Vector3.Lerp(originalRotation, targetRotation, lh);
+			cachedGO.transform.localRotation = Quaternion.Lerp(Quaternion.Euler(originalRotation), Quaternion.Euler(targetRotation), lh);
 		}
 
 		yield return null;
@@ -104,22 +104,22 @@ public class MoveAction : ActionObject, ISerializable
 			// Both ',' and '.' become the culture's separator, so either can be typed. An empty
 			// field, or text with two separators such as "1.000,5", fails to parse and the catch
 			// rewrites all three fields.
-			posInputs[0].text = posInputs[0].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			posInputs[0].text = posInputs[0].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			posInputs[0].text = posInputs[0].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			posInputs[0].text = posInputs[0].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			var num = Convert.ToSingle(posInputs[0].text, currentCulture);
 			// The field shows one decimal but the unrounded value is stored: "2.37" shows as "2.4"
 			// while x stays 2.37.
 			posInputs[0].text = num.ToString("F1");
 			targetPosition.x = num;
 			
-			posInputs[1].text = posInputs[1].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			posInputs[1].text = posInputs[1].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			posInputs[1].text = posInputs[1].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			posInputs[1].text = posInputs[1].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			num = Convert.ToSingle(posInputs[1].text, currentCulture);
 			posInputs[1].text = num.ToString("F1");
 			targetPosition.y = num;
 			
-			posInputs[2].text = posInputs[2].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			posInputs[2].text = posInputs[2].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			posInputs[2].text = posInputs[2].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			posInputs[2].text = posInputs[2].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			num = Convert.ToSingle(posInputs[2].text, currentCulture);
 			posInputs[2].text = num.ToString("F1");
 			targetPosition.z = num;
@@ -141,20 +141,20 @@ public class MoveAction : ActionObject, ISerializable
 			var currentCulture = CultureInfo.CurrentCulture;
 			var nfi = currentCulture.NumberFormat;
 
-			rotInputs[0].text = rotInputs[0].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			rotInputs[0].text = rotInputs[0].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			rotInputs[0].text = rotInputs[0].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			rotInputs[0].text = rotInputs[0].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			var num = Convert.ToSingle(rotInputs[0].text, currentCulture);
 			rotInputs[0].text = num.ToString("F0");
 			targetRotation.x = num;
 
-			rotInputs[1].text = rotInputs[1].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			rotInputs[1].text = rotInputs[1].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			rotInputs[1].text = rotInputs[1].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			rotInputs[1].text = rotInputs[1].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			num = Convert.ToSingle(rotInputs[1].text, currentCulture);
 			rotInputs[1].text = num.ToString("F0");
 			targetRotation.y = num;
 
-			rotInputs[2].text = rotInputs[2].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			rotInputs[2].text = rotInputs[2].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			rotInputs[2].text = rotInputs[2].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			rotInputs[2].text = rotInputs[2].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			num = Convert.ToSingle(rotInputs[2].text, currentCulture);
 			rotInputs[2].text = num.ToString("F0");
 			targetRotation.z = num;

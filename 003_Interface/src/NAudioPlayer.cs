@@ -41,7 +41,11 @@ public class NAudioPlayer : MonoBehaviour
         if (filePath != "")
         {
             if (waveOut != null)
+            {
+                // The replaced player's stop must not reach the handler, which would stop the new one.
+                waveOut.PlaybackStopped -= WaveOut_PlaybackStopped;
                 waveOut.Dispose();
+            }
             if (fileReader != null)
                 fileReader.Dispose();
             if (fs != null)

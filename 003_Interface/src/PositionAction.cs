@@ -32,6 +32,7 @@ public class PositionAction : ActionObject, ISerializable
 	protected GameObject cachedGO;
 
 	private GameObject highlightObject;
+	private IEnumerator highlightRoutine;
 
 	public override void Triggered(string id)
 	{
@@ -78,7 +79,7 @@ public class PositionAction : ActionObject, ISerializable
 
 	private void RemoveHighlight()
 	{
-		StopCoroutine(ShowHighLight());
+		if (highlightRoutine != null) StopCoroutine(highlightRoutine);
 		if (highlightObject) Destroy(highlightObject);
 	}
 
@@ -155,20 +156,20 @@ public class PositionAction : ActionObject, ISerializable
 			var currentCulture = CultureInfo.CurrentCulture;
 			var nfi = currentCulture.NumberFormat;
 
-			posInputs[0].text = posInputs[0].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			posInputs[0].text = posInputs[0].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			posInputs[0].text = posInputs[0].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			posInputs[0].text = posInputs[0].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			var num = Convert.ToSingle(posInputs[0].text, currentCulture);
 			posInputs[0].text = num.ToString("F1");
 			targetPosition.x = num;
 			
-			posInputs[1].text = posInputs[1].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			posInputs[1].text = posInputs[1].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			posInputs[1].text = posInputs[1].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			posInputs[1].text = posInputs[1].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			num = Convert.ToSingle(posInputs[1].text, currentCulture);
 			posInputs[1].text = num.ToString("F1");
 			targetPosition.y = num;
 			
-			posInputs[2].text = posInputs[2].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			posInputs[2].text = posInputs[2].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			posInputs[2].text = posInputs[2].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			posInputs[2].text = posInputs[2].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			num = Convert.ToSingle(posInputs[2].text, currentCulture);
 			posInputs[2].text = num.ToString("F1");
 			targetPosition.z = num;
@@ -189,20 +190,20 @@ public class PositionAction : ActionObject, ISerializable
 			var currentCulture = CultureInfo.CurrentCulture;
 			var nfi = currentCulture.NumberFormat;
 
-			rotInputs[0].text = rotInputs[0].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			rotInputs[0].text = rotInputs[0].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			rotInputs[0].text = rotInputs[0].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			rotInputs[0].text = rotInputs[0].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			var num = Convert.ToSingle(rotInputs[0].text, currentCulture);
 			rotInputs[0].text = num.ToString("F0");
 			targetRotation.x = num;
 
-			rotInputs[1].text = rotInputs[1].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			rotInputs[1].text = rotInputs[1].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			rotInputs[1].text = rotInputs[1].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			rotInputs[1].text = rotInputs[1].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			num = Convert.ToSingle(rotInputs[1].text, currentCulture);
 			rotInputs[1].text = num.ToString("F0");
 			targetRotation.y = num;
 
-			rotInputs[2].text = rotInputs[2].text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			rotInputs[2].text = rotInputs[2].text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			rotInputs[2].text = rotInputs[2].text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			rotInputs[2].text = rotInputs[2].text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			num = Convert.ToSingle(rotInputs[2].text, currentCulture);
 			rotInputs[2].text = num.ToString("F0");
 			targetRotation.z = num;
@@ -236,8 +237,8 @@ public class PositionAction : ActionObject, ISerializable
 			var currentCulture = CultureInfo.CurrentCulture;
 			var nfi = currentCulture.NumberFormat;
 
-			toleranceField.text = toleranceField.text.Replace(',', nfi.CurrencyDecimalSeparator[0]);
-			toleranceField.text = toleranceField.text.Replace('.', nfi.CurrencyDecimalSeparator[0]);
+			toleranceField.text = toleranceField.text.Replace(',', nfi.NumberDecimalSeparator[0]);
+			toleranceField.text = toleranceField.text.Replace('.', nfi.NumberDecimalSeparator[0]);
 			var num = Convert.ToSingle(toleranceField.text, currentCulture);
 			toleranceField.text = num.ToString("F2");
 
@@ -292,13 +293,14 @@ public class PositionAction : ActionObject, ISerializable
 
 		// Hysteresis: the object must first move more than 0.08 from its start. Only then does
 		// coming back within 0.06 count as putting it back, so an object resting near its start is
-		// not reset every frame.
+		// not reset every frame. Like InGoodPos, this runs in pb_Scene's local space.
+		var scenePos = pb_Scene.instance.transform.InverseTransformPoint(t.position);
 		if (!canReturnNow)
-			if (Vector3.Distance(t.position, originalPosition) > 0.08f)
+			if (Vector3.Distance(scenePos, originalPosition) > 0.08f)
 				canReturnNow = true;
 		
 		if (canReturnNow)
-			if (Vector3.Distance(t.position, originalPosition) < 0.06f)
+			if (Vector3.Distance(scenePos, originalPosition) < 0.06f)
 			{
 				canReturnNow = false;
 				// Putting the object back cancels the attempt: the ghost is removed, every hand
@@ -319,7 +321,7 @@ public class PositionAction : ActionObject, ISerializable
 			// A ghost is built only while the object is held and no ghost exists yet.
 			if (!highlightObject)
 				if (throwableCanDisable.GetHand())
-					StartCoroutine(ShowHighLight());
+					StartCoroutine(highlightRoutine = ShowHighLight());
 		}
 
 		if (InGoodPos(t) && InGoodRot(t))
@@ -365,6 +367,11 @@ public class PositionAction : ActionObject, ISerializable
 					t.localPosition = targetPosition;
 					t.localEulerAngles = targetRotation;
 				}
+			}
+			else
+			{
+				// Without a grab component there is no fly-in, so the output fires here.
+				TriggerOutput(outPuts[0].name);
 			}
 		}
 		else

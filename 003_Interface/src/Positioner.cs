@@ -50,13 +50,14 @@ public class Positioner : MonoBehaviour
             return;
         }
 
-        // Compares Euler angles component-wise, so the same rotation written as 359° and -1° does
-        // not count as close.
-        if (Vector3.Distance(transform.position, FinalPosition) < TolerancePos && Vector3.Distance(transform.eulerAngles, FinalRotation) < ToleranceRot)
+        // Compares the angle between the rotations, so the same rotation written as 359° and -1°
+        // counts as close.
+        if (Vector3.Distance(transform.position, FinalPosition) < TolerancePos && Quaternion.Angle(transform.rotation, Quaternion.Euler(FinalRotation)) < ToleranceRot)
         {
             tcd.enabled = false;
-            // Assumes the part is held by a hand; attachedToHand is null otherwise.
-            inter.attachedToHand.DetachObject(gameObject);
+            // A part that is not held (thrown, or put there by RestoreFinalPos) has no hand to leave.
+            if (inter.attachedToHand)
+                inter.attachedToHand.DetachObject(gameObject);
             inter.highlightOnHover = false;
             inter.enabled = false;
             _finished = true;
@@ -75,7 +76,7 @@ public class Positioner : MonoBehaviour
             // Starts from the current pose each frame, easing onto the target; t can pass 1
             // slightly, which LerpUnclamped overshoots.
             transform.position = Vector3.LerpUnclamped(transform.position, FinalPosition, time / 0.5f);
-            transform.eulerAngles = Vector3.LerpUnclamped(transform.eulerAngles, FinalRotation, time / 0.5f);
+            transform.rotation = Quaternion.LerpUnclamped(transform.rotation, Quaternion.Euler(FinalRotation), time / 0.5f);
 
             yield return null;
         }

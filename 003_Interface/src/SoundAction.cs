@@ -24,9 +24,9 @@ public class SoundAction : ActionObject, ISerializable
     internal string selectedSound;
     internal bool triggerNextOnSoundEnd;
     /// <summary>
-    /// Guards Player_SoundStopped so the output fires once per trigger; Triggered sets it again.
+    /// Guards Player_SoundStopped so the output fires once per trigger; only Triggered sets it.
     /// </summary>
-    private bool once = true;
+    private bool once;
     private bool deactivated;
 
     public override void Start()

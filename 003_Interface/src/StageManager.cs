@@ -55,9 +55,9 @@ public class StageManager : pb_MonoBehaviourSingleton<StageManager>
     {
         try
         {
-            // Handlers run in the order they were added. A throwing handler only logs a warning,
-            // and the rest still run.
-            foreach (StageOnStageChanged onStageChanged in OnStageChangedHandlers)
+            // Handlers run in the order they were added, over a copy so a handler may add or remove
+            // handlers. A throwing handler only logs a warning, and the rest still run.
+            foreach (StageOnStageChanged onStageChanged in OnStageChangedHandlers.ToArray())
             {
                 try
                 {
