@@ -136,6 +136,7 @@ public class TriggerAction : ActionObject, ISerializable
     public override void Remove()
     {
         Destroy(triggerGo);
+        pb_Selection.instance.OnRemovedFromSelection -= OnRemovedFromSelection;
         base.Remove();
     }
 

@@ -49,6 +49,9 @@ public class TriggerEventGenerator : MonoBehaviour
 
         string colliderObjectName = ColliderObjectPrefix + gameObject.name;
         RemoveOldColliders(colliderObjectName);
+        // The removed boxes and their touches no longer count.
+        callbacks = 0;
+        totalCallbacks = 0;
 
         // This temporary MeshCollider makes the mesh itself show up in the overlap tests. It is
         // destroyed once all boxes exist.
@@ -215,7 +218,7 @@ public class TriggerEventGenerator : MonoBehaviour
                 * _divisionUnitLength;
             _collider.OnTriggered.AddListener(Callback);
             numberofcollidersnow++;
-            // Counts every box ever added. Callback measures the threshold against this total.
+            // Counts every box of this run. Callback measures the threshold against this total.
             totalCallbacks++;
             // Spreads boxes over several children, 31 per child. Suffixes start at _2 and run
             // without gaps, which RemoveOldColliders depends on.
@@ -238,6 +241,9 @@ public class TriggerEventGenerator : MonoBehaviour
     {
         string colliderObjectName = ColliderObjectPrefix + gameObject.name;
         RemoveOldColliders(colliderObjectName);
+        // The removed boxes and their touches no longer count.
+        callbacks = 0;
+        totalCallbacks = 0;
 
         MeshCollider meshCollider = gameObject.AddComponent<MeshCollider>();
         Vector3[] gridPositions;
@@ -401,7 +407,8 @@ public class TriggerEventGenerator : MonoBehaviour
     public void Callback(Collider other, BoxColliderExtended sender)
     {
         
-        if (other.name.Contains(expectedTrigger))
+        // Once disabled below, the boxes still alive until frame end count no more.
+        if (enabled && other.name.Contains(expectedTrigger))
         {
             Debug.Log("callback fired!");
             // Disabling the box makes each box count at most once.
@@ -410,6 +417,7 @@ public class TriggerEventGenerator : MonoBehaviour
             if (callbacks >= totalCallbacks * percentToTrigger)
             {
                 Debug.Log("callback Finished!");
+                enabled = false;
                 // Listeners run before the boxes are removed and this component is destroyed at
                 // frame end.
                 this.OnTrigger?.Invoke();
