@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
@@ -57,6 +58,12 @@ public class SyncRelayLuaTests : EngineTest
         Assert.Equal("\u0004Cube", Encoding.Latin1.GetString(sent, 0, 5));
         Assert.Equal(new[] { 1f, 2f, 3f }, new[] { 5, 9, 13 }.Select(i => BitConverter.ToSingle(sent, i)));
 
+        // A client that leaves without taking a number does not lower the next player's number.
+        using (var c = new ClientWebSocket())
+        {
+            await c.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/sync"), default);
+            await c.CloseAsync(WebSocketCloseStatus.NormalClosure, "", default);
+        }
         using var a = new ClientWebSocket();
         using var b = new ClientWebSocket();
         await a.ConnectAsync(new Uri($"ws://127.0.0.1:{port}/sync"), default);
@@ -69,6 +76,49 @@ public class SyncRelayLuaTests : EngineTest
         UnityEngine.Object.Destroy(server.gameObject);
         EngineHost.Step();
         await Assert.ThrowsAnyAsync<WebSocketException>(() => new ClientWebSocket().ConnectAsync(new Uri($"ws://127.0.0.1:{port}/sync"), default));
+    }
+
+    class PacketRecorder : WebSocketSharp.Server.WebSocketBehavior
+    {
+        public static readonly ConcurrentQueue<byte[]> Got = new ConcurrentQueue<byte[]>();
+        protected override void OnMessage(WebSocketSharp.MessageEventArgs e) { Got.Enqueue(e.RawData); Send("ok"); }
+    }
+
+    [Fact]
+    public void SyncPacketHoldsExactlyTheListedObjects()
+    {
+        ushort port = FreePort();
+        var server = new WebSocketSharp.Server.WebSocketServer(port);
+        server.AddWebSocketService<PacketRecorder>("/sync");
+        server.Start();
+        try
+        {
+            var loading = Make("Loading", null, typeof(LoadingManager)).GetComponent<LoadingManager>();
+            loading.onCompleated = new UnityEvent();
+            loading.onDelayedCompleated = new UnityEvent();
+            // 150 objects of 1 + 20 + 24 bytes: more than 4096 bytes.
+            for (int i = 0; i < 150; i++)
+                Make("Long object name " + i.ToString("000"), null, typeof(SyncThis));
+            var client = Make("Client", null, typeof(WebSocketDemo)).GetComponent<WebSocketDemo>();
+            client.Port = port;
+            client.FillSyncList();
+            EngineHost.Step();
+            Assert.True(SpinWait.SpinUntil(() => Logged("WS connected!"), 5000));
+            Thread.Sleep(200);
+            PacketRecorder.Got.Clear();
+            byte[] packet = null;
+            Assert.True(EngineHost.RunUntil(() => { Thread.Sleep(5); return PacketRecorder.Got.TryDequeue(out packet); }, 400), string.Join("\n", EngineHost.Log));
+            Assert.Equal(150 * 45, packet.Length);
+            Assert.Equal("\u0014Long object name 149", System.Text.Encoding.Latin1.GetString(packet, 149 * 45, 21));
+
+            // The list shrinks to one object: the next packet holds that object alone.
+            client.syncObjects.RemoveRange(1, 149);
+            Assert.True(EngineHost.RunUntil(() => { Thread.Sleep(5); return PacketRecorder.Got.LastOrDefault()?.Length < 6750; }, 400));
+            PacketRecorder.Got.Clear();
+            Assert.True(EngineHost.RunUntil(() => { Thread.Sleep(5); return PacketRecorder.Got.TryDequeue(out packet); }, 400));
+            Assert.Equal(45, packet.Length);
+        }
+        finally { server.Stop(); }
     }
 
     [Fact]

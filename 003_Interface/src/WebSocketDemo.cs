@@ -126,12 +126,21 @@ public class WebSocketDemo : pb_MonoBehaviourSingleton<WebSocketDemo>
     /// <summary>
     /// Per object: a length byte, one byte per name character, then 12 bytes of position and 12 of
     /// Euler angles. For example "Cube" takes 1 + 4 + 24 = 29 bytes. Names over 255 characters or
-    /// non-Latin1 characters lose data in the byte casts. The whole 4096-byte buffer is always
-    /// sent, including bytes left over from earlier, longer packets.
+    /// non-Latin1 characters lose data in the byte casts. The buffer is sized to the packet, so
+    /// exactly these bytes are sent.
     /// </summary>
     private void CreateSendPacket()
     {
         int fakeArrayIndex = 0;
+        int packetLength = 0;
+        foreach (var item in syncObjects)
+        {
+            packetLength += 1 + item.name.Length + 6 * sizeof(Single);
+        }
+        if (sendByteArray.Length != packetLength)
+        {
+            sendByteArray = new byte[packetLength];
+        }
         foreach (var item in syncObjects)
         {
             sendByteArray[fakeArrayIndex] = (byte)item.name.Length;

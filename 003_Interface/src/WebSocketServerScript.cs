@@ -31,11 +31,13 @@ public class WebSocketServerScript : MonoBehaviour
     public class SyncObjects : WebSocketBehavior
     {
         static int currentPlayerCount = 0;
+        bool numbered = false;
         protected override void OnMessage(MessageEventArgs e)
         {
             if(e.Data == "requestPlayerNum")
             {
                 // Returns the current value, then increments it.
+                numbered = true;
                 Send("responsePlayerNum=" + currentPlayerCount++);
             }
             else
@@ -49,7 +51,11 @@ public class WebSocketServerScript : MonoBehaviour
         protected override void OnClose(CloseEventArgs e)
         {
             base.OnClose(e);
-            currentPlayerCount--;
+            // Only a session that took a number gives one back.
+            if (numbered)
+            {
+                currentPlayerCount--;
+            }
         }
     }
 }
