@@ -24,7 +24,7 @@ public class VoiceTTS : MonoBehaviour
         pinfo.CreateNoWindow = true;
         // The runas verb asks Windows for elevation; the process is not waited on or read.
         pinfo.Verb = "runas";
-        Process p = Process.Start(pinfo);
+        Process.Start(pinfo)?.Dispose();
     }
 
     public static void Speak(string text, string language= "hu-HU")
@@ -34,7 +34,7 @@ public class VoiceTTS : MonoBehaviour
         // Text and language are each wrapped in quotes so spaces stay in one argument.
         pinfo.Arguments = "-l " + QuoteArgument(language) + " " + QuoteArgument(text);
         pinfo.CreateNoWindow = true;
-        Process p = Process.Start(pinfo);
+        Process.Start(pinfo)?.Dispose();
     }
 
     static string QuoteArgument(string value)
@@ -63,10 +63,14 @@ public class VoiceTTS : MonoBehaviour
         pinfo.UseShellExecute = false;
 
         Process p = Process.Start(pinfo);
-        // Waits at most 2.5 seconds, then reads whatever the process has written.
-        p.WaitForExit(2500);
+        // Waits at most 2.5 seconds, then ends the process and reads whatever it has written.
+        if (!p.WaitForExit(2500))
+        {
+            p.Kill();
+        }
         string output = p.StandardOutput.ReadToEnd();
         string error = p.StandardError.ReadToEnd();
+        p.Dispose();
         if(!string.IsNullOrEmpty(error))
             Debug.LogError(error);
 
@@ -76,9 +80,8 @@ public class VoiceTTS : MonoBehaviour
 
         if (output.Contains(";"))
         {
-            // A trailing ';' as in the example leaves an empty last entry, and the entries keep
-            // any leading spaces.
-            languages = output.Split(';');
+            // Empty entries, such as after a trailing ';' as in the example, and spaces are dropped.
+            languages = output.Split(new[] { ';', ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
             return languages;
         }
         else
