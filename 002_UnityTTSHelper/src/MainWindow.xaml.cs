@@ -144,7 +144,7 @@ namespace UnityTTSHelper
                 if (debug)
                 {
                     MessageBox.Show($"currentlyInstalled != null : {currentlyInstalledx32 != null}");
-                    foreach (var installed in currentlyInstalledx32)
+                    foreach (var installed in currentlyInstalledx32 ?? new string[0])
                     {
                         MessageBox.Show(installed);
                     }
