@@ -177,13 +177,9 @@ public class ScenarioRunTests : EngineTest
         At(hand, 0, 1, 1); Step(40);
         Assert.Equal(2, stages.CurrentStage);
         driver.SetPositionAndRotation(new(0.52f, 1, 0.35f), Quaternion.Euler(0, 80, 0)); Step(2);
-        // Four 0.1 boxes along x: 60 % of them, each counted once, complete the step.
-        foreach (var x in new[] { 0.15f, 0.15f, 0.15f, 0.05f, -0.05f })
-        {
-            Assert.Empty(popup.text);
-            At(brush, x, 1, 0); Step(2);
-            At(brush, 0, 3, 0); Step(2);
-        }
+        // The part's four cells along x merge into one box: its first touch completes the step.
+        Assert.Empty(popup.text);
+        At(brush, 0.15f, 1, 0); Step(2);
         Ended();
     }
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Grease trigger boxes: a part four cells long along x, touched by the brush.
+// Grease trigger boxes: a part four cells long along x (one merged box), touched by the brush.
 public class ToolNodeTests : EngineTest
 {
     readonly TriggerEventGenerator gen;
@@ -30,18 +30,8 @@ public class ToolNodeTests : EngineTest
     {
         gen.GenerateThreadLocking(); EngineHost.Step();
         gen.GenerateThreadLocking(); EngineHost.Step();
-        // Three of the four boxes are 60 %.
-        Touch(-0.375f, 0.05f); Touch(-0.125f, 0.05f);
-        Assert.Equal(0, fired);
-        Touch(0.125f, 0.05f);
-        Assert.Equal(1, fired);
-    }
-
-    [Fact]
-    public void BoxesTouchedTogetherFireOnce()
-    {
-        gen.GenerateThreadLocking(); EngineHost.Step();
-        Touch(0, 1);
+        // The four cells make one box; counted once, its touch is the whole threshold.
+        Touch(-0.375f, 0.05f);
         Assert.Equal(1, fired);
     }
 }

@@ -110,7 +110,8 @@ public class TriggerEventGenerator : MonoBehaviour
                         tempIndex =
                             tempIndex + zDivisionCount * yDivisionCount;
                         xMax++;
-                        if (tempIndex % (zDivisionCount * yDivisionCount) == 0)
+                        // Stops past the last slab along x.
+                        if (tempIndex / (zDivisionCount * yDivisionCount) >= xDivisionCount)
                         {
                             break;
                         }
@@ -288,7 +289,8 @@ public class TriggerEventGenerator : MonoBehaviour
                         tempIndex =
                             tempIndex + zDivisionCount * yDivisionCount;
                         xMax++;
-                        if (tempIndex % (zDivisionCount * yDivisionCount) == 0)
+                        // Stops past the last slab along x.
+                        if (tempIndex / (zDivisionCount * yDivisionCount) >= xDivisionCount)
                         {
                             break;
                         }
