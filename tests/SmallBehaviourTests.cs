@@ -136,4 +136,94 @@ public class SmallBehaviourTests : EngineTest
         Assert.Null(GameObject.Find("SRwork copy"));
         Assert.Equal("ViveSR_Sample", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
+
+    [Fact]
+    public void InOrderCollisionEventsFireOnceAndOnlyInTurn()
+    {
+        var seen = new List<string>();
+        var gate = Add<CollisionEvents>("Gate", c => (c.inOrder, c.collisions) = (true, new List<NamedCollisionEvents>
+        {
+            new NamedCollisionEvents { colliderName = "A", onTriggerEnter = Counted(seen, "A") },
+            new NamedCollisionEvents { colliderName = "B", onTriggerEnter = Counted(seen, "B") },
+        }));
+        void Enter(string name) => gate.gameObject.SendMessage("OnTriggerEnter", Make(name, null, typeof(BoxCollider)).GetComponent<Collider>(), SendMessageOptions.DontRequireReceiver);
+        Enter("B");
+        Enter("A");
+        Enter("B");
+        Assert.Equal(new[] { "A", "B" }, seen);
+    }
+
+    [Fact]
+    public void FollowScriptKeepsItsDistanceFromTheFollowedCamera()
+    {
+        var eye = Make("Eye", null, typeof(Camera)).GetComponent<Camera>();
+        eye.fieldOfView = 20f;
+        var window = Add<FollowScript>("Window", f => f.followMe = eye);
+        EngineHost.Step(300);
+        Assert.Equal(1.8f, window.transform.position.z, 2);
+        Make("Main", null, typeof(Camera)).tag = "MainCamera";
+        EngineHost.Step(300);
+        Assert.Equal(1.8f, window.transform.position.z, 2);
+    }
+
+    [Fact]
+    public void PausedGameKeepsAutoToggledVrOffOnASlowMachine()
+    {
+        UnityEngine.XR.XRSettings.enabled = false;
+        Add<ToggleVR>("Vr", v => v.AutoToggle = true);
+        EngineHost.FrameTime = 0.1f;
+        Time.timeScale = 0f;
+        EngineHost.Step(100);
+        bool on = UnityEngine.XR.XRSettings.enabled;
+        UnityEngine.XR.XRSettings.enabled = false;
+        Assert.False(on);
+    }
+
+    static void TutorialRestartScene()
+    {
+        GILES.pb_MonoBehaviourSingleton<SavedUser>.instance.isTutorial = true;
+        Add<Controller>("Controller", c => c.enabled = false);
+        Add<LevelEditorOnLoaded>("Loaded");
+        Add<FadeOut>("Fade", f => f.gameObject.AddComponent<MeshRenderer>());
+        Add<FollowScript>("Follow");
+    }
+
+    [Fact]
+    public void GazeRestarterReloadsTheLevelItEnded()
+    {
+        int loads = 0;
+        EngineHost.RegisterScene(1, "Editor", () => loads++);
+        EngineHost.RegisterScene(2, "Tutorial", () => { });
+        TutorialRestartScene();
+        var restarter = Add<GazeRestarter>("Restarter", g => g.gameObject.AddComponent<MeshRenderer>());
+        EngineHost.Step();
+        restarter.OnLevelEnded();
+        Assert.True(EngineHost.RunUntil(() => loads == 1, 60 * 15));
+    }
+
+    [Fact]
+    public void IdleHeadsetReplaysTheLevelOnce()
+    {
+        var devices = Valve.VR.OpenVR.System.devices;
+        devices[0] = new Valve.VR.TrackedDevice { deviceClass = Valve.VR.ETrackedDeviceClass.HMD };
+        try
+        {
+            int loads = 0;
+            EngineHost.RegisterScene(1, "Editor", () => loads++);
+            var box = Make("Box", GILES.pb_Scene.instance.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>().material;
+            TutorialRestartScene();
+            var replay = ReplayLogic.instance;
+            (replay.UserTimeout, replay.StageStarted, GILES.pb_MonoBehaviourSingleton<SavedUser>.instance.isEditor) = (0.02f, true, false);
+            EngineHost.Step(120);
+            devices[0].activityLevel = Valve.VR.EDeviceActivityLevel.k_EDeviceActivityLevel_Standby;
+            var alphas = new List<float>();
+            Assert.True(EngineHost.RunUntil(() => { alphas.Add(box.color.a); return loads == 1; }, 600));
+            Assert.True(alphas.Min() < 0.5f);
+            Assert.Equal(alphas.OrderByDescending(a => a), alphas);
+        }
+        finally
+        {
+            Array.Clear(devices);
+        }
+    }
 }

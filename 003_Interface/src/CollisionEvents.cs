@@ -22,20 +22,19 @@ public class CollisionEvents : MonoBehaviour
                 // the end the index error is caught.
                 if (collisions[_orderCounter].colliderName == other.name)
                 {
-                    collisions[_orderCounter].onTriggerEnter.Invoke();
                     _orderCounter++;
+                    collisions[_orderCounter - 1].onTriggerEnter.Invoke();
                 }
             }
-            catch (Exception) { }
+            catch (ArgumentOutOfRangeException) { }
 
         }
-        try
+        else try
         {
-            // Also calls the first event with a matching name, so in order mode a matching entry
-            // can fire twice.
+            // Otherwise calls the first event with a matching name; no match is caught.
             collisions.First(x => x.colliderName == other.name).onTriggerEnter.Invoke();
         }
-        catch (Exception) { }
+        catch (InvalidOperationException) { }
 
     }
 }

@@ -111,8 +111,8 @@ public class ControllerToIris : MonoBehaviour
         var stringBuilder = new StringBuilder(128);
         var error = ETrackedPropertyError.TrackedProp_Success;
         // Scans only device indices 0 to 11 and stops at the first cosmos render model or the
-        // first generic tracker.
-        for (uint index = 0; index < 12; index++)
+        // first generic tracker; with no OpenVR system (no headset) nothing is scanned.
+        for (uint index = 0; OpenVR.System != null && index < 12; index++)
         {
             stringBuilder.Clear();
             OpenVR.System.GetStringTrackedDeviceProperty(index,
@@ -171,7 +171,7 @@ public class ControllerToIris : MonoBehaviour
             var stringBuilder = new StringBuilder();
             var error = ETrackedPropertyError.TrackedProp_Success;
 
-            for (uint index = 0; index < 12; index++)
+            for (uint index = 0; OpenVR.System != null && index < 12; index++)
             {
                 stringBuilder.Clear();
                 var deviceClass = OpenVR.System.GetTrackedDeviceClass(index);

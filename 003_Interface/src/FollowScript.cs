@@ -136,9 +136,8 @@ public class FollowScript : MonoBehaviour
 
 		if (this.cameraTransform != null)
 		{
-			// Yaw is compared as raw euler degrees without wrapping, so 355° against 5° gives 350
-			// and passes the gate.
-			if ((Mathf.Abs(transform.rotation.eulerAngles.y - cameraTransform.rotation.eulerAngles.y) > AngleDifference || !OnlyFollowAfterAngleDifference) || initialFollow < 180)
+			// Yaw difference is wrapped to -180..180, so 355° against 5° gives 10.
+			if ((Mathf.Abs(Mathf.Repeat(transform.rotation.eulerAngles.y - cameraTransform.rotation.eulerAngles.y + 180f, 360f) - 180f) > AngleDifference || !OnlyFollowAfterAngleDifference) || initialFollow < 180)
 			{
 				if (initialFollow < 180)
 				{
@@ -187,8 +186,9 @@ public class FollowScript : MonoBehaviour
 		// Start with our camera's position.
 		var windowPosition = cameraTransform.position;
 
-		// Move forward by the specified distance.
-		var clipOffset = Mathf.Max(16.0f / Camera.main.fieldOfView, Camera.main.nearClipPlane + 0.25f) + windowExtraDistance;
+		// Move forward by the specified distance, from the followed camera's view.
+		var cam = cameraTransform.GetComponent<Camera>();
+		var clipOffset = Mathf.Max(16.0f / cam.fieldOfView, cam.nearClipPlane + 0.25f) + windowExtraDistance;
 		var clipCorrectionOffset = cameraTransform.forward * clipOffset;
 		windowPosition += clipCorrectionOffset;
 

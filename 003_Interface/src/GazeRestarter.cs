@@ -23,6 +23,8 @@ public class GazeRestarter : MonoBehaviour
         // Only kept during a tutorial run; otherwise the whole object is removed.
         if (!pb_MonoBehaviourSingleton<SavedUser>.instance.isTutorial)
         {
+            // Destroy waits for the end of the frame; disabled, Update does not run meanwhile.
+            enabled = false;
             Destroy(gameObject);
             yield break;
         }
@@ -31,6 +33,7 @@ public class GazeRestarter : MonoBehaviour
         if (instance && instance != this) 
         {
             // Duplicate: only this component is destroyed, and its GameObject stays.
+            enabled = false;
             Destroy(this);
             yield break;
         }
@@ -85,7 +88,9 @@ public class GazeRestarter : MonoBehaviour
         pb_Scene.instance.Clear();
         Controller.Instance.ClearAll();
 
-        StartCoroutine(GameObject.FindObjectOfType<LevelEditorOnLoaded>().Replay());
+        // The replay runs on the loader, as this object is destroyed below.
+        var loaded = GameObject.FindObjectOfType<LevelEditorOnLoaded>();
+        loaded.StartCoroutine(loaded.Replay());
 
         Destroy(gameObject);
     }

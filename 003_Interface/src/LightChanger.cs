@@ -39,6 +39,8 @@ public class LightChanger : MonoBehaviour
             light.color = Color.Lerp(from, to, i);
             yield return new WaitForEndOfFrame();
         }
+        // The summed steps can pass 1 before the last one, so the target is set at the end.
+        light.color = to;
     }
 
     public UnityEvent OnStart;

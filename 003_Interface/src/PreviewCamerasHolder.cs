@@ -17,9 +17,10 @@ public class PreviewCamerasHolder : MonoBehaviour
         else
         {
             Destroy(gameObject);
+            return;
         }
 
-        // Creates a new empty root GameObject each time Awake runs.
+        // Creates the empty root GameObject for the kept instance.
         holder = new GameObject("PreviewCameraHolder");
         holderTransform = holder.transform;
     }

@@ -30,8 +30,8 @@ public class ReplayLogic : pb_MonoBehaviourSingleton<ReplayLogic>
 
     bool UserInVR()
     {
-        // True only while the headset reports active use; standby or idle both count as away.
-        return Valve.VR.OpenVR.System.GetTrackedDeviceActivityLevel(Valve.VR.OpenVR.k_unTrackedDeviceIndex_Hmd)
+        // True only while the headset reports active use; standby, idle or no headset count as away.
+        return Valve.VR.OpenVR.System != null && Valve.VR.OpenVR.System.GetTrackedDeviceActivityLevel(Valve.VR.OpenVR.k_unTrackedDeviceIndex_Hmd)
             == Valve.VR.EDeviceActivityLevel.k_EDeviceActivityLevel_UserInteraction;
     }
 
@@ -66,8 +66,9 @@ public class ReplayLogic : pb_MonoBehaviourSingleton<ReplayLogic>
             }
             else if (lastInVRTime != -1 && lastInVRTime < (Time.time - UserTimeout * 60))
             {
-                // Trigger replay
+                // Trigger replay once; the timeout starts again when the headset is back in use.
                 ReplayLevel();
+                lastInVRTime = -1;
             }
 
             yield return new WaitForSecondsRealtime(1f);

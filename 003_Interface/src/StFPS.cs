@@ -17,7 +17,7 @@ public static class StFPS
         int bufferCount = fpsBuffer.Count;
         if (bufferCount <= frameUpdate)
         {
-            fpsBuffer.Add(1 / Time.deltaTime);
+            fpsBuffer.Add(1 / deltaTime);
         }
         else
         {
@@ -25,7 +25,7 @@ public static class StFPS
             {
                 fpsB += fpsBuffer[i];
             }
-            fpsBuffer = new List<float>() { 1 / Time.deltaTime };
+            fpsBuffer = new List<float>() { 1 / deltaTime };
             fpsB = fpsB / bufferCount;
             fps = Mathf.RoundToInt(fpsB);
             fpsB = 0;

@@ -20,7 +20,7 @@ public class StatisticManager : MonoBehaviour
         public List<float> quizTimes = new List<float>();
     }
     #region Singleton
-    public StatisticManager instance;
+    public static StatisticManager instance;
     void Awake()
     {
         instance = this;

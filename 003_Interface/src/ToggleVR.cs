@@ -54,12 +54,12 @@ public class ToggleVR : MonoBehaviour
     {
         if (avgFps.Count < 90)
         {
-            // For example, a deltaTime of 0.02 s gives 50.
-            avgFps.Add(1 / Time.deltaTime);
+            // Real frame time, so a paused game still counts; for example, 0.02 s gives 50.
+            avgFps.Add(1 / Time.unscaledDeltaTime);
         }
         else
         {
-            avgFps.Add(1 / Time.deltaTime);
+            avgFps.Add(1 / Time.unscaledDeltaTime);
             avgFps.RemoveAt(0);
 
             if (AutoToggle)

@@ -46,28 +46,28 @@ public class TransformNormalizer : MonoBehaviour
         var startRotation = transform.rotation;
         Gizmos.color = Color.green;
         // Green lines show the limitX bounds as forward turned about up.
-        transform.Rotate(transform.up,limitX.x);
+        transform.Rotate(Vector3.up,limitX.x);
         Gizmos.DrawLine(transform.position, transform.position+transform.forward * gizmoSize);
-        transform.Rotate(transform.up,-limitX.x);
-        transform.Rotate(transform.up,limitX.y);
+        transform.Rotate(Vector3.up,-limitX.x);
+        transform.Rotate(Vector3.up,limitX.y);
         Gizmos.DrawLine(transform.position, transform.position+transform.forward * gizmoSize);
-        transform.Rotate(transform.up,-limitX.y);
+        transform.Rotate(Vector3.up,-limitX.y);
         Gizmos.color = Color.blue;
         // Blue lines show the limitY bounds as right turned about forward.
-        transform.Rotate(transform.forward,limitY.x);
+        transform.Rotate(Vector3.forward,limitY.x);
         Gizmos.DrawLine(transform.position, transform.position+transform.right * gizmoSize);
-        transform.Rotate(transform.forward,-limitY.x);
-        transform.Rotate(transform.forward,limitY.y);
+        transform.Rotate(Vector3.forward,-limitY.x);
+        transform.Rotate(Vector3.forward,limitY.y);
         Gizmos.DrawLine(transform.position, transform.position+transform.right * gizmoSize);
-        transform.Rotate(transform.forward,-limitY.y);
+        transform.Rotate(Vector3.forward,-limitY.y);
         Gizmos.color = Color.red;
         // Red lines show the limitZ bounds as up turned about right.
-        transform.Rotate(transform.right,limitZ.x);
+        transform.Rotate(Vector3.right,limitZ.x);
         Gizmos.DrawLine(transform.position, transform.position+transform.up * gizmoSize);
-        transform.Rotate(transform.right,-limitZ.x);
-        transform.Rotate(transform.right,limitZ.y);
+        transform.Rotate(Vector3.right,-limitZ.x);
+        transform.Rotate(Vector3.right,limitZ.y);
         Gizmos.DrawLine(transform.position, transform.position+transform.up * gizmoSize);
-        transform.Rotate(transform.right,-limitZ.y);
+        transform.Rotate(Vector3.right,-limitZ.y);
         transform.rotation = startRotation;
     }
 }

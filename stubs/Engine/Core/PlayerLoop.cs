@@ -13,6 +13,7 @@ namespace UnityEngine
         internal static bool s_InFixed;
         public static float time { get { return s_InFixed ? s_FixedTime : s_Time; } }
         public static float deltaTime { get { return s_InFixed ? fixedDeltaTime : s_Step * timeScale; } }
+        public static float unscaledDeltaTime { get { return s_Step; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup { get { return s_Unscaled; } }
         public static float timeScale { get; set; } = 1f;
