@@ -69,6 +69,9 @@ public class AssetLibraryTests : EngineTest
     public void DroppedFilesLandInStreamingAssetsAndPanels()
     {
         Editor();
+        // Switched off and on again, the loader still takes each drop once.
+        FileDragAndDrop.instance.enabled = false;
+        FileDragAndDrop.instance.enabled = true;
         string picture = StreamingPath + "/pictures/photo.png";
         Drop(("t.gtag", B64(picture) + ";" + B64("Beach\n") + "\n"), ("photo.png", "p"), ("clip.mp4", "v"), ("beep.wav", "s"), ("box.stl", Stl),
             ("note.hlp", "1:0:0:1:0:0:1:1:\nHi"), ("q.qiz", "q"));
@@ -103,7 +106,7 @@ public class AssetLibraryTests : EngineTest
         }
         props.tagCloud.GetComponentsInChildren<RemoveTagButton>().Single(t => t.name == "sea").RemoveThis();
         Assert.Equal(new[] { "sunset" }, File.ReadAllLines(StreamingPath + "/pictures/photo.png.tag"));
-        Assert.Contains("sunset", GlobalTagManager.instance.GetTags(StreamingPath + "/pictures/photo.png"));
+        Assert.Equal(new[] { "sunset" }, GlobalTagManager.instance.GetTags(StreamingPath + "/pictures/photo.png"));
 
         EngineHost.Reset();
         (Application.persistentDataPath, Application.streamingAssetsPath) = (DataPath, StreamingPath);
@@ -256,9 +259,15 @@ public class AssetLibraryTests : EngineTest
 
         LoadingManager.instance.onTimeOut.AddListener(() => answer += " timeout");
         Set(LoadingManager.instance, "loadingImg", Add<RectTransform>("Spinner"));
+        // The editor's load has ended, so no timeout follows it; each later load that hangs raises one.
+        Step(60 * 11);
+        LoadingManager.instance.ShowWindow();
         Step(60 * 9);
         Assert.Equal("no", answer);
         Step(60 * 2);
+        LoadingManager.instance.HideWindow();
+        LoadingManager.instance.ShowWindow();
+        Step(60 * 11);
 
         var monitor = Add<VRMonitorPopupManager>("Monitor");
         monitor.onMonitorClicked = new();
@@ -267,6 +276,6 @@ public class AssetLibraryTests : EngineTest
         Make("Ball", null, typeof(BoxCollider), typeof(Rigidbody));
         Make("Finger", Make("Hand", null, typeof(HackedHand)).transform, typeof(BoxCollider), typeof(Rigidbody));
         Step(5);
-        Assert.Equal("no timeout click", answer);
+        Assert.Equal("no timeout timeout click", answer);
     }
 }

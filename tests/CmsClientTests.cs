@@ -68,7 +68,7 @@ public class CmsClientTests : EngineTest
     NetworkManager.WSCourse NewCourse(string name)
     {
         NetworkManager.WSCourse course = default;
-        Run(net.CreateCurse(name, c => course = c));
+        Run(net.CreateCurse(name, c => course = c, e => throw new Exception(e)));
         return course;
     }
 
@@ -114,6 +114,21 @@ public class CmsClientTests : EngineTest
         UserManager.WSLogin qr = default;
         Run(net.LoginWithQR(worker.qrcode, l => qr = l, e => throw new Exception(e)));
         Assert.Equal("worker@cms.test", qr.user.email);
+        Assert.Equal("Bearer%20" + qr.accessToken, HttpCookie.GetCookie("token"));
+    }
+
+    [Fact]
+    public void ALaterLoginKeepsItsTokenThroughGetUserById()
+    {
+        LogIn();
+        NewCourse("Welding");
+        var worker = cms.AddUser("worker@cms.test", "Worker", "pw", 3);
+        LogIn("worker@cms.test", "pw");
+
+        Run(net.GetUserById(worker.id, u => { }, e => throw new Exception(e)));
+        NetworkManager.WSCourses mine = default;
+        Run(net.GetMyCurses(c => mine = c));
+        Assert.Empty(mine.courses);
     }
 
     [Fact]
@@ -195,8 +210,11 @@ public class CmsClientTests : EngineTest
         helper.coureName = Make("Name", go.transform, typeof(InputField)).GetComponent<InputField>();
         helper.ok = Make("Ok", go.transform, typeof(Button)).GetComponent<Button>();
         helper.cg = go.GetComponent<CanvasGroup>();
-        helper.coureName.text = "Assembly";
 
+        // A name the CMS refuses: the window takes a new try.
+        helper.OkClicked();
+        Until(() => helper.ok.enabled && helper.cg.interactable);
+        helper.coureName.text = "Assembly";
         helper.OkClicked();
         Until(() => editorLoaded);
 
@@ -264,6 +282,21 @@ public class CmsClientTests : EngineTest
         Assert.True(popup.popupWindow.activeSelf);
         Assert.Equal("Save Successful", popup.titleUi.text);
         Assert.True(finished);
+    }
+
+    [Fact]
+    public void UploadLevelObjectsReportsAFailedSave()
+    {
+        LogIn();
+        net.selectedLevel = NewCourse("Level");
+        Make("Localization", null, typeof(Localization_SOURCE));
+        var parent = EditorScene(out var popup);
+        var f = Make("new.png", parent, typeof(UploadedFile)).GetComponent<UploadedFile>();
+        (f.fileName, f.modelData) = ("new.png", new byte[] { 1 });
+        cms.Stop();
+
+        Run(Make("Uploader", null, typeof(UploadLevelObjects)).GetComponent<UploadLevelObjects>().UploadAllFiles());
+        Assert.Equal("Upload error", popup.titleUi.text);
     }
 
     [Fact]

@@ -574,10 +574,13 @@ public class FileDragAndDrop : MonoBehaviour
         }
     }
 
+    IEnumerator lateRebuild;
     public void StartLateRebuild()
     {
-        StopCoroutine(LateRebuild());
-        StartCoroutine(LateRebuild());
+        if (lateRebuild != null)
+            StopCoroutine(lateRebuild);
+        lateRebuild = LateRebuild();
+        StartCoroutine(lateRebuild);
     }
     public IEnumerator LateRebuild()
     {

@@ -35,8 +35,8 @@ public class GlobalTagManager : pb_MonoBehaviourSingleton<GlobalTagManager>
         var tags = new string[]{};
         if (globalTags.ContainsKey(fileName))
         {
-	        // "a\nb\n" splits to ["a", "b", ""], so the result has a trailing empty entry.
-	        tags = globalTags[fileName].Split('\n');
+	        // "a\nb\n" reads back as ["a", "b"]; the empty piece after each tag's newline is dropped.
+	        tags = globalTags[fileName].Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
         }
         return tags;
     }

@@ -46,6 +46,8 @@ public class LoadingManager : pb_MonoBehaviourSingleton<LoadingManager>
     public void ShowWindow()
     {   
         isLoading = true;       
+        // Each load starts a new countdown.
+        timeout = 10f;
         loadingWindow.SetActive(true);
     }
     /// <summary>
@@ -82,8 +84,8 @@ public class LoadingManager : pb_MonoBehaviourSingleton<LoadingManager>
     }
     /// <summary>
     /// This runs per physics step. At a step of 0.02 s, 10 degrees per step is 500 degrees a
-    /// second. Without loadingImg the timeout does not count down. onTimeOut fires once, when the
-    /// countdown crosses zero.
+    /// second. Without loadingImg, or while the window is hidden, the timeout does not count down.
+    /// onTimeOut fires once per countdown, when it crosses zero.
     /// </summary>
     void FixedUpdate()
     {
@@ -92,7 +94,7 @@ public class LoadingManager : pb_MonoBehaviourSingleton<LoadingManager>
             return;
         loadingImg.eulerAngles += Vector3.forward * rotatingAngle;
 
-        if(timeout > 0)
+        if(timeout > 0 && loadingWindow.activeSelf)
         {
             timeout -= Time.fixedDeltaTime;
             if(timeout <=0)

@@ -138,9 +138,9 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
                 
                 currentToken = json.accessToken;
 
-                // The cookie is written only when no token cookie exists yet, so an existing
-                // cookie is not replaced by a new login.
-                if (string.IsNullOrEmpty(HttpCookie.GetCookie("token")))
+                // The cookie is rewritten whenever it does not hold this login's token, so an older
+                // cookie never outlives a newer login (GetUserById reloads the token from it).
+                if (HttpCookie.GetCookie("token") != "Bearer%20" + currentToken)
                 {
                     // The cookie stores the prefix URL-encoded, which is why SaveToken strips
                     // "Bearer%20" as well as "Bearer ".
@@ -175,7 +175,7 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
                   
                 currentToken = json.accessToken;
 
-                if (string.IsNullOrEmpty(HttpCookie.GetCookie("token")))
+                if (HttpCookie.GetCookie("token") != "Bearer%20" + currentToken)
                 {
                     HttpCookie.SetCookie("token", "Bearer%20" + currentToken);
                     HttpCookie.SetCookie("userId", json.user.id.ToString());
@@ -186,7 +186,7 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
         }
     }
 
-    public IEnumerator CreateCurse(string name, Action<WSCourse> success)
+    public IEnumerator CreateCurse(string name, Action<WSCourse> success, Action<string> fail)
     {
         // With dontUploadDEV set, no request is sent and the current selectedLevel is passed to
         // success.
@@ -202,11 +202,10 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
         {
             www.SetRequestHeader("Authorization", "Bearer " + currentToken);
             yield return www.SendWebRequest();
-            // On failure only the error is logged, and success is never called, so callers get no
-            // callback either way.
             if (www.isNetworkError || www.isHttpError)
             {
                 Debug.Log(www.error);
+                fail(www.error);
             }
             else
             {

@@ -24,6 +24,12 @@ public class NewCourseHelper : MonoBehaviour
                                                                                            // the course argument is not used.
                                                                                            SceneManager
                                                                                               .LoadScene(1);
+                                                                                       },
+                                                                                       error =>
+                                                                                       {
+                                                                                           // The request failed, so the window takes a new try.
+                                                                                           ok.enabled = true;
+                                                                                           cg.interactable = true;
                                                                                        }));
         // The field is cleared right away, after its text has already been passed to the request.
         coureName.text = "";

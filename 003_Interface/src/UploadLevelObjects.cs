@@ -25,6 +25,7 @@ public class UploadLevelObjects : MonoBehaviour
         var tt = FindObjectOfType<FileDragAndDrop>().paretnObject.transform;
         UploadedFile[] allModel = tt.GetComponentsInChildren<UploadedFile>(true);
         NetworkManager.WSFile[] currentlyUploadedFiles = new NetworkManager.WSFile[0];
+        bool failed = false;
 
         // Fetches the server's file list first. If the fetch fails, the array stays empty and
         // every file is uploaded.
@@ -56,6 +57,7 @@ public class UploadLevelObjects : MonoBehaviour
                     () =>
                     {
                         Debug.LogError("File '" + file.fileName + "' FAILED to upload!");
+                        failed = true;
                     });
                 }
                 continue;
@@ -67,15 +69,18 @@ public class UploadLevelObjects : MonoBehaviour
             () =>
             {
                 Debug.LogError("File '" + file.fileName + "' FAILED to upload!");
+                failed = true;
             });
         }
         // The tag file deleted at the start is always uploaded again at the end, with the current
         // tag data.
-        yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.UploadFileToCurrent(pb_MonoBehaviourSingleton<GlobalTagManager>.instance.GetData(), "globalTags.gtag", ()=> {Debug.Log("File 'globalTags.gtag' uploaded!");}, ()=> {Debug.LogError("File 'globalTags.gtag' FAILED to upload!");});
-        // The success popup is shown even when individual uploads fail, because failures are only
-        // logged.
+        yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.UploadFileToCurrent(pb_MonoBehaviourSingleton<GlobalTagManager>.instance.GetData(), "globalTags.gtag", ()=> {Debug.Log("File 'globalTags.gtag' uploaded!");}, ()=> {Debug.LogError("File 'globalTags.gtag' FAILED to upload!"); failed = true;});
+        // The success popup is shown only when every upload went through.
         pb_MonoBehaviourSingleton<LoadingManager>.instance.HideWindow();
-        pb_MonoBehaviourSingleton<PopupManager>.instance.ShowPopup("Save Successful", "Course saved successfuly!");
+        if (failed)
+            pb_MonoBehaviourSingleton<PopupManager>.instance.ShowPopup("UPLOAD_ERROR", "UPLOAD_ERROR_TEXT");
+        else
+            pb_MonoBehaviourSingleton<PopupManager>.instance.ShowPopup("Save Successful", "Course saved successfuly!");
         onUploaded.Invoke();
     }
 
