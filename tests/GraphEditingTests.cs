@@ -199,6 +199,29 @@ public class GraphEditingTests : EngineTest
         Assert.Equal(new[] { wait.inPuts[1].name }, Reached(start));
     }
 
+    // Zoomed out, the toolbar row beside its buttons holds no element.
+    [Fact]
+    public void AConnectionDroppedOnNoElementIsCancelled()
+    {
+        var (_, _, _, finish) = Graph();
+        for (int i = 0; i < 6; i++) { EngineHost.SetScroll(new Vector2(0, -1)); EngineHost.Step(); }
+        Drag(At(finish.outPuts[0]), new Vector2(1200, 1040));
+        Assert.Equal(4, Lines);
+    }
+
+    [Fact]
+    public void ClickingANodeOfACycleReturns()
+    {
+        Click(Stage);
+        AddNode(2, new Vector2(400, 700));
+        AddNode(2, new Vector2(1500, 500));
+        var c = Nodes<CountdownAction>();
+        Drag(At(c[0].outPuts[0]), At(c[1].inPuts[0]));
+        Drag(At(c[1].outPuts[0]), At(c[0].inPuts[0]));
+        Assert.True(Task.Run(() => Click(At(c[0]))).Wait(10000));
+        Assert.NotNull(c[0].GetComponent<Outline>());
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]

@@ -241,8 +241,7 @@ public class LevelsTests : EngineTest
         Assert.Same(tex, pano.PreviewImage.texture);
     }
 
-    [Fact]
-    public void BeltCarriesTouchingBodiesStopsGoesAndRestoresItsSettings()
+    static ConveyorBeltManager Belt()
     {
         var belt = Add<ConveyorBeltManager>("Belt", b =>
         {
@@ -251,6 +250,13 @@ public class LevelsTests : EngineTest
             (b.conveyorBelt, b.BeltStart, b.BeltEnd, b.speed, b.SpeedFalloff) = (Make("BeltMesh"), Make("BeltStart"), Make("BeltEnd"), 1, 0.5f);
         });
         belt.gameObject.AddComponent<MeshRenderer>();
+        return belt;
+    }
+
+    [Fact]
+    public void BeltCarriesTouchingBodiesStopsGoesAndRestoresItsSettings()
+    {
+        var belt = Belt();
         var box = Make("Box", null, typeof(Rigidbody), typeof(BoxCollider));
         box.GetComponent<Rigidbody>().isKinematic = true;
         EngineHost.Step();
@@ -274,6 +280,25 @@ public class LevelsTests : EngineTest
         pb_Scene.LoadLevel(level, true);
         Assert.Equal((true, 2f, 1f), (belt.conveyorBelt.activeSelf, belt.BeltLength, belt.StopTime));
         Assert.Equal(10.085f, belt.BeltEnd.transform.localPosition.z, 4);
+    }
+
+    [Fact]
+    public void BeltResumesAtItsLoadedSpeedAndAfterAZeroStopTime()
+    {
+        var belt = Belt();
+        EngineHost.Step();
+        belt.SetStopInterval("0,5");
+        belt.SetStopTime("0,5");
+        belt.SetSpeed(2);
+        string level = pb_Scene.SaveLevel();
+        belt.SetSpeed(1);
+        pb_Scene.LoadLevel(level, true);
+        belt.started = true;
+        bool StopsAndGoes() => EngineHost.RunUntil(() => belt.speed == 0, 60) && EngineHost.RunUntil(() => belt.speed == 2, 90);
+
+        Assert.True(StopsAndGoes());
+        belt.SetStopTime("0");
+        Assert.True(StopsAndGoes());
     }
 
     [Fact]

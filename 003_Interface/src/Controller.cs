@@ -93,7 +93,7 @@ public class Controller : MonoBehaviour, ISerializable {
                         // The loaded controller's keys are the names of the old node objects in
                         // the scene. The saved node's position is looked up through that object.
                         var _foundExistingObj = GameObject.Find(_loadedActionObjects.Key);
-                        var _isScript = _foundExistingObj.GetComponent<ActionObject>();
+                        var _isScript = _foundExistingObj ? _foundExistingObj.GetComponent<ActionObject>() : null;
 
                         // Only an object without an ActionObject script is destroyed right away.
                         // Objects that carry one are removed by name after the connections are
@@ -104,8 +104,10 @@ public class Controller : MonoBehaviour, ISerializable {
 
                         // Copies the saved position before the old object goes away. Destroy is
                         // deferred to the end of the frame, so the transform can still be read
-                        // here.
-                        _buildActionObject.transform.localPosition = _foundExistingObj.transform.localPosition;
+                        // here. Without an old object the node keeps its default position.
+                        if(_foundExistingObj) {
+                            _buildActionObject.transform.localPosition = _foundExistingObj.transform.localPosition;
+                        }
 
                         //init function calls
                         (_buildActionObject as WaiterAction)?.Start();
@@ -276,12 +278,12 @@ public class Controller : MonoBehaviour, ISerializable {
             EndConnection(fromIDEnd[i], toIDEnd[i]);
         }
 
-        //delete old pseudo ActionObjects in Scene
-        foreach(var _loadedActionObjects in translationTableInOutputs) {
-            var _old = GameObject.Find(_loadedActionObjects.Key);
+        //delete old pseudo ActionObjects in Scene, by their old names, then their old ports by id
+        foreach(var _loadedActionObjects in loadID.Keys.Concat(translationTableInOutputs.Keys)) {
+            var _old = GameObject.Find(_loadedActionObjects);
             while(_old){
-                DestroyImmediate(GameObject.Find(_loadedActionObjects.Key));
-                _old = GameObject.Find(_loadedActionObjects.Key);
+                DestroyImmediate(GameObject.Find(_loadedActionObjects));
+                _old = GameObject.Find(_loadedActionObjects);
             }
         }
         // The loaded controller only carried data. It is removed once the graph has been rebuilt.
@@ -629,7 +631,8 @@ public class Controller : MonoBehaviour, ISerializable {
     /// <summary>
     /// Walks backwards from the clicked node through the actions connected to its inputs, breadth
     /// first, collecting weld, position and move actions. The clicked node is included if it is one
-    /// of these types. Each input follows only its first connection.
+    /// of these types. Each input follows only its first connection, and each node is visited once,
+    /// so a cycle ends the walk.
     /// </summary>
     private List<ActionObject> BuildActionList(string id) {
         ActionObject action = GetActionById(id);
@@ -649,6 +652,7 @@ public class Controller : MonoBehaviour, ISerializable {
         }
 
         Queue<ActionObject> queue = new Queue<ActionObject>();
+        HashSet<ActionObject> visited = new HashSet<ActionObject> { action };
         do {
             if(queue.Count > 0) {
                 current = queue.Dequeue();
@@ -658,6 +662,9 @@ public class Controller : MonoBehaviour, ISerializable {
                 if(HasConnectionByEndpoint(input.name)) {
                     var connectionsConnectedTo = GetConnectionByEndPointId(input.name);
                     var actionConnectedFrom = GetActionByInOut(connectionsConnectedTo.fromId);
+                    if(!visited.Add(actionConnectedFrom)) {
+                        continue;
+                    }
 
                     if(actionConnectedFrom is WeldAction) {
                         retval.Add(actionConnectedFrom);
@@ -689,6 +696,7 @@ public class Controller : MonoBehaviour, ISerializable {
         ActionObject current = action;
 
         Queue<ActionObject> queue = new Queue<ActionObject>();
+        HashSet<ActionObject> visited = new HashSet<ActionObject> { action };
         do {
             if(queue.Count > 0) {
                 current = queue.Dequeue();
@@ -698,6 +706,9 @@ public class Controller : MonoBehaviour, ISerializable {
                 if(HasConnectionByEndpoint(output.name)) {
                     var connectionsConnectedTo = GetConnectionByEndPointId(output.name);
                     var actionConnectedFrom = GetActionByInOut(connectionsConnectedTo.toId);
+                    if(!visited.Add(actionConnectedFrom)) {
+                        continue;
+                    }
 
                     if(actionConnectedFrom is WeldAction) {
                         retval.Add(actionConnectedFrom);

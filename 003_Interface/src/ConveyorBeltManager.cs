@@ -48,12 +48,13 @@ public class ConveyorBeltManager : pb_MonoBehaviourSingleton<ConveyorBeltManager
     {
         isEnabled = cbm.isEnabled;
         speed = cbm.speed;
+        defaultSpeed = speed;
         SpeedFalloff = cbm.SpeedFalloff;
         StopInterval = cbm.StopInterval;
         StopTime = cbm.StopTime;
         BeltLength = cbm.BeltLength;
         BeltWidth = cbm.BeltWidth;
-        if (isEnabled) conveyorBelt.SetActive(true);
+        conveyorBelt.SetActive(isEnabled);
         SetBeltLength(BeltLength);
         SetBeltWidth(BeltWidth);
     }
@@ -105,8 +106,8 @@ public class ConveyorBeltManager : pb_MonoBehaviourSingleton<ConveyorBeltManager
         // slowly; with 0.5 each frame closes half the gap.
         currentSpeed = Mathf.Lerp(speed, currentSpeed, SpeedFalloff);
         // The stop timer runs only once the belt has nearly halted below 0.001, then restores the
-        // default speed and restarts the interval.
-        if (Math.Abs(currentSpeed) < 0.001f && stopTime > 0)
+        // default speed and restarts the interval; a stop time of 0 restores it at once.
+        if (Math.Abs(currentSpeed) < 0.001f && stopTime >= 0)
         {
             stopTime -= Time.deltaTime;
 
@@ -204,9 +205,9 @@ public class ConveyorBeltManager : pb_MonoBehaviourSingleton<ConveyorBeltManager
     {
         try
         {
-            // Gives the leaving body the belt's speed as an impulse so it keeps moving; errors
-            // such as a missing Rigidbody are ignored.
-            other.GetComponent<Rigidbody>().AddForce(transform.forward * currentSpeed, ForceMode.Impulse);
+            // Gives the leaving body (its Rigidbody may sit on a parent of the collider) the belt's
+            // speed as an impulse so it keeps moving; errors such as a missing Rigidbody are ignored.
+            other.GetComponentInParent<Rigidbody>().AddForce(transform.forward * currentSpeed, ForceMode.Impulse);
         }
         catch (Exception) { }
     }

@@ -34,7 +34,7 @@ public class DrawLine : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDrag
         EventSystem.current.RaycastAll(eventData, raycastResults);
         // Only the topmost raycast hit is considered, and it completes the connection only when
         // tagged ACTION_INPUT.
-        if (raycastResults[0].gameObject.tag.Equals("ACTION_INPUT"))
+        if (raycastResults.Count > 0 && raycastResults[0].gameObject.tag.Equals("ACTION_INPUT"))
         {
             Controller.Instance.EndConnection(raycastResults[0].gameObject.name, Controller.Instance.GetActionByInOut(raycastResults[0].gameObject.name).gameObject.name);
             return;

@@ -24,7 +24,7 @@ public class MouseDragBehaviour : MonoBehaviour, IDragHandler, IBeginDragHandler
         Vector2 diff = currentMousePosition - lastMousePosition;
         RectTransform rect = GetComponent<RectTransform>();
 
-        Vector3 newPosition = rect.position + new Vector3(diff.x, diff.y, transform.position.z);
+        Vector3 newPosition = rect.position + new Vector3(diff.x, diff.y, 0f);
         
         rect.position = newPosition;
         // Errors from ReDraw are caught so the block still moves.

@@ -89,8 +89,10 @@ public class TextEditorHelper : MonoBehaviour
             selection = txt.Remove(0, selectionstart);
         }
 
-        // A full pair in order inside the selection is removed, which unbolds that span.
-        if (contOpen && contClose && selection.IndexOf("<b>") < selection.IndexOf("</b>"))
+        // A full pair in order inside the selection is removed, which unbolds that span. A
+        // selection from inside one bold span into the next loses the tags between them, which
+        // joins the two spans.
+        if (contOpen && contClose && (selection.IndexOf("<b>") < selection.IndexOf("</b>") || selection.LastIndexOf("<b>") > selection.LastIndexOf("</b>")))
         {
             //inside another - closing pair
             selection = selection.Replace("<b>", "").Replace("</b>", "");
@@ -185,7 +187,7 @@ public class TextEditorHelper : MonoBehaviour
             selection = txt.Remove(0, selectionstart);
         }
 
-        if (contOpen && contClose && selection.IndexOf("<i>") < selection.IndexOf("</i>"))
+        if (contOpen && contClose && (selection.IndexOf("<i>") < selection.IndexOf("</i>") || selection.LastIndexOf("<i>") > selection.LastIndexOf("</i>")))
         {
             //inside another - closing pair
             selection = selection.Replace("<i>", "").Replace("</i>", "");
@@ -273,7 +275,7 @@ public class TextEditorHelper : MonoBehaviour
             selection = txt.Remove(0, selectionstart);
         }
 
-        if (contOpen && contClose && selection.IndexOf("<u>") < selection.IndexOf("</u>"))
+        if (contOpen && contClose && (selection.IndexOf("<u>") < selection.IndexOf("</u>") || selection.LastIndexOf("<u>") > selection.LastIndexOf("</u>")))
         {
             //inside another - closing pair
             selection = selection.Replace("<u>", "").Replace("</u>", "");
