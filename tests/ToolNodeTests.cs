@@ -16,12 +16,13 @@ public class ToolNodeTests : EngineTest
         gen.OnTrigger.AddListener(() => fired++);
         brush = Make("brush", null, typeof(BoxCollider), typeof(Rigidbody)).transform;
         brush.GetComponent<Rigidbody>().isKinematic = true;
+        brush.localScale = Vector3.one * 0.05f;
         brush.position = Vector3.up * 3;
     }
 
-    void Touch(float x, float size)
+    void Touch(float x)
     {
-        brush.localScale = Vector3.one * size; brush.position = new(x, 0, 0); EngineHost.Step(2);
+        brush.position = new(x, 0, 0); EngineHost.Step(2);
         brush.position = Vector3.up * 3; EngineHost.Step(2);
     }
 
@@ -31,7 +32,7 @@ public class ToolNodeTests : EngineTest
         gen.GenerateThreadLocking(); EngineHost.Step();
         gen.GenerateThreadLocking(); EngineHost.Step();
         // The four cells make one box; counted once, its touch is the whole threshold.
-        Touch(-0.375f, 0.05f);
+        Touch(-0.375f);
         Assert.Equal(1, fired);
     }
 }
