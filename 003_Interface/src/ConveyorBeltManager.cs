@@ -192,8 +192,9 @@ public class ConveyorBeltManager : pb_MonoBehaviourSingleton<ConveyorBeltManager
     }
     void OnTriggerStay(Collider col)
     {
-        // Bodies held in a hand are not carried by the belt.
-        if (col.GetComponent<ThrowableCanDisable>() && col.GetComponent<ThrowableCanDisable>().interactable.attachedToHand)
+        // Bodies held in a hand are not carried by the belt; the body's component may sit on a
+        // parent of the collider.
+        if (col.GetComponentInParent<ThrowableCanDisable>() && col.GetComponentInParent<ThrowableCanDisable>().interactable.attachedToHand)
         {
             return;
         }
