@@ -194,7 +194,8 @@ public class ConveyorBeltManager : pb_MonoBehaviourSingleton<ConveyorBeltManager
     {
         // Bodies held in a hand are not carried by the belt; the body's component may sit on a
         // parent of the collider.
-        if (col.GetComponentInParent<ThrowableCanDisable>() && col.GetComponentInParent<ThrowableCanDisable>().interactable.attachedToHand)
+        var throwable = col.GetComponentInParent<ThrowableCanDisable>();
+        if (throwable && throwable.interactable.attachedToHand)
         {
             return;
         }

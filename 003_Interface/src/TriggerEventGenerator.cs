@@ -49,9 +49,6 @@ public class TriggerEventGenerator : MonoBehaviour
 
         string colliderObjectName = ColliderObjectPrefix + gameObject.name;
         RemoveOldColliders(colliderObjectName);
-        // The removed boxes and their touches no longer count.
-        callbacks = 0;
-        totalCallbacks = 0;
 
         // This temporary MeshCollider makes the mesh itself show up in the overlap tests. It is
         // destroyed once all boxes exist.
@@ -242,9 +239,6 @@ public class TriggerEventGenerator : MonoBehaviour
     {
         string colliderObjectName = ColliderObjectPrefix + gameObject.name;
         RemoveOldColliders(colliderObjectName);
-        // The removed boxes and their touches no longer count.
-        callbacks = 0;
-        totalCallbacks = 0;
 
         MeshCollider meshCollider = gameObject.AddComponent<MeshCollider>();
         Vector3[] gridPositions;
@@ -431,6 +425,9 @@ public class TriggerEventGenerator : MonoBehaviour
 
     private void RemoveOldColliders(string colliderObjectName)
     {
+        // The removed boxes and their touches no longer count.
+        callbacks = 0;
+        totalCallbacks = 0;
         Transform oldColliderObjectTransform
             = transform.Find(colliderObjectName);
         if (oldColliderObjectTransform != null)
