@@ -57,11 +57,11 @@ namespace UnityTTSHelper
                     // Expects "-l <culture> text...". The culture is the second argument, and both
                     // are removed before the text is rebuilt. With no culture given, indexing
                     // fails and the process exits with -2.
-                    string voice = arguments[1];
+                    string culture = arguments[1];
                     arguments.RemoveAt(0);
                     arguments.RemoveAt(0);
                     text = string.Join(" ", arguments);
-                    var voices = synthesizer.GetInstalledVoices(new CultureInfo(voice));
+                    var voices = synthesizer.GetInstalledVoices(new CultureInfo(culture));
                     // If no voice matches the culture, the default voice stays selected.
                     if (voices != null && voices.Count > 0)
                     {
@@ -99,10 +99,9 @@ namespace UnityTTSHelper
         /// </summary>
         private string GetLanguageList()
         {
-            var v = synthesizer.GetInstalledVoices();
             List<string> languageList = new List<string>();
 
-            foreach (var voice in v)
+            foreach (var voice in synthesizer.GetInstalledVoices())
             {
                 if (voice.Enabled)
                 {
