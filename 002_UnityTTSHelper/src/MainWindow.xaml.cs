@@ -126,12 +126,12 @@ namespace UnityTTSHelper
             try
             {
                 var root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                var speech = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(@"SOFTWARE\Microsoft\SPEECH\Voices\Tokens", true);
-                var speechOneCore = root.OpenSubKey(@"SOFTWARE\Microsoft\Speech\Voices\Tokens", true);
+                var speechx64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(@"SOFTWARE\Microsoft\SPEECH\Voices\Tokens", true);
+                var speechx32 = root.OpenSubKey(@"SOFTWARE\Microsoft\Speech\Voices\Tokens", true);
                 var oneCoreDefinition = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Speech_OneCore\Voices\Tokens");
 
-                var currentlyInstalledx64 = speech?.GetSubKeyNames();
-                var currentlyInstalledx32 = speechOneCore?.GetSubKeyNames();
+                var currentlyInstalledx64 = speechx64?.GetSubKeyNames();
+                var currentlyInstalledx32 = speechx32?.GetSubKeyNames();
                 var installable = oneCoreDefinition?.GetSubKeyNames();
 
                 // Nothing to copy if the OneCore key is absent, which counts as success.
@@ -155,7 +155,7 @@ namespace UnityTTSHelper
                     // skipped.
                     if (currentlyInstalledx32 != null && !currentlyInstalledx32.Contains(installedVoice))
                     {
-                        var voiceKey = speechOneCore.CreateSubKey(installedVoice, true);
+                        var voiceKey = speechx32.CreateSubKey(installedVoice, true);
                         if (debug)
                         {
                             MessageBox.Show("Copy " + installedVoice + " to x32");
@@ -165,7 +165,7 @@ namespace UnityTTSHelper
                         // repeating for each missing voice.
                         foreach (var v in oneCoreDefinition.GetValueNames())
                         {
-                            speechOneCore.SetValue(v, oneCoreDefinition.GetValue(v));
+                            speechx32.SetValue(v, oneCoreDefinition.GetValue(v));
                         }
 
                         var oneCoreVoice = oneCoreDefinition.OpenSubKey(installedVoice);
@@ -181,7 +181,7 @@ namespace UnityTTSHelper
                         var oneCoreAttributes = oneCoreDefinition.OpenSubKey(installedVoice + @"\Attributes");
                         if (oneCoreAttributes != null)
                         {
-                            var attributesKey = speechOneCore.OpenSubKey(installedVoice, true)?.CreateSubKey("Attributes", true);
+                            var attributesKey = speechx32.OpenSubKey(installedVoice, true)?.CreateSubKey("Attributes", true);
                             foreach (var v in oneCoreAttributes.GetValueNames())
                             {
                                 attributesKey?.SetValue(v, oneCoreAttributes.GetValue(v));
@@ -191,7 +191,7 @@ namespace UnityTTSHelper
 
                     if (currentlyInstalledx64 != null && !currentlyInstalledx64.Contains(installedVoice))
                     {
-                        var voiceKey = speech.CreateSubKey(installedVoice, true);
+                        var voiceKey = speechx64.CreateSubKey(installedVoice, true);
                         if (debug)
                         {
                             MessageBox.Show("Copy " + installedVoice + " to x64");
@@ -199,7 +199,7 @@ namespace UnityTTSHelper
 
                         foreach (var v in oneCoreDefinition.GetValueNames())
                         {
-                            speech.SetValue(v, oneCoreDefinition.GetValue(v));
+                            speechx64.SetValue(v, oneCoreDefinition.GetValue(v));
                         }
                         var oneCoreVoice = oneCoreDefinition.OpenSubKey(installedVoice);
                         if (oneCoreVoice != null)
@@ -212,7 +212,7 @@ namespace UnityTTSHelper
                         var oneCoreAttributes = oneCoreDefinition.OpenSubKey(installedVoice + @"\Attributes");
                         if (oneCoreAttributes != null)
                         {
-                            var attributesKey = speech.OpenSubKey(installedVoice, true)?.CreateSubKey("Attributes", true);
+                            var attributesKey = speechx64.OpenSubKey(installedVoice, true)?.CreateSubKey("Attributes", true);
                             foreach (var v in oneCoreAttributes.GetValueNames())
                             {
                                 attributesKey?.SetValue(v, oneCoreAttributes.GetValue(v));
