@@ -88,8 +88,7 @@ public class Controller : MonoBehaviour, ISerializable {
                         // last entry is the node AddAction just created. isLoading is true here,
                         // so the one-start-action rule cannot skip the add and leave a different
                         // node last.
-                        var key = actions.Last();
-                        var _buildActionObject = key.Value;
+                        var _buildActionObject = actions.Last().Value;
                         // The loaded controller's keys are the names of the old node objects in
                         // the scene. The saved node's position is looked up through that object.
                         var _foundExistingObj = GameObject.Find(_loadedActionObjects.Key);
@@ -279,11 +278,11 @@ public class Controller : MonoBehaviour, ISerializable {
         }
 
         //delete old pseudo ActionObjects in Scene, by their old names, then their old ports by id
-        foreach(var _loadedActionObjects in loadID.Keys.Concat(translationTableInOutputs.Keys)) {
-            var _old = GameObject.Find(_loadedActionObjects);
+        foreach(var _oldId in loadID.Keys.Concat(translationTableInOutputs.Keys)) {
+            var _old = GameObject.Find(_oldId);
             while(_old){
-                DestroyImmediate(GameObject.Find(_loadedActionObjects));
-                _old = GameObject.Find(_loadedActionObjects);
+                DestroyImmediate(GameObject.Find(_oldId));
+                _old = GameObject.Find(_oldId);
             }
         }
         // The loaded controller only carried data. It is removed once the graph has been rebuilt.
@@ -399,8 +398,7 @@ public class Controller : MonoBehaviour, ISerializable {
 
     public void ClearAll() {
         // Iterates over a copy, because RemoveAction removes entries from actions during the loop.
-        var refActions = actions;
-        foreach(var act in refActions.ToArray()) {
+        foreach(var act in actions.ToArray()) {
             RemoveAction(act.Key);
         }
         actions.Clear();
@@ -744,13 +742,13 @@ public class Controller : MonoBehaviour, ISerializable {
             AddNodeDropdown.Show();
 
             //Get Position of RightClick, setDropdown
-            GameObject obj = GameObject.Find("Dropdown List");
-            if(obj) {
+            GameObject dropdownList = GameObject.Find("Dropdown List");
+            if(dropdownList) {
                 Vector3 worldPos; 
                 //get world position of rightclick
                 if(RectTransformUtility.ScreenPointToWorldPointInRectangle(UIParent.transform as RectTransform, Input.mousePosition, null, out worldPos)) {
                     rightClickPos = worldPos;
-                    obj.transform.position = worldPos + Vector3.right*(AddNodeDropdown.transform as RectTransform).sizeDelta.x/2.0f;
+                    dropdownList.transform.position = worldPos + Vector3.right*(AddNodeDropdown.transform as RectTransform).sizeDelta.x/2.0f;
                 } else { //Point outside StageWindow
                     // If the click cannot be mapped onto UIParent, the menu closes and the
                     // placement flag is dropped.
