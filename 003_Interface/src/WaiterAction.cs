@@ -77,13 +77,13 @@ public class WaiterAction : ActionObject, ISerializable
 
             for (int i = inputs.Count; i < int.Parse(inputCount.text); i++)
             {
-                GameObject obj = Instantiate(inputPrefab, inputParent.transform);
+                GameObject newInput = Instantiate(inputPrefab, inputParent.transform);
                 Image img = GameObject.Find("CHelper_in").GetComponent<Image>();
-                obj.GetComponent<Image>().sprite = img.sprite;
-                inputs.Add(obj);
-                AddInput(obj);
+                newInput.GetComponent<Image>().sprite = img.sprite;
+                inputs.Add(newInput);
+                AddInput(newInput);
 
-                inputStatus.Add(obj.name, false);
+                inputStatus.Add(newInput.name, false);
             }
        }
 
