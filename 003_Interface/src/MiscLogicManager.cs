@@ -100,13 +100,13 @@ public class MiscLogicManager : pb_MonoBehaviourSingleton<MiscLogicManager>
     private static void TurnOnReplayButton()
     {
 
-        GameObject obj = GameObject.Find("iris_position_helper");
-        if (!obj)
+        GameObject irisHelper = GameObject.Find("iris_position_helper");
+        if (!irisHelper)
             return;
         // Passing true includes inactive children, so a hidden ReplayPOI is still found.
-        var transforms = obj.transform.GetComponentsInChildren<Valve.VR.InteractionSystem.InteractableHoverEvents>(true);
+        var hoverEvents = irisHelper.transform.GetComponentsInChildren<Valve.VR.InteractionSystem.InteractableHoverEvents>(true);
 
-        foreach (Valve.VR.InteractionSystem.InteractableHoverEvents t in transforms)
+        foreach (Valve.VR.InteractionSystem.InteractableHoverEvents t in hoverEvents)
         {
             if (t.name == "ReplayPOI")
             {
