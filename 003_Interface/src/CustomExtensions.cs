@@ -11,11 +11,11 @@ public static class CustomExtensions
     /// <summary>
     /// Sets the text component on the second child of the named child
     /// </summary>
-    internal static void SetText(this GameObject go, string text, string value)
+    internal static void SetText(this GameObject go, string childName, string value)
     {
         // Assumes the named child exists and its second child carries a Text; a missing child or
         // component throws instead of being skipped.
-        go.transform.Find(text).GetChild(1).GetComponent<Text>().text = value;
+        go.transform.Find(childName).GetChild(1).GetComponent<Text>().text = value;
     }
 
     /// <summary>
