@@ -42,15 +42,15 @@ public class MoveAction : ActionObject, ISerializable
 	
 	private IEnumerator LerpPos()
 	{
-		var lh = 0f;
-		while (lh < 1)
+		var progress = 0f;
+		while (progress < 1)
 		{
-			lh += 0.02f;
+			progress += 0.02f;
 			yield return new WaitForEndOfFrame();
 			// Lerp clamps t to 0..1, so if the float sum of 0.02 steps passes 1 the object still
 			// ends on the target. Steps count frames, not time: 50 frames, about 0.55 s at 90 fps.
-			cachedGO.transform.localPosition = Vector3.Lerp(originalPosition, targetPosition, lh);
-			cachedGO.transform.localRotation = Quaternion.Lerp(Quaternion.Euler(originalRotation), Quaternion.Euler(targetRotation), lh);
+			cachedGO.transform.localPosition = Vector3.Lerp(originalPosition, targetPosition, progress);
+			cachedGO.transform.localRotation = Quaternion.Lerp(Quaternion.Euler(originalRotation), Quaternion.Euler(targetRotation), progress);
 		}
 
 		yield return null;
