@@ -158,21 +158,21 @@ public class PositionAction : ActionObject, ISerializable
 
 			posInputs[0].text = posInputs[0].text.Replace(',', nfi.NumberDecimalSeparator[0]);
 			posInputs[0].text = posInputs[0].text.Replace('.', nfi.NumberDecimalSeparator[0]);
-			var num = Convert.ToSingle(posInputs[0].text, currentCulture);
-			posInputs[0].text = num.ToString("F1");
-			targetPosition.x = num;
+			var parsed = Convert.ToSingle(posInputs[0].text, currentCulture);
+			posInputs[0].text = parsed.ToString("F1");
+			targetPosition.x = parsed;
 			
 			posInputs[1].text = posInputs[1].text.Replace(',', nfi.NumberDecimalSeparator[0]);
 			posInputs[1].text = posInputs[1].text.Replace('.', nfi.NumberDecimalSeparator[0]);
-			num = Convert.ToSingle(posInputs[1].text, currentCulture);
-			posInputs[1].text = num.ToString("F1");
-			targetPosition.y = num;
+			parsed = Convert.ToSingle(posInputs[1].text, currentCulture);
+			posInputs[1].text = parsed.ToString("F1");
+			targetPosition.y = parsed;
 			
 			posInputs[2].text = posInputs[2].text.Replace(',', nfi.NumberDecimalSeparator[0]);
 			posInputs[2].text = posInputs[2].text.Replace('.', nfi.NumberDecimalSeparator[0]);
-			num = Convert.ToSingle(posInputs[2].text, currentCulture);
-			posInputs[2].text = num.ToString("F1");
-			targetPosition.z = num;
+			parsed = Convert.ToSingle(posInputs[2].text, currentCulture);
+			posInputs[2].text = parsed.ToString("F1");
+			targetPosition.z = parsed;
 		}
 		catch (Exception e)
 		{
@@ -192,21 +192,21 @@ public class PositionAction : ActionObject, ISerializable
 
 			rotInputs[0].text = rotInputs[0].text.Replace(',', nfi.NumberDecimalSeparator[0]);
 			rotInputs[0].text = rotInputs[0].text.Replace('.', nfi.NumberDecimalSeparator[0]);
-			var num = Convert.ToSingle(rotInputs[0].text, currentCulture);
-			rotInputs[0].text = num.ToString("F0");
-			targetRotation.x = num;
+			var parsed = Convert.ToSingle(rotInputs[0].text, currentCulture);
+			rotInputs[0].text = parsed.ToString("F0");
+			targetRotation.x = parsed;
 
 			rotInputs[1].text = rotInputs[1].text.Replace(',', nfi.NumberDecimalSeparator[0]);
 			rotInputs[1].text = rotInputs[1].text.Replace('.', nfi.NumberDecimalSeparator[0]);
-			num = Convert.ToSingle(rotInputs[1].text, currentCulture);
-			rotInputs[1].text = num.ToString("F0");
-			targetRotation.y = num;
+			parsed = Convert.ToSingle(rotInputs[1].text, currentCulture);
+			rotInputs[1].text = parsed.ToString("F0");
+			targetRotation.y = parsed;
 
 			rotInputs[2].text = rotInputs[2].text.Replace(',', nfi.NumberDecimalSeparator[0]);
 			rotInputs[2].text = rotInputs[2].text.Replace('.', nfi.NumberDecimalSeparator[0]);
-			num = Convert.ToSingle(rotInputs[2].text, currentCulture);
-			rotInputs[2].text = num.ToString("F0");
-			targetRotation.z = num;
+			parsed = Convert.ToSingle(rotInputs[2].text, currentCulture);
+			rotInputs[2].text = parsed.ToString("F0");
+			targetRotation.z = parsed;
 		}
 		catch (Exception e)
 		{
@@ -239,11 +239,11 @@ public class PositionAction : ActionObject, ISerializable
 
 			toleranceField.text = toleranceField.text.Replace(',', nfi.NumberDecimalSeparator[0]);
 			toleranceField.text = toleranceField.text.Replace('.', nfi.NumberDecimalSeparator[0]);
-			var num = Convert.ToSingle(toleranceField.text, currentCulture);
-			toleranceField.text = num.ToString("F2");
+			var parsed = Convert.ToSingle(toleranceField.text, currentCulture);
+			toleranceField.text = parsed.ToString("F2");
 
 			// Zero requires an exact match on every axis.
-			tolerance = num;
+			tolerance = parsed;
 		}
 		catch (Exception e)
 		{
