@@ -51,8 +51,8 @@ public class PositionAction : ActionObject, ISerializable
 	private IEnumerator ShowHighLight()
 	{
 		if (highlightObject) Destroy(highlightObject);
-		// A ghost is shown only in mode 0. Any old ghost is destroyed first.
-		if (pb_MonoBehaviourSingleton<MiscLogicManager>.instance.mode!=0) yield break;
+		// A ghost is shown only in Training mode. Any old ghost is destroyed first.
+		if (pb_MonoBehaviourSingleton<MiscLogicManager>.instance.mode!=MiscLogicManager.CurrentMode.Training) yield break;
 		yield return new WaitForEndOfFrame();
 		// The target is passed as a world pose and then set again as a local pose, because the
 		// targets are local to pb_Scene.
