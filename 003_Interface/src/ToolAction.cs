@@ -414,7 +414,7 @@ public class ToolAction : ActionObject, ISerializable
                 break;
         }
 
-        highlightObject = (GameObject) Instantiate(tool, targetPosition, Quaternion.Euler(targetRotation), null);
+        highlightObject = Instantiate(tool, targetPosition, Quaternion.Euler(targetRotation), null);
         highlightObject.transform.position = targetPosition;
         highlightObject.transform.eulerAngles = targetRotation;
         // The clone is stripped of its tool logic, grab handling, physics and collider. It cannot
