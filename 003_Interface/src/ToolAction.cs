@@ -217,51 +217,51 @@ public class ToolAction : ActionObject, ISerializable
             return true;
         }
 
-        byte unfilled = 0;
+        byte matchedAxes = 0;
 
         // Old detection method ALL axis
         if (Math.Abs(Clamp0360(t.eulerAngles.x) - Clamp0360(targetRotation.x)) < 25f ||
             Math.Abs(Clamp0360(t.eulerAngles.x) - Clamp0360(targetRotation.x)) > 335f)
         {
-            unfilled++;
+            matchedAxes++;
         }
 
         if (Math.Abs(Clamp0360(t.eulerAngles.y) - Clamp0360(targetRotation.y)) < 25f ||
             Math.Abs(Clamp0360(t.eulerAngles.y) - Clamp0360(targetRotation.y)) > 335f)
         {
-            unfilled++;
+            matchedAxes++;
         }
 
         if (Math.Abs(Clamp0360(t.eulerAngles.z) - Clamp0360(targetRotation.z)) < 25f ||
             Math.Abs(Clamp0360(t.eulerAngles.z) - Clamp0360(targetRotation.z)) > 335f)
         {
-            unfilled++;
+            matchedAxes++;
         }
 
-        if (unfilled >= 2)
+        if (matchedAxes >= 2)
         {
             return true;
         }
 
         // alt versions
-        unfilled = 0;
+        matchedAxes = 0;
         // Matches when an axis differs by 155°–205°.
         if (Math.Abs(Math.Abs(Clamp0360(t.eulerAngles.x) - Clamp0360(targetRotation.x)) - 180f) < 25f)
         {
-            unfilled++;
+            matchedAxes++;
         }
 
         if (Math.Abs(Math.Abs(Clamp0360(t.eulerAngles.y) - Clamp0360(targetRotation.y)) - 180f) < 25f)
         {
-            unfilled++;
+            matchedAxes++;
         }
 
         if (Math.Abs(Math.Abs(Clamp0360(t.eulerAngles.z) - Clamp0360(targetRotation.z)) - 180f) < 25f)
         {
-            unfilled++;
+            matchedAxes++;
         }
 
-        if (unfilled >= 2)
+        if (matchedAxes >= 2)
         {
             return true;
         }
