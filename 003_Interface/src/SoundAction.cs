@@ -107,11 +107,11 @@ public class SoundAction : ActionObject, ISerializable
         selectedSound = selector.options[value].text;
         // The option text is used as the search pattern across all StreamingAssets subfolders, so
         // each name must be unique there.
-        string[] insertLater = Directory.GetFiles(Application.streamingAssetsPath, selector.options[value].text, SearchOption.AllDirectories);
+        string[] foundFiles = Directory.GetFiles(Application.streamingAssetsPath, selector.options[value].text, SearchOption.AllDirectories);
 
-        if (insertLater.Length == 1)
+        if (foundFiles.Length == 1)
         {
-            player.SetFilePath(insertLater[0]);
+            player.SetFilePath(foundFiles[0]);
         }
         else
         {
