@@ -81,9 +81,9 @@ public class StatisticManager : MonoBehaviour
         else
         {
             // The first answer creates the entry with one try, counted as good or bad.
-            QuizStat _stageStats = new QuizStat { quizName = quiz, allTrys = 1, goodTrys = success == true ? (uint)1 : 0, badTrys = success == false ? (uint)1 : 0 };
-            _stageStats.quizTimes.Add(time);
-            quizStats.Add(quiz,_stageStats);
+            QuizStat _quizStat = new QuizStat { quizName = quiz, allTrys = 1, goodTrys = success == true ? (uint)1 : 0, badTrys = success == false ? (uint)1 : 0 };
+            _quizStat.quizTimes.Add(time);
+            quizStats.Add(quiz,_quizStat);
         }
     }
 }
