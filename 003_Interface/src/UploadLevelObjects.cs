@@ -22,8 +22,8 @@ public class UploadLevelObjects : MonoBehaviour
     {
         // Collects every UploadedFile under FileDragAndDrop's parent object, including inactive
         // ones.
-        var tt = FindObjectOfType<FileDragAndDrop>().paretnObject.transform;
-        UploadedFile[] allModel = tt.GetComponentsInChildren<UploadedFile>(true);
+        var parent = FindObjectOfType<FileDragAndDrop>().paretnObject.transform;
+        UploadedFile[] allModel = parent.GetComponentsInChildren<UploadedFile>(true);
         NetworkManager.WSFile[] currentlyUploadedFiles = new NetworkManager.WSFile[0];
         bool failed = false;
 
