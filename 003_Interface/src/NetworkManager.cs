@@ -623,11 +623,11 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
         // token is kept.
         try
         {
-            string c = HttpCookie.GetCookie("token");
-            if (currentToken == "" || !c.Contains(currentToken))
+            string cookie = HttpCookie.GetCookie("token");
+            if (currentToken == "" || !cookie.Contains(currentToken))
             {
                 Debug.Log("MiARák: tokens does not match");
-                SaveToken(c);
+                SaveToken(cookie);
             }
         }
         catch (Exception) { }
@@ -858,8 +858,8 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
     {
         StartCoroutine(GetMyCurses((WSCourses courses) =>
         {
-            List<int> i;
-            Debug.Log(CourseArrayToNameList(JsonUtility.FromJson<WSCourses>("{\"courses\":[{\"id\":1,\"name\":\"postmanTeszt\",\"data\":\"wololo\"}]}"), out i)[0]);
+            List<int> ids;
+            Debug.Log(CourseArrayToNameList(JsonUtility.FromJson<WSCourses>("{\"courses\":[{\"id\":1,\"name\":\"postmanTeszt\",\"data\":\"wololo\"}]}"), out ids)[0]);
         }
         ));
     }
@@ -869,7 +869,7 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
     {
         // Points every later request at demoUrl, not only this upload.
         url = demoUrl;
-        StartCoroutine(SaveCourse2(20, File.ReadAllText(@"E:\backup\tolltarto.json"), (WSCourse courses) =>
+        StartCoroutine(SaveCourse2(20, File.ReadAllText(@"E:\backup\tolltarto.json"), (WSCourse course) =>
         {
             Debug.Log("OK!");
         }
@@ -880,7 +880,7 @@ public class NetworkManager : GILES.pb_MonoBehaviourSingleton<NetworkManager>
     public void UploadOldTolltarto()
     {
         url = demoUrl;
-        StartCoroutine(SaveCourse2(20, File.ReadAllText(@"E:\backup\old.txt"), (WSCourse courses) =>
+        StartCoroutine(SaveCourse2(20, File.ReadAllText(@"E:\backup\old.txt"), (WSCourse course) =>
         {
             Debug.Log("OK!");
         }
