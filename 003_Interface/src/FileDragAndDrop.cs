@@ -76,8 +76,7 @@ public class FileDragAndDrop : MonoBehaviour
 
             if (Directory.Exists(aFile))
             {
-                string[] GetFiles = Directory.GetFiles(aFile);
-                yield return ThreadedLoad(GetFiles.ToList(), true);
+                yield return ThreadedLoad(Directory.GetFiles(aFile).ToList(), true);
             }
             else
             {
