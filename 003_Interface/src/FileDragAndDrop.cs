@@ -307,7 +307,7 @@ public class FileDragAndDrop : MonoBehaviour
                     background.transform.SetParent(go4.transform);
                     StartCoroutine(ResizeHelpBG(mr, background, helpPath));
                     Graphic graphic = background.AddComponent<Image>();
-                    graphic.material = GameObject.Find("ReferenceHelpUI").GetComponent<ReferenceSaver>().ReferenceV2 as Material;
+                    graphic.material = GameObject.Find("ReferenceHelpUI").GetComponent<ReferenceSaver>().ReferenceV2;
                     graphic.color = textColor;
                     TagCloud tags3 = go4.AddComponent<TagCloud>();
                     tags3.filePath = helpPath;
@@ -534,7 +534,7 @@ public class FileDragAndDrop : MonoBehaviour
                 background.transform.SetParent(go4.transform);
                 StartCoroutine(ResizeHelpBG(mr, background, ""));
                 Graphic graphic = background.AddComponent<Image>();
-                graphic.material = GameObject.Find("ReferenceHelpUI").GetComponent<ReferenceSaver>().ReferenceV2 as Material;
+                graphic.material = GameObject.Find("ReferenceHelpUI").GetComponent<ReferenceSaver>().ReferenceV2;
                 graphic.color = textColor;
                 UploadedFile uf4 = go4.AddComponent<UploadedFile>();
                 uf4.modelData = fileData;
