@@ -8,7 +8,7 @@ public class RemoveTagButton : MonoBehaviour
     {
         // The child Text holds the tag name. It is removed from the saved list before this chip is
         // destroyed.
-        pb_MonoBehaviourSingleton<PropertiesHelper>.instance.RemoveTag(GetComponentInChildren<Text>().text);
+        PropertiesHelper.instance.RemoveTag(GetComponentInChildren<Text>().text);
         Destroy(gameObject);
     }
 }

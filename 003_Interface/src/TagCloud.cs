@@ -15,7 +15,7 @@ public class TagCloud : MonoBehaviour
         // Writes one tag per line to filePath plus ".tag", and hands the tags to GlobalTagManager
         // under the key TryLoad reads back.
         File.WriteAllLines(filePath + ".tag", tags);
-        pb_MonoBehaviourSingleton<GlobalTagManager>.instance.Save(filePath, tags);
+        GlobalTagManager.instance.Save(filePath, tags);
     }
     public bool SearchHelp(string value)
     {
@@ -42,7 +42,7 @@ public class TagCloud : MonoBehaviour
         }
         catch (Exception)
         {
-            tags = pb_MonoBehaviourSingleton<GlobalTagManager>.instance.GetTags(filePath).ToList();
+            tags = GlobalTagManager.instance.GetTags(filePath).ToList();
         }
     }
 }

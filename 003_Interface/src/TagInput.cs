@@ -6,7 +6,7 @@ public class TagInput : MonoBehaviour
     public void OnEndEdit(string value)
     {
         // Commits the typed text as a saved tag, then removes the input field.
-        pb_MonoBehaviourSingleton<PropertiesHelper>.instance.AddTag(value, true);
+        PropertiesHelper.instance.AddTag(value, true);
         Destroy(gameObject);
     }
 }
