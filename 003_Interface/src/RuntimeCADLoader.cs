@@ -122,7 +122,6 @@ public class RuntimeCADLoader : MonoBehaviour
     public GameObject Create(string name)
     {
         GameObject gameObject = new GameObject(name);
-        var meshFilter = gameObject.transform.GetComponent<MeshFilter>();
         if (!gameObject.transform.GetComponent<MeshFilter>() || !gameObject.transform.GetComponent<MeshRenderer>())
         {
             gameObject.transform.gameObject.AddComponent<MeshFilter>();
