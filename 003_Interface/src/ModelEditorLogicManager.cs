@@ -54,7 +54,7 @@ public class ModelEditorLogicManager : MonoBehaviour
         // Edits are cleared before reloading so the next model starts with no pending changes.
         editedVertexes = new Dictionary<int, Vector3>();
         CanvasManager.instance.SwitchToMain();
-        FileDragAndDrop.instance.OnFileData(Encoding.UTF8.GetBytes(content), currentModel.name + ".mod", "", default(NetworkManager.WSFile));
+        FileDragAndDrop.instance.OnFileData(Encoding.UTF8.GetBytes(content), currentModel.name + ".mod", "");
         Destroy(currentModel);
         GILES.pb_SceneCamera.Focus(Vector3.zero, 5f);
     }
