@@ -76,8 +76,7 @@ public class FileDragAndDrop : MonoBehaviour
 
             if (Directory.Exists(aFile))
             {
-                string[] GetFiles = Directory.GetFiles(aFile);
-                yield return ThreadedLoad(GetFiles.ToList(), true);
+                yield return ThreadedLoad(Directory.GetFiles(aFile).ToList(), true);
             }
             else
             {
@@ -308,7 +307,7 @@ public class FileDragAndDrop : MonoBehaviour
                     background.transform.SetParent(go4.transform);
                     StartCoroutine(ResizeHelpBG(mr, background, helpPath));
                     Graphic graphic = background.AddComponent<Image>();
-                    graphic.material = GameObject.Find("ReferenceHelpUI").GetComponent<ReferenceSaver>().ReferenceV2 as Material;
+                    graphic.material = GameObject.Find("ReferenceHelpUI").GetComponent<ReferenceSaver>().ReferenceV2;
                     graphic.color = textColor;
                     TagCloud tags3 = go4.AddComponent<TagCloud>();
                     tags3.filePath = helpPath;
@@ -535,7 +534,7 @@ public class FileDragAndDrop : MonoBehaviour
                 background.transform.SetParent(go4.transform);
                 StartCoroutine(ResizeHelpBG(mr, background, ""));
                 Graphic graphic = background.AddComponent<Image>();
-                graphic.material = GameObject.Find("ReferenceHelpUI").GetComponent<ReferenceSaver>().ReferenceV2 as Material;
+                graphic.material = GameObject.Find("ReferenceHelpUI").GetComponent<ReferenceSaver>().ReferenceV2;
                 graphic.color = textColor;
                 UploadedFile uf4 = go4.AddComponent<UploadedFile>();
                 uf4.modelData = fileData;
