@@ -7,6 +7,6 @@ public class EnviromentEditorToggle : MonoBehaviour
     {
         // Selection is cleared first so nothing stays selected across the mode switch.
         pb_Selection.Clear();
-        pb_MonoBehaviourSingleton<pb_Scene>.instance.EditEnvironmentToggle();
+        pb_Scene.instance.EditEnvironmentToggle();
     }
 }

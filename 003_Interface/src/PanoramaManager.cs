@@ -62,7 +62,7 @@ public class PanoramaManager : pb_MonoBehaviourSingleton<PanoramaManager>, ISeri
         // Waits at least one frame, then until loading has finished, so the image named
         // textureName exists under the drop target before it is looked up.
         yield return new WaitForEndOfFrame();
-        while (pb_MonoBehaviourSingleton<LoadingManager>.instance.isLoading)
+        while (LoadingManager.instance.isLoading)
         {
             yield return new WaitForEndOfFrame();
         }

@@ -23,6 +23,6 @@ public class ToolPositioner : MonoBehaviour
     {
         // Clears the GILES selection before handing the tools to EditToolsToggle.
         pb_Selection.Clear();
-        pb_MonoBehaviourSingleton<pb_Scene>.instance.EditToolsToggle(tools);
+        pb_Scene.instance.EditToolsToggle(tools);
     }
 }
