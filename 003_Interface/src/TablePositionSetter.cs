@@ -218,7 +218,7 @@ public class TablePositionSetter : MonoBehaviour
                 MeshRenderer mesh = t2.GetComponent<MeshRenderer>();
                 Collider coll = t2.GetComponent<Collider>();
                 Canvas canvas = t2.GetComponent<Canvas>();
-                Light pointer = t2.GetComponent<Light>();
+                Light light = t2.GetComponent<Light>();
                 // In recording mode inactive children are only recorded, while active ones are
                 // still toggled.
                 if (add && !t2.gameObject.activeSelf)
@@ -233,8 +233,8 @@ public class TablePositionSetter : MonoBehaviour
                         coll.gameObject.SetActive(show);
                     if (canvas)
                         canvas.gameObject.SetActive(show);
-                    if (pointer)
-                        pointer.gameObject.SetActive(show);
+                    if (light)
+                        light.gameObject.SetActive(show);
                 }                
             }
         }
