@@ -146,10 +146,9 @@ public class WebSocketDemo : pb_MonoBehaviourSingleton<WebSocketDemo>
             sendByteArray[fakeArrayIndex] = (byte)item.name.Length;
             fakeArrayIndex++;
             string name = item.name;
-            for (int je = 0; je < name.Length; je++)
+            for (int i = 0; i < name.Length; i++)
             {
-                var _c = name[je];
-                sendByteArray[fakeArrayIndex] = (byte)_c;
+                sendByteArray[fakeArrayIndex] = (byte)name[i];
                 fakeArrayIndex++;
             }
 
