@@ -136,8 +136,7 @@ public class NetworkSwitch : MonoBehaviour
                 {
                     // Parsed with JsonUtility, so the JsonProperty attribute on the switch field
                     // has no effect here; the field name itself must match the JSON key.
-                    var x = JsonUtility.FromJson<SonoffInfo>(www.downloadHandler.text);
-                    state.Invoke(x.data.@switch);
+                    state.Invoke(JsonUtility.FromJson<SonoffInfo>(www.downloadHandler.text).data.@switch);
                 }
             }
 
