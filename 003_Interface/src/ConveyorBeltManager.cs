@@ -158,8 +158,7 @@ public class ConveyorBeltManager : pb_MonoBehaviourSingleton<ConveyorBeltManager
         NumberFormatInfo provider = ci.NumberFormat;
         value = value.Replace(',', provider.CurrencyDecimalSeparator[0]);
         value = value.Replace('.', provider.CurrencyDecimalSeparator[0]);
-        float f1 = Convert.ToSingle(value, provider);
-        stopTime = StopTime = f1;
+        stopTime = StopTime = Convert.ToSingle(value, provider);
     }
     public void SetStopInterval(string value)
     {
@@ -168,8 +167,7 @@ public class ConveyorBeltManager : pb_MonoBehaviourSingleton<ConveyorBeltManager
         NumberFormatInfo provider = ci.NumberFormat;
         value = value.Replace(',', provider.CurrencyDecimalSeparator[0]);
         value = value.Replace('.', provider.CurrencyDecimalSeparator[0]);
-        float f1 = Convert.ToSingle(value, provider);
-        stopInterval = StopInterval = f1;
+        stopInterval = StopInterval = Convert.ToSingle(value, provider);
     }
     public void SetBeltLength(float size)
     {
