@@ -57,25 +57,25 @@ public class PickupHelper : MonoBehaviour
         if (allThrowables == null)
             return;
 
-        foreach (var VARIABLE in allThrowables)
+        foreach (var throwable in allThrowables)
         {
-            if (VARIABLE == null || !VARIABLE.enabled)
+            if (throwable == null || !throwable.enabled)
                 continue;
 
             // Objects with "front" in the name are skipped while either of these named objects is
             // present in the scene.
-            if (VARIABLE.name.Contains("front") && (GameObject.Find("fake_csavarozas (2)") != null ||
+            if (throwable.name.Contains("front") && (GameObject.Find("fake_csavarozas (2)") != null ||
                                                     GameObject.Find("fake_csavarozas (3)") != null))
                 continue;
 
             // Objects currently held by their hand are skipped, so a held object is never taken
             // over.
-            if (VARIABLE.GetHand() != null &&
-                (VARIABLE.GetHand() == null || VARIABLE.GetHand().currentAttachedObject == VARIABLE.gameObject))
+            if (throwable.GetHand() != null &&
+                (throwable.GetHand() == null || throwable.GetHand().currentAttachedObject == throwable.gameObject))
                 continue;
 
-            if (bounds.Contains(VARIABLE.transform.position))
-                objectsToPickUp.Add(VARIABLE.gameObject);
+            if (bounds.Contains(throwable.transform.position))
+                objectsToPickUp.Add(throwable.gameObject);
         }
 
         // The left hand gets the first candidate; it is removed so the right hand can only take a
