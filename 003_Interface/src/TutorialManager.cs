@@ -162,9 +162,9 @@ public class TutorialManager : MonoBehaviour
                         // handTracking is 2 for the left hand and 1 for the right.
                         pb_MonoBehaviourSingleton<SavedUser>.instance.handTracking = (byte)(item.IsLeft?2:1);
                         TablePositionSetter.instance.gameObject.SetActive(true);
-                        foreach (var VARIABLE in lightDictionary)
+                        foreach (var lightState in lightDictionary)
                         {
-                            VARIABLE.Key.gameObject.SetActive(VARIABLE.Value);
+                            lightState.Key.gameObject.SetActive(lightState.Value);
                         }
                         inFade = true;
                     }
