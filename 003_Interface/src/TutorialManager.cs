@@ -196,11 +196,11 @@ public class TutorialManager : MonoBehaviour
         string contents = pb_FileUtility.ReadFile(levelName);
         GameObject stageObject = new GameObject("loader");
         StartStageOnLoad stage = stageObject.AddComponent<StartStageOnLoad>();
-        var tltle = Path.GetFileName(levelName);
+        var title = Path.GetFileName(levelName);
         // For "tutorial.json" this gives "tutorial". The name must contain a dot; otherwise
         // LastIndexOf returns -1 and Remove throws.
-        tltle = tltle.Remove(tltle.LastIndexOf('.'));
-        stage.lastLevelName = tltle;
+        title = title.Remove(title.LastIndexOf('.'));
+        stage.lastLevelName = title;
         stage.stageJson = contents;
         stage.levelName = Path.GetFileName(levelName);
         pb_MonoBehaviourSingleton<SavedUser>.instance.levelName = Path.GetFileName(levelName);
