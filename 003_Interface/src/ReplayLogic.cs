@@ -85,15 +85,15 @@ public class ReplayLogic : pb_MonoBehaviourSingleton<ReplayLogic>
             {
                 // Materials must be in transparent mode or the alpha change has no visible effect.
                 changeMaterialModeToFadeMode(rd);
-                int i2 = 0;
+                int materialIndex = 0;
                 foreach (Material m in rd.materials)
                 {
                     Color c = m.color;
                     c.a = i;
                     // Renderer.materials returns per-renderer material instances, so the colour
                     // change does not touch shared assets.
-                    rd.materials[i2].color = c;
-                    i2 += 1;
+                    rd.materials[materialIndex].color = c;
+                    materialIndex += 1;
                 }
             }
             yield return new WaitForEndOfFrame();
