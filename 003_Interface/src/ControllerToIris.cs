@@ -41,11 +41,7 @@ public class ControllerToIris : MonoBehaviour
     {
         if (SteamVR.initializedState != SteamVR.InitializedStates.InitializeSuccess) return "";
 
-        string hmdModel = SteamVR.instance.hmd_ModelNumber;
-
-        
-            return hmdModel;
-        
+        return SteamVR.instance.hmd_ModelNumber;
     }
 
     IEnumerator Start()
@@ -186,7 +182,7 @@ public class ControllerToIris : MonoBehaviour
                     else if (deviceClass == ETrackedDeviceClass.GenericTracker)
                     {
                         Debug.Log(stringBuilder.ToString());
-                        GameObject.Find("SteamVR_Tracker").GetComponent<SteamVR_TrackedObject>().index = (SteamVR_TrackedObject.EIndex)(int)index;
+                        GameObject.Find("SteamVR_Tracker").GetComponent<SteamVR_TrackedObject>().index = (SteamVR_TrackedObject.EIndex)index;
                         setupOk = true;
                         break;
                     }
