@@ -51,10 +51,9 @@ public class Pointer : MonoBehaviour
 
     public          SteamVR_Action_Boolean uiInteractAction = SteamVR_Input.GetAction<SteamVR_Action_Boolean>("InteractUI", false);
     /// <summary>
-    /// Cast from a raw value of the gesture enum; which gesture counts as select depends on that
-    /// enum's numbering.
+    /// The hand gesture that clicks the targeted PointerInteractable.
     /// </summary>
-    public GestureType selectGesture = (GestureType) 4;
+    public GestureType selectGesture = GestureType.Like;
 
     private Camera        playerCamera;
     private LineRenderer  lineRenderer;
