@@ -162,9 +162,9 @@ public class TutorialManager : MonoBehaviour
                         // handTracking is 2 for the left hand and 1 for the right.
                         pb_MonoBehaviourSingleton<SavedUser>.instance.handTracking = (byte)(item.IsLeft?2:1);
                         TablePositionSetter.instance.gameObject.SetActive(true);
-                        foreach (var VARIABLE in lightDictionary)
+                        foreach (var lightState in lightDictionary)
                         {
-                            VARIABLE.Key.gameObject.SetActive(VARIABLE.Value);
+                            lightState.Key.gameObject.SetActive(lightState.Value);
                         }
                         inFade = true;
                     }
@@ -196,11 +196,11 @@ public class TutorialManager : MonoBehaviour
         string contents = pb_FileUtility.ReadFile(levelName);
         GameObject stageObject = new GameObject("loader");
         StartStageOnLoad stage = stageObject.AddComponent<StartStageOnLoad>();
-        var tltle = Path.GetFileName(levelName);
+        var title = Path.GetFileName(levelName);
         // For "tutorial.json" this gives "tutorial". The name must contain a dot; otherwise
         // LastIndexOf returns -1 and Remove throws.
-        tltle = tltle.Remove(tltle.LastIndexOf('.'));
-        stage.lastLevelName = tltle;
+        title = title.Remove(title.LastIndexOf('.'));
+        stage.lastLevelName = title;
         stage.stageJson = contents;
         stage.levelName = Path.GetFileName(levelName);
         pb_MonoBehaviourSingleton<SavedUser>.instance.levelName = Path.GetFileName(levelName);
