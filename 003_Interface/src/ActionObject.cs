@@ -116,7 +116,7 @@ public class ActionObject : MonoBehaviour, ISerializable
             StopRunning();
             if (LevelRuns())
             {
-                pb_MonoBehaviourSingleton<SavedUser>.instance.ActionCompleted(action, Time.time - startTime);
+                SavedUser.instance.ActionCompleted(action, Time.time - startTime);
             }
         }
         Controller.Instance.Trigger(outputId);

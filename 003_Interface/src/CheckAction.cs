@@ -81,7 +81,7 @@ public class CheckAction : ActionObject, ISerializable
         }
 
         yield return new WaitForEndOfFrame();
-        while (pb_MonoBehaviourSingleton<LoadingManager>.instance.isLoading)
+        while (LoadingManager.instance.isLoading)
         {
             yield return new WaitForEndOfFrame();
         }
@@ -122,7 +122,7 @@ public class CheckAction : ActionObject, ISerializable
         canvasSelector.GetComponentInChildren<Button>().onClick.AddListener(SetSelectedGO);
         canvasSelector.GetComponent<Canvas>().enabled = true;
 
-        pb_MonoBehaviourSingleton<pb_SelectionHandle>.instance.SetTool(Tool.None);
+        pb_SelectionHandle.instance.SetTool(Tool.None);
     }
 
     public void SetSelectedGO()

@@ -299,7 +299,7 @@ public class Controller : MonoBehaviour, ISerializable {
         isLoading = false;
 
         // Refreshes the GILES hierarchy inspector so it lists the objects created during the load.
-        pb_MonoBehaviourSingleton<pb_Hierarchy>.instance.RebuildInspector();
+        pb_Hierarchy.instance.RebuildInspector();
 
         yield return null;
     }

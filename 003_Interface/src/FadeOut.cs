@@ -15,7 +15,7 @@ public class FadeOut : MonoBehaviour
             instance = this;
 
         //Fade to black if first time the foyer is loaded
-        if (!GILES.pb_MonoBehaviourSingleton<SavedUser>.instance.isTutorial)
+        if (!SavedUser.instance.isTutorial)
             GetComponent<MeshRenderer>().material.SetColor("_Color", new Color(0, 0, 0, 0));
     }
 

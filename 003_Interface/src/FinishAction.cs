@@ -105,8 +105,8 @@ public class FinishAction : ActionObject, ISerializable
             // call then takes the failure output without reporting again.
             Failed = true;
 
-            pb_MonoBehaviourSingleton<MiscLogicManager>.instance.LevelFailed(Timer);
-            pb_MonoBehaviourSingleton<SavedUser>.instance.LevelFinished(false, Timer, pb_MonoBehaviourSingleton<HandStatistics>.instance.GetPercent());
+            MiscLogicManager.instance.LevelFailed(Timer);
+            SavedUser.instance.LevelFinished(false, Timer, HandStatistics.instance.GetPercent());
         }
     }
 
@@ -135,28 +135,28 @@ public class FinishAction : ActionObject, ISerializable
         // recorded here.
         if (!Failed && !AlwaysFail)
         {
-            pb_MonoBehaviourSingleton<MiscLogicManager>.instance.LevelEnded(Timer);
+            MiscLogicManager.instance.LevelEnded(Timer);
            
             // save the finish of the level in SavedUser
-            pb_MonoBehaviourSingleton<SavedUser>.instance.LevelFinished(true, Timer, pb_MonoBehaviourSingleton<HandStatistics>.instance.GetPercent());
+            SavedUser.instance.LevelFinished(true, Timer, HandStatistics.instance.GetPercent());
         }
         // save failure of the level in SavedUser if the AlwaysFail toggle is active. Used for testing purposes only (Editor).
         else if (AlwaysFail)
         {
             // AlwaysFail reports LevelEnded rather than LevelFailed, but records the result as not
             // passed.
-            pb_MonoBehaviourSingleton<MiscLogicManager>.instance.LevelEnded(Timer);
+            MiscLogicManager.instance.LevelEnded(Timer);
 
-            pb_MonoBehaviourSingleton<SavedUser>.instance.LevelFinished(false, Timer, pb_MonoBehaviourSingleton<HandStatistics>.instance.GetPercent());
+            SavedUser.instance.LevelFinished(false, Timer, HandStatistics.instance.GetPercent());
         }
 
         IsCounting = false;
 
         // clear the replay
-        pb_MonoBehaviourSingleton<ReplayLogic>.instance.StageStarted = false;
+        ReplayLogic.instance.StageStarted = false;
 
         // stop tracking the hands
-        pb_MonoBehaviourSingleton<HandStatistics>.instance.StopCollecting(true);
+        HandStatistics.instance.StopCollecting(true);
 
         // stop all finish actions just to be sure
         foreach (FinishAction finish in FindObjectsOfType<FinishAction>())

@@ -95,7 +95,7 @@ public class GameObjectAction : ActionObject, ISerializable
         // Waits at least one frame, then until LoadingManager finishes, so the hash lookup can see
         // objects spawned by the load.
         yield return new WaitForEndOfFrame();
-        while (pb_MonoBehaviourSingleton<LoadingManager>.instance.isLoading)
+        while (LoadingManager.instance.isLoading)
         {
             yield return new WaitForEndOfFrame();
         }
@@ -117,7 +117,7 @@ public class GameObjectAction : ActionObject, ISerializable
 
         bool hadPrevious = gop.asset != null;
 
-        GameObject found = pb_MonoBehaviourSingleton<HashingManager>.instance.GetGOFromHash(hash);
+        GameObject found = HashingManager.instance.GetGOFromHash(hash);
 
         // A hash that resolves to nothing leaves the preview, selectedGO and the name text as they
         // were.
@@ -191,7 +191,7 @@ public class GameObjectAction : ActionObject, ISerializable
         canvasSelector.GetComponentInChildren<Button>().onClick.AddListener(SetSelectedGO);
         canvasSelector.GetComponent<Canvas>().enabled = true;
 
-        pb_MonoBehaviourSingleton<pb_SelectionHandle>.instance.SetTool(Tool.None);
+        pb_SelectionHandle.instance.SetTool(Tool.None);
     }
 
     /// <summary>

@@ -21,7 +21,7 @@ public class GazeRestarter : MonoBehaviour
     IEnumerator Start()
     {
         // Only kept during a tutorial run; otherwise the whole object is removed.
-        if (!pb_MonoBehaviourSingleton<SavedUser>.instance.isTutorial)
+        if (!SavedUser.instance.isTutorial)
         {
             // Destroy waits for the end of the frame; disabled, Update does not run meanwhile.
             enabled = false;
@@ -46,7 +46,7 @@ public class GazeRestarter : MonoBehaviour
         mat = mr.material;
 
         // we have to wait until the tutorial has populated the level
-        while (pb_MonoBehaviourSingleton<LoadingManager>.instance.isLoading) 
+        while (LoadingManager.instance.isLoading) 
             yield return new WaitForEndOfFrame();
     }
 

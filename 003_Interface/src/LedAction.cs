@@ -24,7 +24,7 @@ public class LedAction : ActionObject, ISerializable
     public override void Triggered(string id)
     {
         base.Triggered(id);
-        pb_MonoBehaviourSingleton<TorvonoLedManager>.instance.SetLedGreen(ledIndex);
+        TorvonoLedManager.instance.SetLedGreen(ledIndex);
         TriggerOutput(outPuts[0].name);
         statusImg.color = Color.green;
     }

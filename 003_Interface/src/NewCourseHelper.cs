@@ -17,7 +17,7 @@ public class NewCourseHelper : MonoBehaviour
     {
         ok.enabled = false;
         cg.interactable = false;
-        StartCoroutine(pb_MonoBehaviourSingleton<NetworkManager>.instance.CreateCurse(coureName.text,
+        StartCoroutine(NetworkManager.instance.CreateCurse(coureName.text,
                                                                                        course =>
                                                                                        {
                                                                                            // Loads build index 1 once the course is created;

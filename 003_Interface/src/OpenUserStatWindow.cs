@@ -9,7 +9,7 @@ public class OpenUserStatWindow : MonoBehaviour
     /// </summary>
     public void Clicked()
     {
-        pb_MonoBehaviourSingleton<UserStatManager>.instance.ShowStats(pb_MonoBehaviourSingleton<UserManager>.instance
+        UserStatManager.instance.ShowStats(UserManager.instance
                                                                          .GetUserByName(GetComponent<Text>().text));
     }
 }

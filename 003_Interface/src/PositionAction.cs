@@ -52,7 +52,7 @@ public class PositionAction : ActionObject, ISerializable
 	{
 		if (highlightObject) Destroy(highlightObject);
 		// A ghost is shown only in Training mode. Any old ghost is destroyed first.
-		if (pb_MonoBehaviourSingleton<MiscLogicManager>.instance.mode!=MiscLogicManager.CurrentMode.Training) yield break;
+		if (MiscLogicManager.instance.mode!=MiscLogicManager.CurrentMode.Training) yield break;
 		yield return new WaitForEndOfFrame();
 		// The target is passed as a world pose and then set again as a local pose, because the
 		// targets are local to pb_Scene.

@@ -137,7 +137,7 @@ public class QuizAction : ActionObject, ISerializable
         // Answers are written to the training only while a level runs.
         if (FindObjectsOfType<FinishAction>().Any(f => f.IsCounting))
         {
-            pb_MonoBehaviourSingleton<SavedUser>.instance.QuizAnswered(success, quizName, Time.time - shownAt);
+            SavedUser.instance.QuizAnswered(success, quizName, Time.time - shownAt);
         }
 
         TriggerOutput(success || outPuts.Count < 2 ? outPuts[0].name : outPuts[1].name);

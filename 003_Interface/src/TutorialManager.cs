@@ -62,7 +62,7 @@ public class TutorialManager : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
 
         // Outside the tutorial, both HUDs show and none of the setup below runs.
-        if (!pb_MonoBehaviourSingleton<SavedUser>.instance.isTutorial)
+        if (!SavedUser.instance.isTutorial)
         {
             leftHud.SetActive(true);
             rightHud.SetActive(true);
@@ -160,7 +160,7 @@ public class TutorialManager : MonoBehaviour
                         leftHud.SetActive(item.IsLeft);
                         rightHud.SetActive(!item.IsLeft);
                         // handTracking is 2 for the left hand and 1 for the right.
-                        pb_MonoBehaviourSingleton<SavedUser>.instance.handTracking = (byte)(item.IsLeft?2:1);
+                        SavedUser.instance.handTracking = (byte)(item.IsLeft?2:1);
                         TablePositionSetter.instance.gameObject.SetActive(true);
                         foreach (var lightState in lightDictionary)
                         {
@@ -203,7 +203,7 @@ public class TutorialManager : MonoBehaviour
         stage.lastLevelName = title;
         stage.stageJson = contents;
         stage.levelName = Path.GetFileName(levelName);
-        pb_MonoBehaviourSingleton<SavedUser>.instance.levelName = Path.GetFileName(levelName);
+        SavedUser.instance.levelName = Path.GetFileName(levelName);
 
         pb_PrefabBrowser.instance.transform.parent.parent.gameObject.SetActive(true);
         StartCoroutine(FindObjectOfType<LevelEditorOnLoaded>().Start());

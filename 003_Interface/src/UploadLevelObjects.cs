@@ -29,13 +29,13 @@ public class UploadLevelObjects : MonoBehaviour
 
         // Fetches the server's file list first. If the fetch fails, the array stays empty and
         // every file is uploaded.
-        yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.GetAllFilesForThisCourse((files) => 
+        yield return NetworkManager.instance.GetAllFilesForThisCourse((files) => 
         {
             currentlyUploadedFiles = files.files;
         }, Debug.LogError);
 
         //delete previous global tags file
-        yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.DeleteFileByName("globalTags.gtag", () => { Debug.Log("File delete OK! (gtag)"); });
+        yield return NetworkManager.instance.DeleteFileByName("globalTags.gtag", () => { Debug.Log("File delete OK! (gtag)"); });
 
         foreach (UploadedFile file in allModel)
         {
@@ -48,9 +48,9 @@ public class UploadLevelObjects : MonoBehaviour
                 if (file.fileName.EndsWith(".qiz") || file.fileName.EndsWith(".hlp"))
                 {
                     //delete previous quiz or hologram file
-                    yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.DeleteFileByName(StripPath(file.fileName), () => { Debug.Log("File delete OK!"); });
+                    yield return NetworkManager.instance.DeleteFileByName(StripPath(file.fileName), () => { Debug.Log("File delete OK!"); });
 
-                    yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.UploadFileToCurrent(file.modelData, file.fileName, () =>
+                    yield return NetworkManager.instance.UploadFileToCurrent(file.modelData, file.fileName, () =>
                     {
                         Debug.Log("File '" + file.fileName + "' uploaded!");
                     },
@@ -62,7 +62,7 @@ public class UploadLevelObjects : MonoBehaviour
                 }
                 continue;
             }
-            yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.UploadFileToCurrent(file.modelData, file.fileName, () =>
+            yield return NetworkManager.instance.UploadFileToCurrent(file.modelData, file.fileName, () =>
             {
                 Debug.Log("File '" + file.fileName + "' uploaded!");
             },
@@ -74,13 +74,13 @@ public class UploadLevelObjects : MonoBehaviour
         }
         // The tag file deleted at the start is always uploaded again at the end, with the current
         // tag data.
-        yield return pb_MonoBehaviourSingleton<NetworkManager>.instance.UploadFileToCurrent(pb_MonoBehaviourSingleton<GlobalTagManager>.instance.GetData(), "globalTags.gtag", ()=> {Debug.Log("File 'globalTags.gtag' uploaded!");}, ()=> {Debug.LogError("File 'globalTags.gtag' FAILED to upload!"); failed = true;});
+        yield return NetworkManager.instance.UploadFileToCurrent(GlobalTagManager.instance.GetData(), "globalTags.gtag", ()=> {Debug.Log("File 'globalTags.gtag' uploaded!");}, ()=> {Debug.LogError("File 'globalTags.gtag' FAILED to upload!"); failed = true;});
         // The success popup is shown only when every upload went through.
-        pb_MonoBehaviourSingleton<LoadingManager>.instance.HideWindow();
+        LoadingManager.instance.HideWindow();
         if (failed)
-            pb_MonoBehaviourSingleton<PopupManager>.instance.ShowPopup("UPLOAD_ERROR", "UPLOAD_ERROR_TEXT");
+            PopupManager.instance.ShowPopup("UPLOAD_ERROR", "UPLOAD_ERROR_TEXT");
         else
-            pb_MonoBehaviourSingleton<PopupManager>.instance.ShowPopup("Save Successful", "Course saved successfuly!");
+            PopupManager.instance.ShowPopup("Save Successful", "Course saved successfuly!");
         onUploaded.Invoke();
     }
 

@@ -164,9 +164,9 @@ public class UserManager : pb_MonoBehaviourSingleton<UserManager>
             LoggedIn(users[index]);
             return;
         }
-        StartCoroutine(pb_MonoBehaviourSingleton<NetworkManager>.instance.Login(username, password, login =>
+        StartCoroutine(NetworkManager.instance.Login(username, password, login =>
         {
-            pb_MonoBehaviourSingleton<SavedUser>.instance.wsUser = login.user;
+            SavedUser.instance.wsUser = login.user;
             int known = users.FindIndex(u => u.Username == username);
             User user = known < 0 ? new User { Username = username } : users[known];
             user.PasswordHash = hash;
@@ -181,7 +181,7 @@ public class UserManager : pb_MonoBehaviourSingleton<UserManager>
             }
             Save();
             LoggedIn(user);
-        }, error => pb_MonoBehaviourSingleton<PopupManager>.instance.ShowPopup("LOGIN_FAILED", "LOGIN_FAILED_TEXT")));
+        }, error => PopupManager.instance.ShowPopup("LOGIN_FAILED", "LOGIN_FAILED_TEXT")));
     }
 
     /// <summary>
@@ -189,14 +189,14 @@ public class UserManager : pb_MonoBehaviourSingleton<UserManager>
     /// </summary>
     private void LoggedIn(User user)
     {
-        pb_MonoBehaviourSingleton<SavedUser>.instance.currentUser = user;
+        SavedUser.instance.currentUser = user;
         if (loginWindow)
         {
             loginWindow.SetActive(false);
         }
         if (user.Access == UserType.Admin)
         {
-            pb_MonoBehaviourSingleton<UserStatManager>.instance.ShowUsers();
+            UserStatManager.instance.ShowUsers();
         }
     }
 

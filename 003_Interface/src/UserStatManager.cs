@@ -45,7 +45,7 @@ public class UserStatManager : pb_MonoBehaviourSingleton<UserStatManager>
     /// </summary>
     public void ShowUsers()
     {
-        StartCoroutine(pb_MonoBehaviourSingleton<NetworkManager>.instance.GetAllUserWOAdmin(list =>
+        StartCoroutine(NetworkManager.instance.GetAllUserWOAdmin(list =>
         {
             foreach (var user in list.users)
             {
